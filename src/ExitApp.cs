@@ -1,0 +1,89 @@
+using UnityEngine;
+using JalsaRel;
+
+public class ExitApp : MonoBehaviour
+{
+    void Awake()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            BackButtonClicked();
+        }
+    }
+
+    /// <summary>
+    /// Checks in priority order, and each step returns. An open exit-game dialog is dismissed
+    /// first. Only when nothing else applies does it ask to quit the app.
+    /// </summary>
+    private void BackButtonClicked()
+    {
+        Popup_ExitFromGame exitFromGame = GetExitGameDialog();
+        if (exitFromGame != null)
+        {
+            exitFromGame.DontExit();
+            return;
+        }
+
+        GameUI gameUI = GetGameUI();
+        if (gameUI != null)
+        {
+            gameUI.OnBackButtonClicked();
+            return;
+        }
+
+        // Leaving the win screen asks whether to exit the game, not the app.
+        Popup_Win win = GetWinPopup();
+        if (win != null)
+        {
+            StateProcessor.ShowLocalPopup("Popup_ExitGame", false, null);
+            return;
+        }
+
+        Popup_FindOpponent findOponentDialog = GetFindAnOpponent();
+        if (findOponentDialog != null)
+        {
+            findOponentDialog.MarkCancelSelected();
+            return;
+        }
+
+        if (PanelPainter.HasOpenedPanels())
+        {
+            PanelPainter.CloseAllPanels();
+            return;
+        }
+
+        StateProcessor.ShowLocalPopup("Popup_ExitApp", false, null);
+    }
+
+    private Popup_ExitFromGame GetExitGameDialog()
+    {
+        Popup_ExitFromGame exitFromGame = FindObjectOfType<Popup_ExitFromGame>();
+
+        return exitFromGame;
+    }
+
+    private GameUI GetGameUI()
+    {
+        GameUI ui = FindObjectOfType<GameUI>();
+        return ui;
+    }
+
+    private Popup_FindOpponent GetFindAnOpponent()
+    {
+        Popup_FindOpponent popup = FindObjectOfType<Popup_FindOpponent>();
+
+        return popup;
+    }
+
+    private Popup_Win GetWinPopup()
+    {
+        Popup_Win win = FindObjectOfType<Popup_Win>();
+        return win;
+    }
+}

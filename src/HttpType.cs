@@ -1,0 +1,9 @@
+/// <summary>
+/// ToString gives "GET", "POST" and "PUT", matching HTTP method names.
+/// </summary>
+public enum HttpType
+{
+	GET,
+	POST,
+	PUT
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using TMPro;
+
+// derived from I2
+public class Popup_Languages : PopupPainter
+{
+    protected override void OnAwake()
+    {
+        base.OnAwake();
+
+        SwitchToLanguage(I2.Loc.LocalizationManager.CurrentLanguage);
+    }
+
+    public void SwitchToLanguage(string languageKey)
+    {
+        SwitchToItems(languageKey);
+
+        LobbyUI lobby = LobbyHolder.ExistingLobby();
+        // Throws when no lobby exists, for example if this popup is opened outside the lobby.
+        lobby.UpdateFontForCurrentLanguage();
+    }
+}

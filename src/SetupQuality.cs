@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class SetupQuality : MonoBehaviour {
+    void Awake() {
+
+        // Screens at least 1440 pixels wide get quality level 1, smaller ones level 0.
+        if(Screen.width >= 1440)
+            QualitySettings.SetQualityLevel(1);
+        else
+            QualitySettings.SetQualityLevel(0);
+    }
+	
+}
