@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ultra.Demo.API;
 
 /// <summary>
 /// Base for polling controllers: subclasses override the On* hooks instead of the Unity messages,

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
-using SiliconStudio.SocialCasinoInfra.Clients;
-using ArabicSupport;
+using Gamecore;
 
 /// <summary>
 /// Process-wide store for session, lobby, game and end-of-game state. It is reached through
@@ -925,10 +924,10 @@ public class APIData {
 		{
 			package = new Package();
 			package.offer = offer;
-			package.chips = offer.Chips;
+			package.chips = offer.chips;
 			package.product_id = offer.product_id;
 			package.hd_product_id = offer.hd_product_id;
-			package.reference_price_usd = (float)offer.PriceUSD;
+			package.reference_price_usd = (float)offer.price_usd;
 		}
 
 		return package;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.EventSystems;
-using Ultra.Slots.ServerModels;
 
 /// <summary>
 /// Controls the shows of different ads in the game.

@@ -199,7 +199,7 @@ public class AssetsLoader : MonoBehaviour
         }
     }
 
-    public static void DownloadMissingTableAssetBundle(string assetID, System.Object data)
+    public static void DownloadMissingTableAssetBundle(string assetID, System.Object data = null)
     {
         // Each call adds another subscription to all four events, and none is removed here.
         AssetBundleManager.onAssetBundleDownloadingDone += HandleAssetBundleDownloadDone;

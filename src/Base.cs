@@ -306,7 +306,7 @@ public class ApiAction
 
                 // Local pictures add no picture field; any other source besides General and
                 // Cloudinary adds none either.
-                if (setPlayerData.pictureSource != PictureSourceType.Local)
+                if (setPlayerData.pictureSource != PictureSourceType.None)
                 {
                     if (setPlayerData.pictureSource == PictureSourceType.General)
                     {

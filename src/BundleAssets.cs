@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using SimpleJSONForUnity;
-using ServicesFramework;
 
 /// <summary>
 /// Highest abstraction of an AssetBundle that Resource Manager uses,

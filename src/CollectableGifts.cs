@@ -35,7 +35,7 @@ public class CollectableGifts : UIListItemManager
     {
         // Wraps the sender as a one-item friend list so the gift can go through the standard
         // multi-friend send.
-        MelsaVelFriend friend = new MelsaVelFriend();
+        FunShuiFriend friend = new FunShuiFriend();
         friend.player = gift.from;
 
         List<ISearchableListItem> selectedFriends = new List<ISearchableListItem>();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalsaRel;
 
 public class ExitApp : MonoBehaviour
 {

@@ -78,8 +78,8 @@ public class GameStateGameFinished : InGameState
     {
         switch (playerActionType)
         {
-            case Actions.Continue:
-            case Actions.NewGame:
+            case Actions.Lobby:
+            case Actions.InviteRandom:
                 //startnewgame request is sent from panel directly
                 break;
 

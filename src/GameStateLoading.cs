@@ -5,7 +5,6 @@
 
 using System;
 using System.Collections;
-using SocialNetwork;
 using UnityEngine;
 
 public class GameStateLoading : GameState
@@ -213,7 +212,7 @@ public class GameStateLoading : GameState
         ULogger.Info("While loading - HandleAPIDataWasSet: " + updateType);
 		switch (updateType)
 		{
-			case APIUpdateReceived.PlayerData:
+			case APIUpdateReceived.Configuration:
 				// Player data arriving completes the config step and moves the queue on.
 				ReadyForNextAction();
 				break;

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
+using Gamecore;
 
 /// <summary>
 /// Screen for one two-player table. Seat indices are fixed: the local player sits at playersUI[1]

@@ -91,4 +91,3 @@ public delegate void OnResponseReceived(NetworkRequest requestType, object dataR
 public delegate void OnImageWasDownloaded	(UnityEngine.UI.Image downloadedImage);
 public delegate void OnTextureWasDownloaded	(UnityEngine.Texture2D downloadedImage);
 public delegate void OnRawImageWasDownloaded(UnityEngine.UI.RawImage downloadedImage);
-public delegate void OnRematchSelected(int ratio);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleLogger;
-using SimpleJSON;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Ultra.Demo.API;
 using Crosstales.BadWord;
 
 /// <summary>

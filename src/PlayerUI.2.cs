@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// Widgets for one player. Popup_Win fills index 0 with the local player and index 1 with the
 /// opponent.
 /// </summary>
-public class PlayerUI : MonoBehaviour
+public class WinPlayerUI : MonoBehaviour
 {
     public RawImage avatar;
     public TextMeshProUGUI name;

@@ -32,7 +32,7 @@ public class Popup_AnimationRunner : PopupPainter
         LobbyUI objLobby = LobbyHolder.ExistingLobby();
         if(objLobby != null)
         {
-            if(refillAnimationType == RefillAnimations.AllGiftsAndChips) {
+            if(refillAnimationType == RefillAnimations.ChipsCollected) {
                 objLobby.chipsAnimator.StartAnimation();
             } else if(refillAnimationType == RefillAnimations.GiftsCollected) {
                 objLobby.giftAnimator.StartAnimation();

@@ -69,7 +69,7 @@ public class Popup_Personal : PopupPainter
         bgReceived = false;
 
         //We should not use FetchAndSetTextureFromUrl, since our personalized messages are informing the player both with image and text.
-        networkManager.GetTextureFromRuntimeOrDownloadTexture(this.personalMessage.personal_message.image, this.bgImage, executeActionRightAway: false, actionForOnImageDownloaded: OnBackgroundReceived);
+        networkManager.GetTextureFromRuntimeOrDownloadTexture(this.personalMessage.personal_message.image, this.bgImage, onImageDownloaded: OnBackgroundReceived);
         // Waits the full 5 s even when the image comes earlier, then shows the error if the
         // content is still hidden.
         yield return new WaitForSeconds(timeout);

@@ -36,7 +36,7 @@ public class Popup_SpecialOffer : PopupPainter
         var hasLiveOffer = apiData.GetLatestActiveOffer(out offer);
         if (!hasLiveOffer)
         {
-            StateProcessor.ShowLocalPopup("Popup_GeneralMessage", true, new GeneralMessage(ScriptLocalization.Get("Message_OfferExpired"), completeOnClose: true));
+            StateProcessor.ShowLocalPopup("Popup_GeneralMessage", true, new GeneralMessage(ScriptLocalization.Get("Message_OfferExpired"), showCancel: true));
             Cancel();
             return;
         }

@@ -29,7 +29,7 @@ public class Popup_Win : PopupPainter
 
     public ChipsAnimator chips;
     public WinDigit winCount;
-    public PlayerUI[] playersUI;
+    public WinPlayerUI[] playersUI;
     public RectTransform animatedChipsWon;
     public TextMeshProUGUI animatedChipsWonText;
 

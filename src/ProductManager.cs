@@ -1,13 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-	public enum PurchaseCall
-	{
-		Made,
-		Busy,
-		Failed
-	}
-
 public class ProductManager : MonoBehaviour {
 	
 	static ProductPaymentsBase productPayments;

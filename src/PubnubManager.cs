@@ -2,7 +2,6 @@ using UnityEngine;
 using PubNubMessaging.Core;
 using Ionic.Zlib;
 using System;
-using SimpleJSON;
 
 /// <summary>
 /// Keeps one live instance in a static field; StartPubnub goes through it, so it throws if no

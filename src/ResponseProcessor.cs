@@ -16,6 +16,7 @@ public class ResponseProcessor
     public ResponseProcessor(NetworkManager networkManager)
     {
         this.network = networkManager;
+        settings.Converters.Add(new ServiceClientMessageConverter());
     }
 
     #endregion

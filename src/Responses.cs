@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
+using GamecoreFriendsSTR;
 
 
 /// <summary>
@@ -834,12 +835,11 @@ public static class Responses {
     }
 
     /// <summary>
-    /// The type is set by hand to "Popup_LevelBonus" rather than from typeof, so it does not follow
-    /// the class name Popup_Level.
+    /// The type is set from the class, like the other samples, so the client reads it as Popup_Level.
     /// </summary>
     static Popup_Level LevelBonus() {
         var popupLevel = new Popup_Level();
-        popupLevel.type = "Popup_LevelBonus";
+        popupLevel.type = typeof(Popup_Level).Name;
         popupLevel.kind = "popup";
         popupLevel.popup = "level_bonus";
         popupLevel.chips = 200;

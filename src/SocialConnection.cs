@@ -195,7 +195,7 @@ public class SocialConnection : MonoBehaviour{
 		}
 	}
 
-	public static void LoginToFacebook(OnFacebookConnectLoggedIn onLoggedInToFacebookCallback){
+	public static void LoginToFacebook(OnFacebookConnectLoggedIn onLoggedInToFacebookCallback = null){
 		if (onLoggedInToFacebookCallback != null) {
 			// Remove then add, so repeated login requests do not call the same callback twice.
 			onLoggedInToFacebook -= onLoggedInToFacebookCallback;

@@ -1,5 +1,3 @@
-using GamerWallet;
-using UToolkit.Commons;
 using UnityEngine;
 using System.Collections.Generic;
 using Facebook.MiniJSON;

@@ -1,5 +1,4 @@
 using System;
-using SiliconStudio.SocialCasinoInfra.Clients;
 
 
 /// <summary>

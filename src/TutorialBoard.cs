@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Gamecore;
 using UnityEngine;
 using UnityEngine.Events;

@@ -5,6 +5,7 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Gamecore;
 
 /// <summary>
 /// Tutorial dealer that replays two fixed boards instead of server moves, then reveals rankings,

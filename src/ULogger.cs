@@ -132,4 +132,8 @@ public static class ULogger
 			return new OnDebugLog(EmptyMethod);
 		}
 	}
+
+	public static void Info(string message) { Info()(message); }
+	public static void Warning(string message) { Warning()(message); }
+	public static void Error(string message) { Error()(message); }
 }

@@ -1,6 +1,4 @@
 using Gamecore;
-using GamecoreModel;
-using GamecoreSTR;
 using System;
 using UnityEngine;
 

@@ -1,0 +1,18 @@
+// Stand-in for the engine's audio: sources remember their clip and play state; nothing is heard.
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object { }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float time;
+        public bool loop;
+        public bool playOnAwake = true;
+
+        public void Play() { }
+        public void PlayDelayed(float delay) { }
+        public void Stop() { }
+    }
+}
