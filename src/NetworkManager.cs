@@ -31,7 +31,7 @@ public class NetworkManager : MonoBehaviour
     public NetworkTestObjects testObjects;
 
     public float timeout = 10;
-    private string gameURL = "https://www.game-server.example/api/v1/";
+    public string gameURL = "https://www.game-server.example/api/v1/";
     private string devURL = "https://staging.game-server.example/api/v1/";
 
     private float timeoutToAutoRetry = 4;

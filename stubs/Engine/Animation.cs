@@ -7,7 +7,7 @@ namespace UnityEngine
     public sealed class AnimationClip : Object
     {
         public bool legacy { get; set; }
-        public float length { get; private set; }
+        internal float length { get; private set; }
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {

@@ -89,7 +89,7 @@ namespace UnityEngine
         public static void SetQualityLevel(int index) { level = index; }
     }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
@@ -101,7 +101,13 @@ namespace UnityEngine
     public static class Input
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+        // Stand-in only: the key counts as pressed during the next frame only.
+        public static void PressKey(KeyCode key) { lock (pressed) pressed.Add(key); }
+        internal static void BeginFrame() { down.Clear(); lock (pressed) { down.UnionWith(pressed); pressed.Clear(); } }
+        internal static void EndFrame() { down.Clear(); }
+        internal static void Clear() { lock (pressed) pressed.Clear(); down.Clear(); }
     }
 
     public class TextAsset : Object

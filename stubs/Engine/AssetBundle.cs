@@ -38,7 +38,7 @@ namespace UnityEngine
         {
             if (prefabs.TryGetValue(assetName, out var go) && go != null) return go;
             if (!assets.TryGetValue(assetName, out var types)) return null;
-            go = new GameObject(assetName, true);
+            go = new GameObject(assetName, true) { blank = true };
             foreach (var typeName in types)
             {
                 var t = ScriptAssemblies.FindType(typeName);

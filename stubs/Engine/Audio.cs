@@ -1,7 +1,10 @@
-// Stand-in for the engine's audio: sources remember their clip and play state; nothing is heard.
+// Stand-in for the engine's audio: sources remember their settings; nothing is heard.
 namespace UnityEngine
 {
-    public sealed class AudioClip : Object { }
+    public sealed class AudioClip : Object
+    {
+        AudioClip() { }
+    }
 
     public sealed class AudioSource : Behaviour
     {

@@ -18,7 +18,7 @@ namespace UnityEngine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
-        static readonly List<(Object obj, float at)> pendingDestroys = new List<(Object, float)>();
+        static readonly List<Object> pendingDestroys = new List<Object>();
 
         internal static void Register(GameObject go) { objects.Add(go); }
 
@@ -45,6 +45,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += deltaTime;
             objects.RemoveAll(g => g.destroyed);
+            Input.BeginFrame();
 
             for (int n = posted.Count; n > 0 && posted.TryDequeue(out var action); n--)
             {
@@ -61,8 +62,10 @@ namespace UnityEngine
             foreach (var mb in Behaviours()) if (mb.Running && mb.started) Lifecycle.Call(mb, "LateUpdate");
             Coroutines.Run(true);
 
-            foreach (var d in pendingDestroys.ToArray())
-                if (d.at <= Time.time) { pendingDestroys.Remove(d); DestroyNow(d.obj); }
+            var destroys = pendingDestroys.ToArray();
+            pendingDestroys.Clear();
+            foreach (var d in destroys) DestroyNow(d);
+            Input.EndFrame();
         }
 
         public static bool RunUntil(Func<bool> condition, float maxSeconds = 30f, float deltaTime = 0.05f)
@@ -98,6 +101,7 @@ namespace UnityEngine
             Time.timeScale = 1f;
             Application.openedURLs.Clear();
             Application.quitRequested = false;
+            Input.Clear();
         }
 
         public static void Pause(bool paused)
@@ -110,7 +114,7 @@ namespace UnityEngine
             foreach (var mb in Behaviours()) if (mb.awoken && mb.go.activeInHierarchy) Lifecycle.Call(mb, "OnApplicationQuit");
         }
 
-        internal static void QueueDestroy(Object obj, float delay) { pendingDestroys.Add((obj, Time.time + delay)); }
+        internal static void QueueDestroy(Object obj) { pendingDestroys.Add(obj); }
 
         internal static void DestroyNow(Object obj)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's GameObject: name, tag, active state, components and lookups.
+// Stand-in for the engine's GameObject: name, active state, components and lookups.
 using System;
 using System.Collections.Generic;
 
@@ -11,13 +11,11 @@ namespace UnityEngine
         internal bool activeFlag = true;
         internal bool asset;               // prefab / under construction: no lifecycle runs
         internal bool dontDestroyOnLoad;
+        internal int placeholderDepth;     // nesting level of a blank placeholder (0: not one)
+        internal bool blank;               // art made by the stand-in (bundle prefab or placeholder)
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             this.name = name;
@@ -48,7 +46,7 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(Type type)
+        internal Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return tr;
             if (type == typeof(RectTransform)) return MakeRect();
@@ -77,36 +75,35 @@ namespace UnityEngine
             return r;
         }
 
-        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type)
+        public T GetComponent<T>() { return (T)(object)(GetComponent(typeof(T)) ?? BlankWidget(typeof(T))); }
+
+        // Blank art answers for the engine widgets its designed layout would carry.
+        Component BlankWidget(Type type)
+        {
+            if ((!blank && placeholderDepth == 0) || type.Assembly != typeof(GameObject).Assembly || !typeof(Component).IsAssignableFrom(type)) return null;
+            type = Placeholders.Concrete(type);
+            return type.IsAbstract ? null : AddComponent(type);
+        }
+        internal Component GetComponent(Type type)
         {
             foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { var a = Collect<T>(this, true, includeInactive, true); return a.Length > 0 ? a[0] : default(T); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(this, true, includeInactive, false); }
+        public T GetComponentInChildren<T>() { var a = InChildren<T>(true); return a.Count > 0 ? a[0] : default(T); }
+        public T[] GetComponentsInChildren<T>() { return InChildren<T>(false).ToArray(); }
 
-        static T[] Collect<T>(GameObject go, bool deep, bool includeInactive, bool first)
+        // Own components, then those of active children, depth first (prefabs count as active).
+        List<T> InChildren<T>(bool first)
         {
-            var found = Collect(go, typeof(T), deep, includeInactive, first);
-            var result = new T[found.Count];
-            for (int i = 0; i < result.Length; i++) result[i] = (T)(object)found[i];
-            return result;
-        }
-
-        static List<Component> Collect(GameObject go, Type type, bool deep, bool includeInactive, bool first)
-        {
-            var found = new List<Component>();
+            var found = new List<T>();
             var stack = new Stack<Transform>();
-            stack.Push(go.tr);
+            stack.Push(tr);
             while (stack.Count > 0)
             {
                 var t = stack.Pop();
-                var g = t.gameObject;
-                if (deep && !includeInactive && !g.activeInHierarchy && !g.IsAsset) continue;
-                foreach (var c in g.components)
-                    if (type.IsInstanceOfType(c) && !c.destroyed) { found.Add(c); if (first) return found; }
-                if (!deep) break;
+                if (!t.gameObject.activeInHierarchy && !t.gameObject.IsAsset) continue;
+                foreach (var c in t.gameObject.components)
+                    if (c is T match && !c.destroyed) { found.Add(match); if (first) return found; }
                 for (int i = t.children.Count - 1; i >= 0; i--) stack.Push(t.children[i]);
             }
             return found;
@@ -115,18 +112,7 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             foreach (var go in EngineLoop.SceneObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (name.Contains("/"))
-                {
-                    var path = name.TrimStart('/');
-                    int slash = path.IndexOf('/');
-                    if (go.tr.parentT != null || go.name != path.Substring(0, slash)) continue;
-                    var t = go.tr.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                else if (go.name == name) return go;
-            }
+                if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
         internal static Object Instantiate(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var map = new Dictionary<Object, Object>();
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             if (original is GameObject go) return CloneGameObject(go, map);
             if (original is Component c) { CloneGameObject(c.gameObject, map); return map[c]; }
             return original.CloneAsset();
@@ -36,7 +36,7 @@ namespace UnityEngine
 
         static GameObject Build(GameObject src, Transform parent, Dictionary<Object, Object> map, List<(Component, Component)> pairs, List<GameObject> built)
         {
-            var go = new GameObject(src.name, true) { activeFlag = src.activeFlag };
+            var go = new GameObject(src.name, true) { activeFlag = src.activeFlag, placeholderDepth = src.placeholderDepth, blank = src.blank };
             built.Add(go);
             if (src.transform is RectTransform) go.MakeRect();
             go.transform.CopyFrom(src.transform);
@@ -105,7 +105,7 @@ namespace UnityEngine
 
         internal static bool IsSerializableClass(Type t)
         {
-            return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != Engine
+            return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false)
                 && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t)
                 && !(t.Namespace ?? "").StartsWith("System");
         }

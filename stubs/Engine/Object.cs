@@ -32,8 +32,7 @@ namespace UnityEngine
         }
         public override int GetHashCode() { return id; }
 
-        public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { if (Alive(obj)) EngineLoop.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj) { if (Alive(obj)) EngineLoop.QueueDestroy(obj); }
         public static void DestroyImmediate(Object obj) { if (Alive(obj)) EngineLoop.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
@@ -53,28 +52,22 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object FindObjectOfType(Type type)
+        public static T FindObjectOfType<T>() where T : Object
         {
-            var all = FindObjectsOfType(type);
+            var all = FindObjectsOfType<T>();
             return all.Length > 0 ? all[0] : null;
         }
+
+        // Objects and components of active scene objects; prefabs are not in the scene.
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            var all = FindObjectsOfType(typeof(T));
-            var result = new T[all.Length];
-            Array.Copy(all, result, all.Length);
-            return result;
-        }
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var found = new List<Object>();
+            var found = new List<T>();
             foreach (var go in EngineLoop.SceneObjects())
             {
                 if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
+                if (go is T g) found.Add(g);
                 foreach (var c in go.components)
-                    if (type.IsInstanceOfType(c)) found.Add(c);
+                    if (c is T match && !c.destroyed) found.Add(match);
             }
             return found.ToArray();
         }

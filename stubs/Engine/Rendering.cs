@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     public enum TextureFormat { ARGB32 = 5, RGB24 = 3, RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear = 1 }
 
     public abstract class Texture : Object
     {
@@ -18,7 +18,7 @@ namespace UnityEngine
         byte[] data;
 
         internal Texture2D() : this(1, 1) { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        internal Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
         // Keeps the bytes; PNG and JPEG sizes are read from their headers. False for other data.
@@ -66,10 +66,14 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
+        Sprite() { }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture != null ? texture.name : "" }; }
     }
 
-    public class Material : Object { }
+    public class Material : Object
+    {
+        internal Material() { }
+    }
 
     public class Font : Object
     {

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Transform and RectTransform: a hierarchy of children holding plain values.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -58,10 +58,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -113,7 +110,6 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         public string text = "";
-        public Font font;
     }
 
     [RequireComponent(typeof(RectTransform))]

@@ -89,7 +89,7 @@ namespace GameServerStandIn
 			{
 				o["state_no"] = ++p.StateNo;
 				o["player"] = PlayerJson(p);
-				o["offer"] = p.Offer;
+				o["offer"] = p.Offer?.DeepClone();
 			}
 			if (fields != null) o.Merge(JObject.FromObject(fields));
 			return o;
@@ -108,7 +108,7 @@ namespace GameServerStandIn
 		{
 			id = p.Id, name = (p.FirstName + " " + p.LastName).Trim(), first_name = p.FirstName, last_name = p.LastName,
 			picture_url = p.PictureUrl ?? BaseUrl + "pictures/" + p.Id + ".png", facebook_uid = p.FacebookUid,
-			chips = p.Chips, games_won = p.Won, games_lost = p.Lost, fiveo_won = p.FiveoWon, fiveo_lost = p.FiveoLost,
+			chips = p.Chips, games_won = p.Won, games_lost = p.Lost, hands_sweeps_won = p.SweepsWon, hands_sweeps_lost = p.SweepsLost,
 			position = 1 + players.Values.Count(x => x.Chips > p.Chips), gifts_count = p.Gifts.Count, credits_paid = 0, payments_count = 0,
 			level = new { level_no = p.Level, xp = p.Xp, level_xp = LevelXp(p.Level), bonus = LevelBonus(p.Level + 1) },
 			mission = new { kind = "win_games", param = "3", target = 3, bonus = 400, progress = p.MissionProgress }
@@ -138,7 +138,7 @@ namespace GameServerStandIn
 				facebook = new
 				{
 					app_requests = new { gift = new { title = "Free chips", message = "I have sent you free chips!" } },
-					share = new { weekly_contest_result = new { caption = "I finished the weekly contest at %{position} place!", description = "Can you beat me five hands in a row?", picture = BaseUrl + "pictures/share.png" } }
+					share = new { weekly_contest_result = new { caption = "I finished the weekly contest at %{position} place!", description = "Can you beat me at the table?", picture = BaseUrl + "pictures/share.png" } }
 				}
 			},
 			assets = new

@@ -57,6 +57,9 @@ namespace GameServerStandIn
 			BuildBundles();
 		}
 
+		/// <summary>Stand-in only: the last exception met while answering (also answered as 500) or while ticking.</summary>
+		public Exception LastError { get; private set; }
+
 		public IReadOnlyList<RecordedRequest> Requests { get { lock (requests) return requests.ToArray(); } }
 
 		public void Start()
@@ -64,7 +67,11 @@ namespace GameServerStandIn
 			listener.Start();
 			loop = new Thread(Loop) { IsBackground = true, Name = "GameServerStandIn" };
 			loop.Start();
-			ticker = new Timer(_ => { lock (sync) Tick(); }, null, 100, 100);
+			ticker = new Timer(_ =>
+			{
+				try { lock (sync) Tick(); }
+				catch (Exception e) { LastError = e; }
+			}, null, 100, 100);
 		}
 
 		public void Stop()
@@ -133,7 +140,7 @@ namespace GameServerStandIn
 			lock (sync) bundles[name] = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { assets }));
 		}
 
-		/// <summary>Stand-in only: the response JSON of game/state for the player, without marking anything delivered.</summary>
+		/// <summary>Stand-in only: the player's latest state message (JSON), without marking anything delivered.</summary>
 		public string PeekState(string uid = null) { lock (sync) return Find(uid).LastState?.ToString(Formatting.None); }
 		#endregion
 
@@ -181,6 +188,7 @@ namespace GameServerStandIn
 			}
 			catch (Exception e)
 			{
+				LastError = e;
 				reply = Error(500, e.GetType().Name + ": " + e.Message);
 			}
 			try
@@ -234,12 +242,12 @@ namespace GameServerStandIn
 
 		Reply Route(string method, string path, Dictionary<string, string> f, string token)
 		{
+			if (path.EndsWith("/log") || path.EndsWith("client_log") || path.EndsWith("player_log") || path.EndsWith("/analytics")) return Json(new { status = "recorded" });
 			if (!path.StartsWith(Prefix)) return Error(404, "Not found: " + path);
 			string p = path.Substring(Prefix.Length).Trim('/');
 			if (p.StartsWith("assets/")) return Asset(p);
 			if (p.StartsWith("pictures/")) return new Reply { Body = Png, Type = "image/png" };
 			if (p == "pubnub/subscribe") return Subscribe(f);
-			if (p == "analytics" || p == "log" || p.EndsWith("client_log") || p.EndsWith("player_log")) return Json(new { status = "recorded" });
 			lock (sync)
 			{
 				if (injected.TryGetValue(p, out var inj) && inj.Times > 0)

@@ -187,7 +187,7 @@ namespace GameServerStandIn
 			{
 				game_id = Id, table_no = Table.No, table_name = Table.Name, table_asset_id = Table.Asset,
 				stake = Stake, pot = Pot, player_bet = Bets[0], opponent_bet = Bets[1], rematch_ratio = Ratio,
-				step_no = Step, is_your_move = Finished ? (bool?)null : yourMove,
+				step_no = Step, is_your_move = yourMove,
 				valid_moves = yourMove ? ValidMoves(0) : new int[0],
 				cards = new[] { opponent, H[0].Select(h => h.ToArray()).ToArray() },
 				next_card = Hide(Next(0), hideNext && Turn == 1),

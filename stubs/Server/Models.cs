@@ -39,7 +39,7 @@ namespace GameServerStandIn
 		public int Id;
 		public bool Bot;
 		public string Key, DeviceUid, FacebookUid, FirstName = "Guest", LastName = "", PictureUrl;
-		public int Chips = 2000, Level = 1, Xp, Won, Lost, FiveoWon, FiveoLost, WinsSinceBonus, MissionProgress;
+		public int Chips = 2000, Level = 1, Xp, Won, Lost, SweepsWon, SweepsLost, WinsSinceBonus, MissionProgress;
 		public string Token, ClientId, Channel, Campaign, PushToken, PushId;
 		public int ConnectNo, ConsecutiveDays;
 		public DateTime LastLogin;

@@ -235,7 +235,7 @@ namespace GameServerStandIn
 			if (g.Winner == 0)
 			{
 				p.Won++; bot.Lost++; p.MissionProgress++;
-				if (g.WinningStacks.Length == 5 && !g.Forfeit) { p.FiveoWon++; bot.FiveoLost++; }
+				if (g.WinningStacks.Length == 5 && !g.Forfeit) { p.SweepsWon++; bot.SweepsLost++; }
 				if (++p.WinsSinceBonus >= 5)
 				{
 					p.WinsSinceBonus = 0;
@@ -246,7 +246,7 @@ namespace GameServerStandIn
 			else if (g.Winner == 1)
 			{
 				p.Lost++; bot.Won++;
-				if (g.WinningStacks.Length == 0 && !g.Forfeit) { p.FiveoLost++; bot.FiveoWon++; }
+				if (g.WinningStacks.Length == 0 && !g.Forfeit) { p.SweepsLost++; bot.SweepsWon++; }
 			}
 			if (p.MissionProgress >= 3) { p.MissionProgress = 0; p.Chips += 400; }
 			p.Xp += g.Winner == 0 ? 25 : g.Forfeit ? 0 : 10;

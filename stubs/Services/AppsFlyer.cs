@@ -41,7 +41,7 @@ public static class AppsFlyer
     // Calls the method on every behaviour of the object that has it, as a sent message would.
     private static void Send(GameObject target, string method, string value)
     {
-        foreach (MonoBehaviour behaviour in target.GetComponentsInChildren<MonoBehaviour>(true))
+        foreach (MonoBehaviour behaviour in target.GetComponentsInChildren<MonoBehaviour>())
         {
             if (behaviour.gameObject != target)
             {

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One game-server stand-in for the run, and the game started from its start-up scene in the
+/// engine stand-in's frame loop, as the example starts it.
+/// </summary>
+public sealed class GameSession : IDisposable
+{
+	public static GameServer Server { get; private set; }
+
+	public GameSession()
+	{
+		if (Server == null)
+		{
+			var log = Environment.GetEnvironmentVariable("GAME_TEST_LOG");
+			if (!string.IsNullOrEmpty(log))
+				Console.SetOut(new StreamWriter(log) { AutoFlush = true });
+			Server = new GameServer();
+			Server.Start();
+		}
+		Server.OpponentDelaySeconds = 0.2;
+		Server.MatchDelaySeconds = 0.2;
+		StartUpScene.serverURL = Server.BaseUrl;
+	}
+
+	/// <summary>Starts the game as a new process would: nothing left of the previous run.</summary>
+	public static void Launch(bool firstLaunch = true)
+	{
+		EngineLoop.Reset();
+		APIData.ResetAPI();
+		if (firstLaunch)
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		SceneManager.LoadScene((int)Scenes.Loading);
+		EngineLoop.Frame();
+	}
+
+	/// <summary>Starts the game and goes through welcome and sign-in as a guest, to the lobby.</summary>
+	public static GameStateLobby LaunchToLobby()
+	{
+		Launch();
+		Assert.True(Run(() => Loading().welcomeScreen.gameObject.activeSelf), "the welcome screen is shown");
+		Loading().DoneWithWelcome();
+		Assert.True(Run(() => Facebook().activeSelf), "the sign-in screen is shown");
+		Loading().ContinueToLobby();
+		Assert.True(Run(() => Find<GameStateLobby>() != null && APIData.GetInstance().CurrentPlayer != null), "the lobby state runs");
+		return Find<GameStateLobby>();
+	}
+
+	/// <summary>Runs frames until the condition holds or the real seconds are spent; game time runs
+	/// four times faster than real time.</summary>
+	public static bool Run(Func<bool> until, float seconds = 20f)
+	{
+		var clock = Stopwatch.StartNew();
+		var last = clock.Elapsed;
+		while (!until())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+				return false;
+			Thread.Sleep(2);
+			var now = clock.Elapsed;
+			EngineLoop.Frame((float)(now - last).TotalSeconds * 4f);
+			last = now;
+		}
+		return true;
+	}
+
+	public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+	public static GameStateLoading Loading() { return Find<GameStateLoading>(); }
+
+	static GameObject Facebook() { return Loading().facebookConnectScreen.gameObject; }
+
+	/// <summary>Requests the server got on a path, e.g. "session/login".</summary>
+	public static RecordedRequest[] Requests(string path)
+	{
+		return Server.Requests.Where(r => r.Path.EndsWith(path)).ToArray();
+	}
+
+	public void Dispose() { EngineLoop.Reset(); }
+}
+
+[CollectionDefinition("game")]
+public class GameCollection : ICollectionFixture<GameSession> { }
