@@ -201,7 +201,11 @@ public class AssetsLoader : MonoBehaviour
 
     public static void DownloadMissingTableAssetBundle(string assetID, System.Object data = null)
     {
-        // Each call adds another subscription to all four events, and none is removed here.
+        // Each call subscribes once to all four events: an earlier call's subscriptions are removed first.
+        AssetBundleManager.onAssetBundleDownloadingDone -= HandleAssetBundleDownloadDone;
+        AssetBundleManager.onAssetBundleDownloadingFailed -= HandleAssetBundleDownloadFailed;
+        AssetBundleManager.onAssetBundleLoadingDone -= OnLoadedAssetsReady;
+        AssetBundleManager.onAssetBundleLoadingFailed -= HandleAssetsLoadingFailed;
         AssetBundleManager.onAssetBundleDownloadingDone += HandleAssetBundleDownloadDone;
         AssetBundleManager.onAssetBundleDownloadingFailed += HandleAssetBundleDownloadFailed;
         AssetBundleManager.onAssetBundleLoadingDone += OnLoadedAssetsReady;

@@ -213,7 +213,7 @@ public class GameStateLoading : GameState
 		switch (updateType)
 		{
 			case APIUpdateReceived.Configuration:
-				// Player data arriving completes the config step and moves the queue on.
+				// The configuration arriving completes the config step and moves the queue on.
 				ReadyForNextAction();
 				break;
 		}

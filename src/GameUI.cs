@@ -196,20 +196,20 @@ public class GameUI : MonoBehaviour
 			// When it is your turn, the last move shown was the opponent's, and the other way
 			// round.
 			string playerName = (isLocalPlayersTurn == true) ? 
-				apiData.CurrentGameOn.opponent.first_name :
+				apiData.CurrentGameState.opponent.first_name :
 				I2.Loc.ScriptLocalization.Get("Player_Local");
 
 			// If the server no longer says whose bet it is, the name is taken from who was on turn
 			// at the previous update.
 			if (apiData.CurrentBetting.is_your_bet == null && wasLastBetYours != null) {
 				playerName = (wasLastBetYours.Value == true) ? I2.Loc.ScriptLocalization.Get("Player_Local") :
-					apiData.CurrentGameOn.opponent.first_name;
+					apiData.CurrentGameState.opponent.first_name;
 			}
 
 			if (isLocalPlayersTurn == true) {
 				betting.bettingDialog.DisplayBettingOptions (apiData.CurrentBetting);
 			} else {
-				betting.bettingDialog.DisplayBettingMessage (apiData.CurrentGameOn.opponent.first_name);
+				betting.bettingDialog.DisplayBettingMessage (apiData.CurrentGameState.opponent.first_name);
 			}
 
 			betting.dealerChat.DisplayedLastBetMove (playerName, lastMoveAction, lastBet);

@@ -19,6 +19,12 @@ public class LobbyUI : MonoBehaviour
 
     private APIData apiData = APIData.GetInstance();
 
+    void Awake()
+    {
+        // The prefab's bonus bar fill carries the smooth bar that the countdown moves.
+        uiBottomPanel.specialBonusView.barFill.gameObject.AddComponent<SmoothScrollBar>();
+    }
+
     public void ShowContent()
     {
         content.SetActive(true);
@@ -108,6 +114,8 @@ public class LobbyUI : MonoBehaviour
             return;
         }
 
+        // The wait state shows the find-opponent popup only before the lobby was seen; from here the lobby shows it.
+        StateProcessor.ShowLocalPopup("Popup_FindOpponent");
         NetworkManager.GetInstance().RequestByAction(new ApiAction(Actions.InviteRandom));
     }
 

@@ -64,6 +64,7 @@ public class Popup_Gifts : PopupPainter
 
         SocialConnection.RequestFriendList(false);
         SocialConnection.RequestFriendList(true);
+        networkManager.Request(NetworkRequest.Gifts);
 
         PrepareTabs();
 

@@ -13,6 +13,7 @@ public class Popup_Languages : PopupPainter
 
     public void SwitchToLanguage(string languageKey)
     {
+        I2.Loc.LocalizationManager.CurrentLanguage = languageKey;
         SwitchToItems(languageKey);
 
         LobbyUI lobby = LobbyHolder.ExistingLobby();

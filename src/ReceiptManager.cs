@@ -58,6 +58,7 @@ public class ReceiptManager : MonoBehaviour
 	private bool waitingForApproval = false;
 
 	public int receiptQueue = 0;
+	public string logServerURL = "https://www.cardroom.example/logs/client_log";
 
 	private void Awake()
 	{
@@ -231,6 +232,7 @@ public class ReceiptManager : MonoBehaviour
 		switch (request.State)
 		{
 			case HTTPRequestStates.Finished:
+				if (!response.IsSuccess) { break; }
 				ULogger.Info().Invoke("ClaimProducts Finished Successfully!");
 				HandlePurachseClaimResult(PurchaseStatus.Good, receipt, response.DataAsText);
 			return;
@@ -297,7 +299,7 @@ public class ReceiptManager : MonoBehaviour
 
 	private IEnumerator LogReceiptIssueToServer(string logText, SavedReceipt receipt, string serverRequestID, int responseCode, string dataAsText)
 	{
-		string url = "https://www.cardroom.example/logs/client_log";
+		string url = logServerURL;
 		bool logSent = false;
 		do 
 		{

@@ -93,8 +93,14 @@ public class SocialFriendList : UIListItemManager {
             return;
         }
 
-        // When the whole page was selected it is dropped directly instead of filtering by id.
+        // When the whole page was selected it is dropped directly; its ids also leave the full list.
         if(currentPageSelected) {
+            currentPageSelected = false;
+            lock(lockList) {
+                foreach(string idToRemove in listOfIdsSent) {
+                    if(fullSocialList != null) fullSocialList.Remove(idToRemove);
+                }
+            }
             pagedList.RemoveCurrentPage();
             if(pagedList.TotalPagesCount > 0) {
                 SetupData(pagedList.GetCurrentPage());
@@ -102,7 +108,7 @@ public class SocialFriendList : UIListItemManager {
             else {
                 Clear();
                 SubmissionEnabled(false);
-                pageCount.text = "Page 0 of 0";
+                pageCount.text = string.Format(I2.Loc.ScriptLocalization.Get("Gifts_PageCount"), 0, 0);
             }
         }
         else {

@@ -169,8 +169,9 @@ public class UIListItemManager : MonoBehaviour
 
     void OnDisable()
     {
-        UIListItem.onListItemButtonClicked = null;
-        UIListItem.onListItemUpdated = null;
+        // Only this manager's own handlers are dropped, so a list enabled just before stays wired.
+        UIListItem.onListItemButtonClicked -= HandleButtonClicked;
+        UIListItem.onListItemUpdated -= HandleListItemUpdate;
         previousStartIndex = previousEndIndex = -1;
         scrollView.StopMovement();
         OnDisableList();
@@ -407,7 +408,7 @@ public class UIListItemManager : MonoBehaviour
         }
 
         int currentItemsCount = (pagedList != null)? pagedList.CurrentItemsInPageCount: 0;
-        // currentPageSelected is only ever set true here, never reset to false.
+        // currentPageSelected is set true here; removing the selected page resets it.
         if (currentItemsCount > 0 && selectedCount == currentItemsCount)
             currentPageSelected = true;
 

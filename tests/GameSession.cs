@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Linq;
+using System.Reflection;
 using GameServerStandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -36,12 +37,34 @@ public sealed class GameSession : IDisposable
 	/// <summary>Starts the game as a new process would: nothing left of the previous run.</summary>
 	public static void Launch(bool firstLaunch = true)
 	{
+		NewProcess();
+		Server.Reset();   // the stand-in's injected errors and undelivered popups of an earlier test do not reach this one
 		EngineLoop.Reset();
 		APIData.ResetAPI();
 		if (firstLaunch)
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		SceneManager.LoadScene((int)Scenes.Loading);
 		EngineLoop.Frame();
+	}
+
+	/// <summary>
+	/// A test run is one process: the flags a new process starts with are set back, the ones that
+	/// outlive a scene reload in the game.
+	/// </summary>
+	static void NewProcess()
+	{
+		var statics = BindingFlags.Static | BindingFlags.NonPublic;
+		typeof(NetworkManager).GetField("_isLoggedIn", statics).SetValue(null, false);
+		typeof(SocialConnection).GetField("localFBisInit", statics).SetValue(null, false);
+		typeof(SocialConnection).GetField("localFBisLoggedIn", statics).SetValue(null, (bool?)false);
+		// No table bundle is loaded and no card is in memory yet.
+		typeof(AssetsLoader).GetField("existingPrefab", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, LoadedPrebabAssets>());
+		CardsDealer.ClearGameCardsMemory();
+		AssetBundleManager.onAssetBundleDownloadingDone = null;
+		AssetBundleManager.onAssetBundleDownloadingFailed = null;
+		AssetBundleManager.onAssetBundleLoadingDone = null;
+		AssetBundleManager.onAssetBundleLoadingFailed = null;
+		AssetBundleManager.onProgressUpdated = null;
 	}
 
 	/// <summary>Starts the game and goes through welcome and sign-in as a guest, to the lobby.</summary>

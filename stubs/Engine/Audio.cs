@@ -4,6 +4,8 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         AudioClip() { }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name }; }
     }
 
     public sealed class AudioSource : Behaviour
@@ -14,8 +16,10 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
 
-        public void Play() { }
-        public void PlayDelayed(float delay) { }
-        public void Stop() { }
+        public bool isPlaying { get; private set; }
+
+        public void Play() { isPlaying = true; }
+        public void PlayDelayed(float delay) { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
     }
 }

@@ -89,8 +89,12 @@ namespace UnityEngine
 
         public static void Post(Action action) { posted.Enqueue(action); }
 
+        // Stand-in only: counts the resets, so work begun before one can tell it belongs to an ended run.
+        public static int Generation { get; private set; }
+
         public static void Reset()
         {
+            Generation++;
             foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parentT == null) DestroyNow(go);
             objects.Clear();
             pendingDestroys.Clear();

@@ -62,6 +62,7 @@ namespace UnityEngine
     public sealed class RenderTexture : Texture
     {
         internal RenderTexture() { }
+        public RenderTexture(int width, int height, int depth) { }
     }
 
     public sealed class Sprite : Object
@@ -72,7 +73,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal Material() { }
+        public Material() { }
     }
 
     public class Font : Object

@@ -15,6 +15,8 @@ namespace BestHTTP
 {
 	public class HTTPRequest
 	{
+		readonly int generation = EngineLoop.Generation;   // a run ended by EngineLoop.Reset gets no callback
+
 		readonly OnRequestFinishedDelegate callback;
 		readonly bool isKeepAlive;
 		readonly Dictionary<string, List<string>> headers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
@@ -157,7 +159,7 @@ namespace BestHTTP
 			{
 				message.Dispose();
 			}
-			EngineLoop.Post(() => Finish(state, response, error));
+			EngineLoop.Post(() => { if (generation == EngineLoop.Generation) Finish(state, response, error); });
 		}
 
 		static bool IsConnectTimeout(Exception e)

@@ -74,7 +74,7 @@ namespace GameServerStandIn
 		/// <summary>The Game answer: every message not yet delivered (the latest state when none of them is a state).</summary>
 		JObject GameResponse(PlayerState p)
 		{
-			var send = p.Outbox.Where(e => !e.Delivered).ToList();
+			var send = p.Outbox.Where(e => !e.Delivered && !e.Handed).ToList();
 			p.Outbox.Clear();
 			send.ForEach(e => e.Delivered = true);
 			var msgs = send.Select(e => e.Msg).ToList();

@@ -140,6 +140,17 @@ namespace GameServerStandIn
 			lock (sync) bundles[name] = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { assets }));
 		}
 
+		/// <summary>Stand-in only: drops injected errors and undelivered popups/infos left by an earlier run.</summary>
+		public void Reset()
+		{
+			lock (sync)
+			{
+				injected.Clear();
+				foreach (var e in channels.Values.SelectMany(c => c.Groups).SelectMany(g => g.Items).Concat(players.Values.SelectMany(x => x.Outbox))) e.Delivered = true;
+				foreach (var x in players.Values) x.Outbox.Clear();
+			}
+		}
+
 		/// <summary>Stand-in only: the player's latest state message (JSON), without marking anything delivered.</summary>
 		public string PeekState(string uid = null) { lock (sync) return Find(uid).LastState?.ToString(Formatting.None); }
 		#endregion
@@ -151,7 +162,8 @@ namespace GameServerStandIn
 				HttpListenerContext ctx;
 				try { ctx = listener.GetContext(); }
 				catch (Exception) { break; }
-				ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
+				// Own thread: long-polls wait up to 5 s and would starve the small thread pool (slow answers, client retries).
+				new Thread(() => Serve(ctx)) { IsBackground = true }.Start();
 			}
 		}
 
@@ -297,7 +309,9 @@ namespace GameServerStandIn
 			Monitor.PulseAll(sync);
 		}
 
-		/// <summary>GET pubnub/subscribe?channel=&amp;since=: long-polls up to 5 s; since=0 answers the current position at once.</summary>
+		/// <summary>GET pubnub/subscribe?channel=&amp;since=: long-polls up to 5 s; since=0 answers the current position at once,
+		/// with the popups/infos not yet delivered. A popup/info handed to a poll counts as delivered once the next poll
+		/// asks from past it (the client read it); a newer poll on the channel ends an older one empty (a subscriber gone).</summary>
 		Reply Subscribe(Dictionary<string, string> f)
 		{
 			f.TryGetValue("channel", out var name);
@@ -306,25 +320,34 @@ namespace GameServerStandIn
 			lock (sync)
 			{
 				var ch = ChannelOf(name);
-				if (since > 0 && since <= ch.Last)
+				int poll = ++ch.Polls;
+				Monitor.PulseAll(sync);
+				foreach (var e in ch.Groups.Where(g => g.Seq <= since).SelectMany(g => g.Items)) e.Delivered |= e.Handed;
+				if (since == 0)
+				{
+					var again = ch.Groups.SelectMany(g => g.Items).Where(e => !e.State && !e.Delivered && e.Msg["raw"] == null).ToList();
+					again.ForEach(e => e.Handed = true);
+					if (again.Count > 0) messages.Add(Encode(GameJson(again.Select(e => e.Msg)).ToString(Formatting.None)));
+				}
+				else if (since <= ch.Last)
 				{
 					var deadline = DateTime.UtcNow.AddSeconds(5);
-					while (ch.Last <= since && listener.IsListening)
+					while (ch.Last <= since && ch.Polls == poll && listener.IsListening)
 					{
 						var left = deadline - DateTime.UtcNow;
 						if (left <= TimeSpan.Zero) break;
 						Monitor.Wait(sync, left);
 					}
-					foreach (var (seq, items) in ch.Groups.Where(g => g.Seq > since))
+					foreach (var (seq, items) in ch.Groups.Where(g => g.Seq > since && ch.Polls == poll))
 					{
 						if (items.Count == 1 && items[0].Msg["raw"] != null) { messages.Add((string)items[0].Msg["raw"]); continue; }
-						var send = items.Where(e => e.State || !e.Delivered).ToList();
+						var send = items.Where(e => e.State || (!e.Delivered && !e.Handed)).ToList();
 						if (send.Count == 0) continue;
-						send.ForEach(e => e.Delivered = true);
+						send.ForEach(e => e.Handed = true);
 						messages.Add(Encode(GameJson(send.Select(e => e.Msg)).ToString(Formatting.None)));
 					}
 				}
-				return Json(new { since = ch.Last, messages });
+				return Json(new { since = ch.Polls == poll ? ch.Last : since, messages });
 			}
 		}
 
@@ -342,18 +365,21 @@ namespace GameServerStandIn
 		#endregion
 
 		#region Asset bundles
-		/// <summary>Bundle files: {"assets": {"assetName": ["Component type name", ...]}}; each prefab also under "name_SD" (the SD variant the client loads on small screens).</summary>
+		/// <summary>Bundle files: {"assets": {"assetName": ["Component type name", ...]}}; each prefab also under "name_SD" (the SD variant the client loads on small screens).
+		/// The tutorial's table also carries its card ("Card", with the tutorial's card handler).</summary>
 		void BuildBundles()
 		{
 			Dictionary<string, string[]> Table(string ui, string dealer) => new Dictionary<string, string[]>
 			{
-				["GameAudioPlayer"] = new[] { "UnityEngine.AudioSource", "GameAudioPlayer" },
+				["GameAudioPlayer"] = new[] { "GameAudioPlayer" },
 				["GameBackground"] = new[] { "UnityEngine.Animator", "GameBackground" },
 				["GameUI"] = new[] { "UnityEngine.RectTransform", "UnityEngine.UI.GraphicRaycaster", ui },
 				["CardsCanvas"] = new[] { "UnityEngine.RectTransform", "UnityEngine.UI.CanvasScaler", dealer }
 			};
 			foreach (var t in TableDef.All) SetBundle(t.Asset, WithSd(Table("GameUI", "CardsDealer")));
-			SetBundle("tabletutorial", WithSd(Table("TutorialGameUI", "TutorialCardsDealer")));
+			var tutorial = Table("TutorialGameUI", "TutorialCardsDealer");
+			tutorial["Card"] = new[] { "UnityEngine.RectTransform", "TutorialCardHandler" };
+			SetBundle("tabletutorial", WithSd(tutorial));
 			SetBundle("lobby", WithSd(new Dictionary<string, string[]> { ["LobbyCanvas"] = new[] { "UnityEngine.RectTransform", "LobbyUI" } }));
 		}
 

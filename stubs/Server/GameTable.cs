@@ -192,9 +192,9 @@ namespace GameServerStandIn
 				cards = new[] { opponent, H[0].Select(h => h.ToArray()).ToArray() },
 				next_card = Hide(Next(0), hideNext && Turn == 1),
 				next2_card = Hide(Next(1), hideNext && Turn == 0),
-				last_move = Last == null ? null : new { hand = Last.Value.Hand, by_you = Last.Value.Player == 0 },
+				last_move = Last?.Hand,
 				your_last_hand = LastHand[0], opponent_last_hand = LastHand[1],
-				is_bets_enabled = Table.Betting, opponent_is_robot = true, served_by_you = FirstToMove == 0,
+				is_bets_enabled = Table.Betting, opponent_type = 1, game_served = FirstToMove == 0 ? 1 : 0,
 				hand_names = Finished ? new[] { H[1], H[0] }.Select(d => d.Select(h => PokerHands.Name(PokerHands.Score(h))).ToArray()).ToArray() : null
 			});
 		}

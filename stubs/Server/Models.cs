@@ -68,11 +68,12 @@ namespace GameServerStandIn
 		}
 	}
 
-	/// <summary>A message for a player: states may be sent again (the client drops repeats by state_no); popups and infos once.</summary>
+	/// <summary>A message for a player: states may be sent again (the client drops repeats by state_no); popups and infos once.
+	/// Handed: sent on the live channel, not yet known to be read.</summary>
 	sealed class Envelope
 	{
 		public JObject Msg;
-		public bool State, Delivered;
+		public bool State, Delivered, Handed;
 	}
 
 	sealed class Gift
@@ -83,7 +84,7 @@ namespace GameServerStandIn
 
 	sealed class Channel
 	{
-		public int Last = 1;
+		public int Last = 1, Polls;
 		public readonly List<(int Seq, List<Envelope> Items)> Groups = new List<(int, List<Envelope>)>();
 	}
 }

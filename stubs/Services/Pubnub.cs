@@ -130,7 +130,8 @@ namespace PubNubMessaging.Core
             CancellationToken stopped = state.Stop.Token;
             long since = 0;
             bool connected = false;
-            while (!stopped.IsCancellationRequested)
+            // A subscriber destroyed meanwhile polls no more: its next poll would tell the server it read what it dropped.
+            while (!stopped.IsCancellationRequested && !IsGone(state.Callbacks.Callback))
             {
                 try
                 {

@@ -1,0 +1,313 @@
+using System.Linq;
+using Facebook.Unity;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+using static GameSession;
+
+[Collection("game")]
+public class SessionTests
+{
+
+	/// <summary>Requests the server got on a path after the first `mark` requests.</summary>
+	static RecordedRequest[] Since(int mark, string path)
+	{
+		return Server.Requests.Skip(mark).Where(r => r.Path.EndsWith(path)).ToArray();
+	}
+
+	/// <summary>The running instance of a node (its prefab is named after the node).</summary>
+	static APINodeObject Running(string node)
+	{
+		return Object.FindObjectsOfType<APINodeObject>().FirstOrDefault(o => o.gameObject.name == node + "(Clone)");
+	}
+
+	static bool Shown(string node) { return Running(node) != null; }
+
+	static T Node<T>(string node) where T : Component { return Running(node).GetComponent<T>(); }
+
+	/// <summary>Starts the game to the lobby and waits until its live channel subscription has
+	/// taken the channel's position, so later messages reach it.</summary>
+	static void LaunchToLobbyAndSubscribe()
+	{
+		int mark = Server.Requests.Count;
+		LaunchToLobby();
+		Assert.True(Run(() => Since(mark, "subscribe").Any(r => r.Query.Contains("since=0"))));
+		Run(() => false, 0.5f);
+	}
+
+	static string Field(RecordedRequest r, string name)
+	{
+		return r.Fields.TryGetValue(name, out var v) ? v : null;
+	}
+
+	[Fact]
+	public void A2_WelcomeShowsOnFirstLaunchOnly()
+	{
+		Launch();
+		Assert.True(Run(() => Loading().welcomeScreen.gameObject.activeSelf), "the welcome screen is shown");
+		Loading().DoneWithWelcome();
+		Assert.True(Run(() => Loading().facebookConnectScreen.gameObject.activeSelf), "the sign-in screen is shown");
+		Launch(firstLaunch: false);
+		Assert.True(Run(() => Loading().facebookConnectScreen.gameObject.activeSelf), "the sign-in screen is shown");
+		Assert.False(Loading().welcomeScreen.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void A3_GuestLogsInWithUidOnly()
+	{
+		int mark = Server.Requests.Count;
+		LaunchToLobby();
+		var login = Since(mark, "session/login").Single();
+		Assert.False(string.IsNullOrEmpty(Field(login, "uid")));
+		Assert.True(string.IsNullOrEmpty(Field(login, "facebook_token")));
+	}
+
+	[Fact]
+	public void A4_FacebookLoginCarriesTokenAndLogoutGoesBackToGuest()
+	{
+		LaunchToLobby();
+		int mark = Server.Requests.Count;
+		try
+		{
+			SocialConnection.LoginToFacebook();
+			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && APIData.GetInstance().CurrentPlayer != null));
+			Assert.Equal(AccessToken.CurrentAccessToken.TokenString, Field(Since(mark, "session/login")[0], "facebook_token"));
+
+			mark = Server.Requests.Count;
+			SocialConnection.LogoutOfFacebook();
+			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn));
+			Assert.True(string.IsNullOrEmpty(Field(Since(mark, "session/login")[0], "facebook_token")));
+		}
+		finally { FB.LogOut(); }
+	}
+
+	[Fact]
+	public void A4_ExpiredTokenIsRefreshedAndLoginRepeated()
+	{
+		LaunchToLobby();
+		try
+		{
+			int mark = Server.Requests.Count;
+			SocialConnection.LoginToFacebook();
+			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn));
+			string expired = AccessToken.CurrentAccessToken.TokenString;
+			Server.ExpireFacebookToken(expired);
+
+			mark = Server.Requests.Count;
+			Launch(firstLaunch: false);
+			Assert.True(Run(() => Since(mark, "session/login").Length == 2 && NetworkManager.GetInstance().IsLoggedIn));
+			var logins = Since(mark, "session/login");
+			Assert.Equal(expired, Field(logins[0], "facebook_token"));
+			Assert.Equal(AccessToken.CurrentAccessToken.TokenString, Field(logins[1], "facebook_token"));
+			Assert.NotEqual(expired, Field(logins[1], "facebook_token"));
+		}
+		finally { FB.LogOut(); }
+	}
+
+	[Fact]
+	public void A5_KeepaliveFiresOnTheServersInterval()
+	{
+		LaunchToLobby();
+		int mark = Server.Requests.Count;
+		Assert.True(EngineLoop.RunUntil(() => Since(mark, "session/keepalive").Length > 0, 60f, 0.1f) || Run(() => Since(mark, "session/keepalive").Length > 0, 3f));
+	}
+
+	// Only the under-60-seconds branch: the 60 s rule reads the real clock.
+	[Fact]
+	public void A6_ShortPauseRefreshesStateAndQuitLogsOut()
+	{
+		LaunchToLobby();
+		int mark = Server.Requests.Count;
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		Assert.True(Run(() => Since(mark, "game/state").Length == 1));
+		Assert.Empty(Since(mark, "session/login"));
+		EngineLoop.Quit();
+		Assert.True(Run(() => Since(mark, "session/logout").Length == 1));
+	}
+
+	[Theory]
+	[InlineData(409, 2, "Popup_InternetConnection_Retry")]
+	[InlineData(449, 2, "Popup_InternetConnection_Retry")]
+	[InlineData(404, 2, "Popup_InternetConnection_Retry")]
+	[InlineData(400, 2, "Popup_InternetConnection_Refresh")]
+	[InlineData(500, 2, "Popup_InternetConnection_Refresh")]
+	[InlineData(503, 1, "Popup_Maintenance")]
+	[InlineData(401, 1, "Popup_Inactivity")]
+	public void A7_ServerErrorsShowTheirPopup(int status, int tries, string popup)
+	{
+		LaunchToLobby();
+		Server.InjectError("game/state", status, times: tries);
+		int mark = Server.Requests.Count;
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		Assert.True(Run(() => Shown(popup)), popup + " is shown");
+		Assert.Equal(tries, Since(mark, "game/state").Length);
+		if (tries == 2)
+		{
+			var painter = Node<PopupPainter>(popup);
+			if (popup.EndsWith("Retry")) painter.Retry(); else painter.Refresh();
+			Assert.True(Run(() => Since(mark, "game/state").Length == 3 && !Shown(popup)));
+		}
+	}
+
+	[Fact]
+	public void A7_OldClientVersionShowsUpdatePopup()
+	{
+		var minimum = Server.MinimumClientVersion;
+		Server.MinimumClientVersion = "99.0.0";
+		try
+		{
+			Launch();
+			Assert.True(Run(() => Loading().welcomeScreen.gameObject.activeSelf));
+			Loading().DoneWithWelcome();
+			Assert.True(Run(() => Loading().facebookConnectScreen.gameObject.activeSelf));
+			Loading().ContinueToLobby();
+			Assert.True(Run(() => Shown("Popup_Update")));
+		}
+		finally { Server.MinimumClientVersion = minimum; }
+	}
+
+	[Fact]
+	public void A7_NoGiftsAvailableCountsAsSuccess()
+	{
+		LaunchToLobby();
+		Server.InjectError("game/state", 404, "No gifts available");
+		int mark = Server.Requests.Count;
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		Assert.True(Run(() => Since(mark, "game/state").Length == 1));
+		EngineLoop.RunFor(10f, 0.5f);
+		Assert.Single(Since(mark, "game/state"));
+		Assert.False(Shown("Popup_InternetConnection_Retry"));
+	}
+
+	[Fact]
+	public void A8_LiveMessageIsDecodedAndProcessed()
+	{
+		LaunchToLobbyAndSubscribe();
+		Server.PublishRaw(GameServer.Encode("{\"data\":[{\"type\":\"Popup_OpponentOffline\",\"kind\":\"popup\",\"popup\":\"Popup_OpponentOffline\"}]}"));
+		Assert.True(Run(() => Shown("Popup_OpponentOffline")));
+	}
+
+	[Fact]
+	public void A9_DisconnectInfoShowsAndItsButtonLogsInAgain()
+	{
+		LaunchToLobbyAndSubscribe();
+		try
+		{
+			Server.PushMessage("{\"type\":\"Info_Disconnect\",\"kind\":\"info\",\"info\":\"disconnect\",\"reason\":\"maintenance\"}");
+			Assert.True(Run(() => Shown("Info_Disconnect")));
+			int mark = Server.Requests.Count;
+			Node<InfoPainter>("Info_Disconnect").LoginToService();
+			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn && !Shown("Info_Disconnect")));
+		}
+		finally { FB.LogOut(); }
+	}
+
+	[Fact]
+	public void A10_AnalyticsLogIsPostedToTheConfiguredUrl()
+	{
+		LaunchToLobby();
+		int mark = Server.Requests.Count;
+		AnalyticsLogger.AddLog("Lobby_Rate");
+		Assert.True(Run(() => Since(mark, "analytics").Any(r => Field(r, "page") == "Lobby" && Field(r, "page_action") == "Rate")));
+		var log = Since(mark, "analytics").First(r => Field(r, "page_action") == "Rate");
+		Assert.Equal(APIData.GetInstance().PlayerID.ToString(), Field(log, "player_id"));
+	}
+
+	[Fact]
+	public void A10_HeldEventIsPostedWhenTheNamedUpdateArrives()
+	{
+		LaunchToLobbyAndSubscribe();
+		int mark = Server.Requests.Count;
+		LogOnResponse.LogAnalyticsOnResponse(new LogOnResponse.AnalyticToSend(AnalyticLogMessage.BuyChips_Done, d => new AnalyticData(5, 1000, "held"), null), APIUpdateReceived.Lobby);
+		Run(() => false, 0.5f);
+		Assert.DoesNotContain(Since(mark, "analytics"), r => Field(r, "page") == "BuyChips");
+		var lobby = Newtonsoft.Json.Linq.JObject.Parse(Server.PeekState());
+		lobby["state_no"] = (int)lobby["state_no"] + 1;
+		Server.PushMessage(lobby.ToString());
+		Assert.True(Run(() => Since(mark, "analytics").Any(r => Field(r, "page") == "BuyChips" && Field(r, "page_action") == "Done")));
+	}
+
+	[Fact]
+	public void A11_CampaignFromConversionDataIsSentAtLogin()
+	{
+		AppsFlyerStandIn.Campaign = "spring";
+		try
+		{
+			int mark = Server.Requests.Count;
+			LaunchToLobby();
+			Assert.Equal("campaign_id=spring", Field(Since(mark, "session/login").Single(), "url_params"));
+		}
+		finally { AppsFlyerStandIn.Campaign = null; }
+	}
+
+	[Theory]
+	[InlineData("promo://promotion/SPRING1?media_source=x", "SPRING1")]
+	[InlineData("promo://open?media_source=x&af_sub1=SPRING2", "SPRING2")]
+	public void A11_PromoLinkIsClaimedAfterLogin(string url, string code)
+	{
+		Server.AddPromotion(code, 500);
+		Launch();
+		int mark = Server.Requests.Count;
+		AppsFlyerTrackerCallbacks.ProcessDeeplinkURL(url);
+		Assert.True(Run(() => Loading().welcomeScreen.gameObject.activeSelf));
+		Assert.Empty(Since(mark, "game/claim_promotion"));
+		Loading().DoneWithWelcome();
+		Assert.True(Run(() => Loading().facebookConnectScreen.gameObject.activeSelf));
+		Loading().ContinueToLobby();
+		Assert.True(Run(() => Since(mark, "game/claim_promotion").Length == 1 && Shown("Popup_Promotion")));
+		Assert.Equal(code, Field(Since(mark, "game/claim_promotion")[0], "code"));
+	}
+
+	[Fact]
+	public void A12_PushTokenIsRegisteredAndCanBeStopped()
+	{
+		int mark = Server.Requests.Count;
+		LaunchToLobby();
+		Assert.True(Run(() => Since(mark, "configuration/push_notifications").Length == 1));
+		var put = Since(mark, "configuration/push_notifications")[0];
+		Assert.Equal("PUT", put.Method);
+		Assert.Equal(Pushwoosh.Instance.PushToken, Field(put, "token"));
+		Assert.Equal(Pushwoosh.Instance.HWID, Field(put, "push_id"));
+
+		PushNotificator.Instance.StopNotifications();
+		Assert.True(Run(() => Since(mark, "configuration/push_notifications").Length == 2));
+		Assert.True(string.IsNullOrEmpty(Field(Since(mark, "configuration/push_notifications")[1], "token")));
+	}
+
+	[Fact]
+	public void A13_BackKeyInLobbyAsksToQuitAndItsButtonQuits()
+	{
+		LaunchToLobby();
+		Input.PressKey(KeyCode.Escape);
+		Assert.True(Run(() => Shown("Popup_ExitApp")));
+		Node<Popup_ExitApp>("Popup_ExitApp").Exit();
+		Assert.True(Application.quitRequested);
+	}
+
+	[Fact]
+	public void A13_BackKeyCancelsFindOpponentAndClosesPanelsBeforeAskingToQuit()
+	{
+		double match = Server.MatchDelaySeconds, recouple = Server.RecoupleAfterSeconds;
+		Server.MatchDelaySeconds = Server.RecoupleAfterSeconds = 600;
+		try
+		{
+			LaunchToLobby();
+			RoomSelector Card() => Object.FindObjectsOfType<RoomSelector>().FirstOrDefault(r => r.tableInfo != null && r.tableInfo.asset_id == "tablewildwest" && r.transform.parent != null);
+			Assert.True(Run(() => Card() != null));
+			int mark = Server.Requests.Count;
+			Card().OnRoomSelected();
+			Assert.True(Run(() => Find<Popup_FindOpponent>() != null));
+			Input.PressKey(KeyCode.Escape);
+			Assert.True(Run(() => Since(mark, "game/forfeit_and_lobby").Length == 1 && Find<GameStateLobby>() != null && Find<Popup_FindOpponent>() == null));
+			StateProcessor.ShowLocalPopup("Popup_Settings");
+			Assert.True(Run(() => Find<Popup_Settings>() != null));
+			Input.PressKey(KeyCode.Escape);
+			Assert.True(Run(() => Find<Popup_Settings>() == null));
+			Assert.False(Shown("Popup_ExitApp"));
+		}
+		finally { Server.MatchDelaySeconds = match; Server.RecoupleAfterSeconds = recouple; }
+	}
+}
