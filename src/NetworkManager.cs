@@ -1083,8 +1083,8 @@ public class NetworkManager : MonoBehaviour
                         // 01:29:00, the difference is +30 seconds. Only the largest difference
                         // seen so far is kept, so a slow response that yields a smaller offset
                         // never lowers it. The parse uses the current culture and throws if the
-                        // header text is not a date.
-                        TimeSpan timeSpaned = System.DateTime.Parse(timeReturned) - System.DateTime.Now;
+                        // header text is not a date; this runtime reads the zone as "GMT", not "UTC".
+                        TimeSpan timeSpaned = System.DateTime.Parse(timeReturned.Replace("UTC", "GMT")) - System.DateTime.Now;
                         float timeDif = (float)timeSpaned.TotalSeconds;
                         // bestTimeOffset starts at -9999999 so that the first parsed X-TIME header
                         // always replaces it.

@@ -17,7 +17,7 @@ public class FriendsTests
 		int logins = Requests("session/login").Length;
 		SocialConnection.LoginToFacebook();
 		Assert.True(Run(() => Requests("session/login").Length > logins && NetworkManager.GetInstance().IsLoggedIn
-			&& APIData.GetInstance().CurrentPlayer != null && Find<GameStateLobby>() != null), "the Facebook player is in the lobby");
+			&& APIData.GetInstance().CurrentPlayer?.facebook_uid != null && Find<GameStateLobby>() != null), "the Facebook player is in the lobby");
 	}
 
 	static Popup_Gifts OpenGifts()
@@ -43,13 +43,33 @@ public class FriendsTests
 			popup.TabClicked(1);
 			var gifts = Find<CollectableGifts>();
 			Assert.NotNull(gifts);
-			Assert.True(Run(() => Rows(gifts).Length == 1), "the welcome gift is listed");
+			Assert.True(Run(() => Rows(gifts).Length == 2), "the welcome gift and a friend's gift are listed");
 			Assert.Equal("500", Rows(gifts)[0].textsWithData[1].textObject.text);
-			Assert.Equal("1", gifts.countText.text);
+			Assert.Equal("2", gifts.countText.text);
 			int bonusId = APIData.GetInstance().CurrentGifts.admin_gifts[0].bonus_id;
 			Rows(gifts)[0].ButtonClicked(0);
 			Assert.True(Run(() => Requests("game/collect_bonus").Any(r => r.Fields["bonus_id"] == bonusId.ToString())), "the gift is collected");
-			Assert.Equal("0", gifts.countText.text);
+			Assert.Equal("1", gifts.countText.text);
+		}
+		finally { FB.LogOut(); }
+	}
+
+	[Fact]
+	public void E1_GiftBackSendsTheFriendAGift()
+	{
+		try
+		{
+			ToLobbyOnFacebook();
+			int gets = Requests("gifts").Length;
+			var popup = OpenGifts();
+			Assert.True(Run(() => Requests("gifts").Length > gets && APIData.GetInstance().CurrentGifts != null), "the gifts are fetched");
+			popup.TabClicked(1);
+			var gifts = Find<CollectableGifts>();
+			Assert.True(Run(() => Rows(gifts).Length == 2), "the friend's gift is listed");
+			var friend = APIData.GetInstance().CurrentGifts.gifts[0].from;
+			Assert.Equal(friend.name, Rows(gifts)[1].textsWithData[0].textObject.text);
+			Rows(gifts)[1].ButtonClicked(gifts.giftBackButtonIndex);
+			Assert.True(Run(() => Requests("gifts/sent").Any(r => r.Method == "POST" && r.Fields["to"] == friend.facebook_uid)), "the gift goes to the friend");
 		}
 		finally { FB.LogOut(); }
 	}

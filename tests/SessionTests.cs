@@ -40,6 +40,12 @@ public class SessionTests
 		return r.Fields.TryGetValue(name, out var v) ? v : null;
 	}
 
+	/// <summary>The lobby's card of the first table.</summary>
+	static RoomSelector TableCard()
+	{
+		return Object.FindObjectsOfType<RoomSelector>().FirstOrDefault(r => r.tableInfo != null && r.tableInfo.asset_id == "tablewildwest" && r.transform.parent != null);
+	}
+
 	[Fact]
 	public void A2_WelcomeShowsOnFirstLaunchOnly()
 	{
@@ -295,10 +301,9 @@ public class SessionTests
 		try
 		{
 			LaunchToLobby();
-			RoomSelector Card() => Object.FindObjectsOfType<RoomSelector>().FirstOrDefault(r => r.tableInfo != null && r.tableInfo.asset_id == "tablewildwest" && r.transform.parent != null);
-			Assert.True(Run(() => Card() != null));
+			Assert.True(Run(() => TableCard() != null));
 			int mark = Server.Requests.Count;
-			Card().OnRoomSelected();
+			TableCard().OnRoomSelected();
 			Assert.True(Run(() => Find<Popup_FindOpponent>() != null));
 			Input.PressKey(KeyCode.Escape);
 			Assert.True(Run(() => Since(mark, "game/forfeit_and_lobby").Length == 1 && Find<GameStateLobby>() != null && Find<Popup_FindOpponent>() == null));
@@ -309,5 +314,19 @@ public class SessionTests
 			Assert.False(Shown("Popup_ExitApp"));
 		}
 		finally { Server.MatchDelaySeconds = match; Server.RecoupleAfterSeconds = recouple; }
+	}
+
+	[Fact]
+	public void A13_BackKeyAtTheTableAsksToLeaveTheGame()
+	{
+		LaunchToLobby();
+		Assert.True(Run(() => TableCard() != null));
+		TableCard().OnRoomSelected();
+		Assert.True(Run(() => Find<GameStateGameOn>() != null && Find<GameUI>() != null), "the game is on");
+		Input.PressKey(KeyCode.Escape);
+		Assert.True(Run(() => Shown("Popup_ExitGame")), "the back key asks to leave the game");
+		Input.PressKey(KeyCode.Escape);
+		Assert.True(Run(() => !Shown("Popup_ExitGame")), "the back key closes the exit dialog first");
+		Assert.NotNull(Find<GameStateGameOn>());
 	}
 }

@@ -287,6 +287,8 @@ namespace GameServerStandIn
 				p = new PlayerState { Id = nextPlayerId++, Key = key, Channel = "ch_" + NewId().Substring(0, 20) };
 				if (user.Uid != null) { p.FacebookUid = user.Uid; p.FirstName = user.First; p.LastName = user.Last; }
 				AddGift(p, null, 500);
+				// A Facebook player's friends include the robots: the first robot has already sent them free chips.
+				if (user.Uid != null) { robots[0].NoGiftsUntil[p.Id] = DateTime.Now.AddDays(1); AddGift(p, robots[0], 100); }
 				players[key] = p;
 			}
 			if (p.Token != null)

@@ -208,8 +208,8 @@ namespace GameServerStandIn
 				var res = ctx.Response;
 				res.StatusCode = reply.Status;
 				res.ContentType = reply.Type;
-				// Parsed by NetworkManager with DateTime.Parse: "yyyy-MM-dd HH:mm:ss GMT" (a "UTC" suffix does not parse on .NET).
-				res.Headers["X-TIME"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss 'GMT'", CultureInfo.InvariantCulture);
+				// The server's time as NetworkManager's sample shows it: "2015-11-05 01:29:30 UTC".
+				res.Headers["X-TIME"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss 'UTC'", CultureInfo.InvariantCulture);
 				res.Headers["X-Request-Id"] = Guid.NewGuid().ToString("N");
 				res.ContentLength64 = reply.Body.Length;
 				res.OutputStream.Write(reply.Body, 0, reply.Body.Length);
