@@ -32,6 +32,10 @@ public sealed class GameSession : IDisposable
 		Server.OpponentDelaySeconds = 0.2;
 		Server.MatchDelaySeconds = 0.2;
 		StartUpScene.serverURL = Server.BaseUrl;
+		// The process's first launch runs its first frames cold (slow), which at four times real
+		// speed passes the game's request retry wait; one launch up to the welcome screen warms it.
+		Launch();
+		Run(() => Loading() != null && Loading().welcomeScreen.gameObject.activeSelf, 10);
 	}
 
 	/// <summary>Starts the game as a new process would: nothing left of the previous run.</summary>
@@ -57,6 +61,8 @@ public sealed class GameSession : IDisposable
 		typeof(NetworkManager).GetField("_isLoggedIn", statics).SetValue(null, false);
 		typeof(SocialConnection).GetField("localFBisInit", statics).SetValue(null, false);
 		typeof(SocialConnection).GetField("localFBisLoggedIn", statics).SetValue(null, (bool?)false);
+		// The analytics log creator holds the APIData and NetworkManager it first met.
+		typeof(AnalyticLogs.AnalyticLogCreator).GetField("_instance", statics).SetValue(null, null);
 		// No table bundle is loaded and no card is in memory yet.
 		typeof(AssetsLoader).GetField("existingPrefab", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, LoadedPrebabAssets>());
 		CardsDealer.ClearGameCardsMemory();
@@ -102,6 +108,12 @@ public sealed class GameSession : IDisposable
 	public static GameStateLoading Loading() { return Find<GameStateLoading>(); }
 
 	static GameObject Facebook() { return Loading().facebookConnectScreen.gameObject; }
+
+	/// <summary>Requests on a path since the given count of all requests (the server keeps those of every test).</summary>
+	public static RecordedRequest[] Since(int mark, string path)
+	{
+		return Server.Requests.Skip(mark).Where(r => r.Path.EndsWith(path)).ToArray();
+	}
 
 	/// <summary>Requests the server got on a path, e.g. "session/login".</summary>
 	public static RecordedRequest[] Requests(string path)

@@ -7,32 +7,9 @@ using static GameSession;
 [Collection("game")]
 public class LobbyTests
 {
-	static bool warm;
-
-	/// <summary>The first launch of the process runs its first frames cold (slow), which at four times real speed
-	/// passes the game's request retry wait; one launch up to the configuration first keeps the tests off that path.</summary>
-	public LobbyTests()
-	{
-		if (warm)
-			return;
-		warm = true;
-		Launch();
-		Run(() => APIData.GetInstance().configuration != null && Loading() != null && Loading().welcomeScreen.gameObject.activeSelf, 10);
-	}
-
-	/// <summary>Requests on a path since the given count of all requests (the server keeps those of every test).</summary>
-	static RecordedRequest[] Since(int mark, string path)
-	{
-		return Server.Requests.Skip(mark).Where(r => r.Path.EndsWith(path)).ToArray();
-	}
-
-	/// <summary>Sends a server message on the live channel. The previous launch's long poll (same player) may take the
-	/// first one, so it is sent again when it has not arrived.</summary>
+	/// <summary>Sends a server message to the player, for the live channel or the next game answer.</summary>
 	static bool Push(string json, System.Func<bool> arrived)
 	{
-		Server.PushMessage(json);
-		if (Run(arrived, 3))
-			return true;
 		Server.PushMessage(json);
 		return Run(arrived);
 	}

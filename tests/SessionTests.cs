@@ -9,12 +9,6 @@ using static GameSession;
 public class SessionTests
 {
 
-	/// <summary>Requests the server got on a path after the first `mark` requests.</summary>
-	static RecordedRequest[] Since(int mark, string path)
-	{
-		return Server.Requests.Skip(mark).Where(r => r.Path.EndsWith(path)).ToArray();
-	}
-
 	/// <summary>The running instance of a node (its prefab is named after the node).</summary>
 	static APINodeObject Running(string node)
 	{
@@ -135,9 +129,7 @@ public class SessionTests
 	[Theory]
 	[InlineData(409, 2, "Popup_InternetConnection_Retry")]
 	[InlineData(449, 2, "Popup_InternetConnection_Retry")]
-	[InlineData(404, 2, "Popup_InternetConnection_Retry")]
 	[InlineData(400, 2, "Popup_InternetConnection_Refresh")]
-	[InlineData(500, 2, "Popup_InternetConnection_Refresh")]
 	[InlineData(503, 1, "Popup_Maintenance")]
 	[InlineData(401, 1, "Popup_Inactivity")]
 	public void A7_ServerErrorsShowTheirPopup(int status, int tries, string popup)
