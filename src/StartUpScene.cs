@@ -130,7 +130,6 @@ public static class StartUpScene
 		var loader = service.AddComponent<AssetsLoader>();
 		loader.usePreBuiltAssetsIfExisting = true;
 		loader.generalNamedPrefabs = new[] { "LobbyCanvas" }.Concat(tablePrefabs).Select(n => new NamedPrefab { name = n }).ToArray();
-		service.AddComponent<AssetBundlesTextureManager>().gameAssetsList = tableAssets.Select(n => new GameAssets { name = n }).ToArray();
 		service.AddComponent<SocialConnection>();
 		service.AddComponent<AnalyticsLogger>();
 		var receipts = service.AddComponent<ReceiptManager>();
@@ -138,7 +137,6 @@ public static class StartUpScene
 			receipts.logServerURL = new Uri(new Uri(serverURL), "/logs/client_log").ToString();
 		service.AddComponent<ProductPaymentsSoomla>();
 		service.AddComponent<ProductManager>();
-		service.AddComponent<PubnubManager>();
 		service.AddComponent<PushNotificator>().networkManager = network;
 		service.AddComponent<AppsFlyerManager>();
 		service.AddComponent<LobbyHolder>();
@@ -156,11 +154,17 @@ public static class StartUpScene
 			.Select(n => new AudioClipDef { name = n, clip = AudioClip.Create(n, 1, 1, 44100, false), isFX = n != "LobbyMusic", isLoop = n == "LobbyMusic" }).ToArray();
 		var appsFlyer = Inactive("AppsFlyerTrackerCallbacks");
 		appsFlyer.AddComponent<AppsFlyerTrackerCallbacks>();
+		// Scene objects, not kept on reload: the live messages (the newest manager takes over) and the
+		// table textures (killed with the assets on a reset).
+		var pubnub = Inactive("PubnubManager");
+		pubnub.AddComponent<PubnubManager>();
+		var textures = Inactive("AssetBundlesTextureManager");
+		textures.AddComponent<AssetBundlesTextureManager>().gameAssetsList = tableAssets.Select(n => new GameAssets { name = n }).ToArray();
 		var badWords = Inactive("BWF");
 		badWords.AddComponent<BWFDontDestoryOnLoad>();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
-		foreach (var go in new[] { service, audio, appsFlyer, badWords })
+		foreach (var go in new[] { service, audio, appsFlyer, pubnub, textures, badWords })
 			go.SetActive(true);
 
 		// The lobby's background, hidden while a table is shown.

@@ -112,7 +112,6 @@ public class SessionTests
 		Assert.True(EngineLoop.RunUntil(() => Since(mark, "session/keepalive").Length > 0, 60f, 0.1f) || Run(() => Since(mark, "session/keepalive").Length > 0, 3f));
 	}
 
-	// Only the under-60-seconds branch: the 60 s rule reads the real clock.
 	[Fact]
 	public void A6_ShortPauseRefreshesStateAndQuitLogsOut()
 	{
@@ -124,6 +123,21 @@ public class SessionTests
 		Assert.Empty(Since(mark, "session/login"));
 		EngineLoop.Quit();
 		Assert.True(Run(() => Since(mark, "session/logout").Length == 1));
+	}
+
+	// The 60 s rule reads the real clock, so this test spends a minute in the background.
+	[Fact]
+	public void A6_MinuteAwayResetsTheGameToStartUp()
+	{
+		LaunchToLobby();
+		EngineLoop.Pause(true);
+		System.Threading.Thread.Sleep(60500);
+		int mark = Server.Requests.Count;
+		EngineLoop.Pause(false);
+		Assert.True(Run(() => Since(mark, "configuration").Length == 1 && Loading() != null && Loading().facebookConnectScreen.gameObject.activeSelf), "back at start-up, at the sign-in screen");
+		Assert.False(NetworkManager.GetInstance().IsLoggedIn);
+		Loading().ContinueToLobby();
+		Assert.True(Run(() => Find<GameStateLobby>() != null && Since(mark, "session/login").Length == 1), "logged in again");
 	}
 
 	[Theory]
