@@ -189,9 +189,3 @@ namespace Facebook.Unity
         }
     }
 }
-
-namespace Facebook.MiniJSON
-{
-    // The game only imports this namespace.
-    public static class Json { }
-}
