@@ -109,6 +109,14 @@ public sealed class GameSession : IDisposable
 
 	static GameObject Facebook() { return Loading().facebookConnectScreen.gameObject; }
 
+	/// <summary>The lobby's table cards drawn by RoomList.</summary>
+	public static RoomSelector[] Cards()
+	{
+		return UnityEngine.Object.FindObjectsOfType<RoomSelector>().Where(r => r.tableInfo != null && r.transform.parent != null).ToArray();
+	}
+
+	public static RoomSelector Card(string asset) { return Cards().FirstOrDefault(r => r.tableInfo.asset_id == asset); }
+
 	/// <summary>Requests on a path since the given count of all requests (the server keeps those of every test).</summary>
 	public static RecordedRequest[] Since(int mark, string path)
 	{

@@ -14,13 +14,6 @@ public class LobbyTests
 		return Run(arrived);
 	}
 
-	static RoomSelector[] Cards()
-	{
-		return Object.FindObjectsOfType<RoomSelector>().Where(r => r.tableInfo != null && r.transform.parent != null).ToArray();
-	}
-
-	static RoomSelector Card(string asset) { return Cards().FirstOrDefault(r => r.tableInfo.asset_id == asset); }
-
 	[Fact]
 	public void B1_LobbyShowsPlayerPanelsAndTableCards()
 	{

@@ -34,12 +34,6 @@ public class SessionTests
 		return r.Fields.TryGetValue(name, out var v) ? v : null;
 	}
 
-	/// <summary>The lobby's card of the first table.</summary>
-	static RoomSelector TableCard()
-	{
-		return Object.FindObjectsOfType<RoomSelector>().FirstOrDefault(r => r.tableInfo != null && r.tableInfo.asset_id == "tablewildwest" && r.transform.parent != null);
-	}
-
 	[Fact]
 	public void A2_WelcomeShowsOnFirstLaunchOnly()
 	{
@@ -307,9 +301,9 @@ public class SessionTests
 		try
 		{
 			LaunchToLobby();
-			Assert.True(Run(() => TableCard() != null));
+			Assert.True(Run(() => Card("tablewildwest") != null));
 			int mark = Server.Requests.Count;
-			TableCard().OnRoomSelected();
+			Card("tablewildwest").OnRoomSelected();
 			Assert.True(Run(() => Find<Popup_FindOpponent>() != null));
 			Input.PressKey(KeyCode.Escape);
 			Assert.True(Run(() => Since(mark, "game/forfeit_and_lobby").Length == 1 && Find<GameStateLobby>() != null && Find<Popup_FindOpponent>() == null));
@@ -326,8 +320,8 @@ public class SessionTests
 	public void A13_BackKeyAtTheTableAsksToLeaveTheGame()
 	{
 		LaunchToLobby();
-		Assert.True(Run(() => TableCard() != null));
-		TableCard().OnRoomSelected();
+		Assert.True(Run(() => Card("tablewildwest") != null));
+		Card("tablewildwest").OnRoomSelected();
 		Assert.True(Run(() => Find<GameStateGameOn>() != null && Find<GameUI>() != null), "the game is on");
 		Input.PressKey(KeyCode.Escape);
 		Assert.True(Run(() => Shown("Popup_ExitGame")), "the back key asks to leave the game");

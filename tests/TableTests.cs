@@ -19,7 +19,7 @@ public class TableTests
 	readonly int requestsBefore = Server.Requests.Count;
 
 	/// <summary>Requests this test's run sent on a path.</summary>
-	GameServerStandIn.RecordedRequest[] Sent(string path) => Server.Requests.Skip(requestsBefore).Where(r => r.Path.EndsWith(path)).ToArray();
+	GameServerStandIn.RecordedRequest[] Sent(string path) => Since(requestsBefore, path);
 
 	/// <summary>Picks a lobby table as RoomSelector.OnRoomSelected and the lobby's handler do.</summary>
 	static void PickTable(string name)
