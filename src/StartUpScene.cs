@@ -60,11 +60,12 @@ public static class StartUpScene
 	/// <summary>
 	/// The art of a table bundle that the code counts on: the dealer's card sprites (suit by suit,
 	/// rank by rank), one panel per card row of each player, the bundle's own card (the tutorial's)
-	/// and the card flipper's render textures, and GameUI's two seats.
+	/// with its deal and flip sounds and the card flipper's render textures, GameUI's two seats and
+	/// its one raise scrollbar (the betting dialog's), and the table music's playlist.
 	/// </summary>
 	static void WireTable(AssetBundleRef bundle)
 	{
-		foreach (var name in new[] { "CardsCanvas", "CardsCanvas_SD", "GameUI", "GameUI_SD" })
+		foreach (var name in new[] { "CardsCanvas", "CardsCanvas_SD", "GameUI", "GameUI_SD", "GameAudioPlayer", "GameAudioPlayer_SD" })
 		{
 			var prefab = bundle == null || bundle.assetBundle == null ? null : bundle.assetBundle.LoadAsset<GameObject>(name);
 			var dealer = prefab == null ? null : prefab.GetComponent<CardsDealer>();
@@ -75,13 +76,24 @@ public static class StartUpScene
 				dealer.topRowPanels = Enumerable.Range(0, dealer.cardsPerHand).Select(i => Part<RectTransform>(prefab, "TopRow" + i)).ToArray();
 				dealer.bottomRowPanels = Enumerable.Range(0, dealer.cardsPerHand).Select(i => Part<RectTransform>(prefab, "BottomRow" + i)).ToArray();
 				dealer.cardPrefab.cardToFlipPrefab.renderTextures = new[] { new RenderTexture(256, 256, 16), new RenderTexture(256, 256, 16) };
+				dealer.cardPrefab.cardDealSounds = new[] { "CardDeal" };
+				dealer.cardPrefab.cardFlipSounds = new[] { "CardFlip" };
 			}
 			var ui = prefab == null ? null : prefab.GetComponent<GameUI>();
 			if (ui != null && ui.playersUI.Length == 0)
+			{
 				ui.playersUI = Enumerable.Range(0, 2).Select(i => new PlayerUI {
 					progress = Part<UnityEngine.UI.Image>(prefab, "Progress" + i), avatar = Part<UnityEngine.UI.RawImage>(prefab, "Avatar" + i),
 					name = Part<UnityEngine.UI.Text>(prefab, "Name" + i), chips = Part<TMPro.TextMeshProUGUI>(prefab, "Chips" + i),
 					level = Part<TMPro.TextMeshProUGUI>(prefab, "Level" + i), chipsWonBasePosition = Part<RectTransform>(prefab, "ChipsWon" + i) }).ToArray();
+				ui.betting.raiseScrollBar = ui.betting.bettingDialog.scrollBar;
+			}
+			var music = prefab == null ? null : prefab.GetComponent<GameAudioPlayer>();
+			if (music != null && music.playLists.Length == 0)
+			{
+				music.clipList = new[] { new AudioClipDef { name = "MainGame", clip = AudioClip.Create("MainGame", 1, 1, 44100, false), isFX = false, isLoop = true } };
+				music.playLists = new[] { new AudioPlayer.PlayList { name = "MainGame", clipsTpPlay = new[] { "MainGame" } } };
+			}
 		}
 	}
 
@@ -123,6 +135,11 @@ public static class StartUpScene
 			.SetValue(processor.popupNodesQueue.nodesData.First(n => n.nodeName == "Popup_FindOpponent").prefab, true);
 		WireGifts((Popup_Gifts)processor.popupNodesQueue.nodesData.First(n => n.nodeName == "Popup_Gifts").prefab);
 		WireWin((Popup_Win)processor.popupNodesQueue.nodesData.First(n => n.nodeName == "Popup_Win").prefab);
+		// The leaderboard's views of ranks 1 to 3, and the server's refill popups animate the lobby's chips.
+		var leaderboard = (Popup_Leaderboard)processor.popupNodesQueue.nodesData.First(n => n.nodeName == "Popup_Leaderboard").prefab;
+		leaderboard.topPlayers = Enumerable.Range(1, 3).Select(i => Part<TopPlayerView>(leaderboard.gameObject, "TopPlayer" + i)).ToArray();
+		foreach (var refill in processor.popupNodesQueue.nodesData.Select(n => n.prefab).OfType<Popup_AnimationRunner>())
+			refill.refillAnimationType = RefillAnimations.ChipsCollected;
 
 		var bundles = service.AddComponent<AssetBundleManager>();
 		bundles.assetBundlesPrefabNames = new[] {
@@ -149,8 +166,8 @@ public static class StartUpScene
 		service.AddComponent<GeneralAssetsHolder>().materials = new[] { new Material { name = "MaterialGray" } };
 
 		var audio = Inactive("MainAudioPlayer");
-		// The main audio's clips that the code plays by name; the lobby music loops.
-		audio.AddComponent<AudioPlayer>().clipList = new[] { "LobbyMusic", "Cancel", "OK", "LevelUp", "NewTable", "OpponentFound" }
+		// The main audio's clips that the code plays by name (the card prefab's sounds among them); the lobby music loops.
+		audio.AddComponent<AudioPlayer>().clipList = new[] { "LobbyMusic", "Cancel", "OK", "LevelUp", "NewTable", "OpponentFound", "WinHand", "CardDeal", "CardFlip" }
 			.Select(n => new AudioClipDef { name = n, clip = AudioClip.Create(n, 1, 1, 44100, false), isFX = n != "LobbyMusic", isLoop = n == "LobbyMusic" }).ToArray();
 		var appsFlyer = Inactive("AppsFlyerTrackerCallbacks");
 		appsFlyer.AddComponent<AppsFlyerTrackerCallbacks>();

@@ -155,6 +155,8 @@ public class LobbyTests
 		Assert.True(Push(message.Replace("{base}", Server.BaseUrl), () => (shown = Object.FindObjectsOfType<PopupPainter>().FirstOrDefault(p => p.GetType().Name == panel)) != null), panel + " is shown");
 		if (text != null)
 			Assert.Contains(text, shown.mainText01.text);
+		if (shown is Popup_AnimationRunner)
+			Assert.True(Run(() => Find<LobbyUI>().chipsAnimator.myTransform.childCount > 0), "the lobby's chips animation runs");
 	}
 
 	static T Show<T>(string node) where T : PanelPainter
@@ -258,10 +260,17 @@ public class LobbyTests
 	public void B8_LeaderboardFetchesEachPageOnceAndShowsRows()
 	{
 		LaunchToCards();
+		var ask = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, Server.BaseUrl + "leaderboard?page=today");
+		ask.Headers.Add("X-Client-Token", APIData.GetInstance().ClientToken);
+		var answer = new System.Net.Http.HttpClient().Send(ask).Content.ReadAsStream();
+		var today = Newtonsoft.Json.Linq.JObject.Parse(new System.IO.StreamReader(answer).ReadToEnd());
+		var topNames = today["players"].Take(3).Select(p => (string)p["player"]["first_name"]).ToArray();
 		int mark = Server.Requests.Count;
 		var board = Show<Popup_Leaderboard>("Popup_Leaderboard");
 		System.Func<LeaderboardRow[]> rows = () => board.leaderboardList.GetComponentsInChildren<LeaderboardRow>();
 		Assert.True(Run(() => Since(mark, "leaderboard").Length == 4 && rows().Length > 0), "pages fetched and rows shown");
+		Assert.True(Run(() => board.topPlayers.All(v => v.gameObject.activeSelf) && board.topPlayers.Select(v => v.nameText.text).SequenceEqual(topNames)),
+			"today's top players are shown");
 		Assert.Equal(new[] { "all_time", "today", "weekly", "yesterday" }, Since(mark, "leaderboard").Select(r => r.Fields["page"]).OrderBy(p => p));
 		board.RequestPage("weekly");
 		Assert.True(Run(() => rows().Length > 0), "weekly rows shown from the cache");
@@ -289,16 +298,25 @@ public class LobbyTests
 	}
 
 	[Fact]
-	public void B10_LobbyMusicStopsForTheWaitAndReturns()
+	public void B10_TableSoundsPlayAndLobbyMusicStopsForTheWaitAndReturns()
 	{
-		Server.MatchDelaySeconds = 600;
-		Server.RecoupleAfterSeconds = 600;
 		try
 		{
 			LaunchToCards();
 			Assert.True(Playing("LobbyMusic"));
 			Card("tablewildwest").OnRoomSelected();
+			Assert.True(Run(() => Find<CardsDealer>() != null && Playing("CardDeal")), "the cards are dealt with their sound");
+			Find<GameUI>().OnBackButtonClicked();
+			Assert.True(Run(() => Find<Popup_ExitFromGame>() != null), "the leave-table popup");
+			Find<Popup_ExitFromGame>().Exit();
+			Assert.True(Run(() => Find<GameStateLobby>() != null && Cards().Length > 0 && Playing("LobbyMusic")), "back in the lobby with its music");
+
+			// The table's bundle is loaded now: waiting for an opponent there plays the table's music.
+			Server.MatchDelaySeconds = 600;
+			Server.RecoupleAfterSeconds = 600;
+			Card("tablewildwest").OnRoomSelected();
 			Assert.True(Run(() => Find<Popup_FindOpponent>() != null && !Playing("LobbyMusic")), "the lobby music stops");
+			Assert.True(Find<GameAudioPlayer>().GetComponentsInChildren<AudioSource>().Any(a => a.clip != null && a.clip.name == "MainGame" && a.isPlaying), "the table music plays");
 			Find<Popup_FindOpponent>().MarkCancelSelected();
 			Assert.True(Playing("Cancel"));
 			Assert.True(Run(() => Find<GameStateLobby>() != null && Playing("LobbyMusic")), "the lobby music plays again");

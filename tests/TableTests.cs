@@ -210,17 +210,28 @@ public class TableTests
 		}
 	}
 
-	[Fact]
-	public void C4_BettingTableOffersTheBetAndCallSendsIt()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void C4_BettingTableOffersTheBetAndCallOrRaiseSendsIt(bool raise)
 	{
 		PlayToTheBet();
 		var dialog = Find<GameUI>().betting.bettingDialog;
 		Assert.True(dialog.gameObject.activeSelf && dialog.betButtons.gameObject.activeSelf && dialog.foldBtn.activeSelf);
 		Assert.True(dialog.checkBtn.activeSelf || dialog.callBtn.activeSelf);
 		int step = Api.CurrentBoard.step_no;
-		Find<GameUI>().Call();
+		int[] amounts = Api.CurrentBetting.raise_amounts;
+		if (raise)
+		{
+			// The dialog shows the first amount offered; the player drags its scrollbar to the second.
+			Assert.True(Run(() => dialog.scrollBar.stepSizeText.text == amounts[0].ToString("N0")), "the raise amounts are offered");
+			dialog.scrollBar.mainScrollBar.value = 1f / (amounts.Length - 1);
+			Find<GameUI>().Raise();
+		}
+		else
+			Find<GameUI>().Call();
 		Assert.True(Run(() => Sent("game/make_bet").Length == 1), "the bet is sent");
-		Assert.Equal("0", Sent("game/make_bet")[0].Fields["bet"]);
+		Assert.Equal(raise ? amounts[1].ToString() : "0", Sent("game/make_bet")[0].Fields["bet"]);
 		Assert.Equal(step.ToString(), Sent("game/make_bet")[0].Fields["step_no"]);
 		Assert.True(Run(() => MyMove() && Api.CurrentBoard.cards[Me].All(h => h.Length == 4)), "the fifth row is played after the bet");
 	}
