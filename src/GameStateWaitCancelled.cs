@@ -35,10 +35,16 @@ public class GameStateWaitCancelled : GameState
 
 	void LobbyOrNewOpponent()
 	{
-		// Nothing is requested when not at the lobby, and ReadyForNextAction is never called here.
+		// At the lobby the lobby is requested and its update ends the state. Elsewhere (the win
+		// popup's new opponent) the updates that follow may already be queued behind this state, so
+		// it ends now.
 		if (apiData.IsNowAtLobby)
 		{
 			networkManager.Request(NetworkRequest.GameLobby, null);
+		}
+		else
+		{
+			EndState();
 		}
 	}
 }

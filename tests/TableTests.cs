@@ -278,7 +278,7 @@ public class TableTests
 	}
 
 	[Fact]
-	public void C7_RematchFromTheWinPopupStartsANewGame()
+	public void C7_RematchFromTheWinPopupStartsANewGameThenNewOpponentAfterTheOpponentLeft()
 	{
 		EnterTable("ng01");
 		DebugData.MakeRandomMoves(30);
@@ -290,6 +290,17 @@ public class TableTests
 		Assert.Equal("1", Sent("game/rematch").Single().Fields["ratio"]);
 		Assert.Equal(1, Api.CurrentBoard.rematch_ratio);
 		Assert.Null(Find<Popup_Win>());
+
+		// The rematch ends, its opponent leaves, and the player asks for a new one; the robot moved
+		// first in the rematch, so the player moves first in the new game.
+		DebugData.MakeRandomMoves(30);
+		Assert.True(Run(() => Find<Popup_Win>() != null && Api.EndGameState != null), "the rematch ends");
+		Server.OpponentLeaves();
+		Assert.True(Run(() => Find<Popup_Win>().GetComponentsInChildren<RectTransform>().Any(t => t.name == "OpponentLeft")), "the opponent left is shown");
+		game = Api.CurrentBoard.game_id;
+		Find<Popup_Win>().RequestNewOpponent();
+		Assert.True(Run(() => MyMove() && Api.CurrentBoard.game_id != game && Api.CurrentBoard.rematch_ratio == null), "the new opponent's board is dealt");
+		Assert.Equal(2, Sent("game/invite_random").Length);
 	}
 
 	[Fact]
