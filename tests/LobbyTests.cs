@@ -237,6 +237,18 @@ public class LobbyTests
 		setup.inputField.text = name;
 		setup.OnNameChanged();
 		Assert.Equal(bad ? current : name, setup.nameText.text);
+		var avatar = Find<LobbyUI>().uiTopPanel.avatar;
+		var picture = avatar.texture;
+		if (!bad)
+		{
+			// The player picks an avatar: its button shows the avatar's sprite.
+			var button = new GameObject("AvatarButton");
+			button.AddComponent<UnityEngine.UI.Image>().sprite = Sprite.Create(null, default, default);
+			button.GetComponent<UnityEngine.UI.Image>().sprite.name = "Avatars_M1";
+			setup.avatarSelection.OnAvatarSelected(button);
+			setup.avatarSelection.OnAvatarSelectionDone();
+			setup.OnAvatarChanged();
+		}
 		setup.OnAccept();
 		Assert.True(Run(() => setup == null), "the dialog closes");
 		if (bad)
@@ -247,7 +259,9 @@ public class LobbyTests
 		else
 		{
 			Assert.Equal(name, Since(mark, "configuration/player").Single().Fields["first_name"]);
+			Assert.EndsWith("assets/avatars/HD/man_glassed.png", Since(mark, "configuration/player").Single().Fields["picture_url"]);
 			Assert.True(Run(() => APIData.GetInstance().CurrentPlayer.first_name == name), "the player has the new name");
+			Assert.True(Run(() => Since(mark, "avatars/HD/man_glassed.png").Length == 1 && avatar.texture is Texture2D && avatar.texture != picture), "the avatar is shown");
 			setup = OpenProfile();
 			setup.inputField.text = current;
 			setup.OnNameChanged();

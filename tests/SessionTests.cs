@@ -86,6 +86,8 @@ public class SessionTests
 			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn));
 			string expired = AccessToken.CurrentAccessToken.TokenString;
 			Server.ExpireFacebookToken(expired);
+			int player = APIData.GetInstance().PlayerID.Value;
+			Server.SetChips(4321);
 
 			mark = Server.Requests.Count;
 			Launch(firstLaunch: false);
@@ -94,6 +96,9 @@ public class SessionTests
 			Assert.Equal(expired, Field(logins[0], "facebook_token"));
 			Assert.Equal(AccessToken.CurrentAccessToken.TokenString, Field(logins[1], "facebook_token"));
 			Assert.NotEqual(expired, Field(logins[1], "facebook_token"));
+			Assert.True(Run(() => APIData.GetInstance().CurrentPlayer != null), "the player is back");
+			Assert.Equal(player, APIData.GetInstance().PlayerID);
+			Assert.Equal(4321, APIData.GetInstance().CurrentPlayer.chips);
 		}
 		finally { FB.LogOut(); }
 	}
@@ -207,6 +212,15 @@ public class SessionTests
 			int mark = Server.Requests.Count;
 			Node<InfoPainter>("Info_Disconnect").LoginToService();
 			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn && !Shown("Info_Disconnect")));
+
+			// The same Facebook account logs in on another device: this one, listening on its live
+			// channel, is told so; the other device's own login answer does not carry it.
+			Assert.True(Run(() => Since(mark, "subscribe").Any(r => Field(r, "channel") == APIData.GetInstance().PubnubChannel && r.Query.Contains("since=0"))));
+			Run(() => false, 0.5f);
+			var login = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { uid = "other-device", facebook_token = AccessToken.CurrentAccessToken.TokenString }));
+			var answer = new System.Net.Http.HttpClient().Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Server.BaseUrl + "session/login") { Content = login });
+			Assert.DoesNotContain("Info_Disconnect", new System.IO.StreamReader(answer.Content.ReadAsStream()).ReadToEnd());
+			Assert.True(Run(() => Shown("Info_Disconnect")), "the replaced device shows the disconnect");
 		}
 		finally { FB.LogOut(); }
 	}

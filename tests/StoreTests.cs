@@ -16,7 +16,7 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void D1_StoreListsCataloguePricedByTheStore()
+	public void D1_StoreListsCataloguePricedByTheMarket()
 	{
 		LaunchToLobby();
 		var api = APIData.GetInstance();
@@ -27,7 +27,7 @@ public class StoreTests
 		var packages = api.CurrentStoreProducts.packages.Reverse().ToArray();
 		Assert.NotEmpty(Requests("stores/google/chips"));
 		Assert.Equal(packages.Select(p => p.chips.Value.ToString("N0")), lines.Select(l => l.chipsAmount.text));
-		Assert.Equal(packages.Select(ProductManager.GetProductPrice), lines.Select(l => l.price.text));
+		Assert.Equal(packages.Select(p => Soomla.Store.StoreStandIn.MarketPrices[p.ProductID]), lines.Select(l => l.price.text));
 	}
 
 	[Fact]

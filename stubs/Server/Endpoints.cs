@@ -148,7 +148,7 @@ namespace GameServerStandIn
 				{
 					["assetBundlesPath"] = "AssetBundles_",
 					["clientAssetsVersion"] = new JObject(ClientVersions.Select(v => new JProperty(v, 1))),
-					["avatarsPath"] = "avatars/"
+					["avatarsPath"] = "avatars/{0}/{1}"
 				}.ToString(Newtonsoft.Json.Formatting.None)
 			}
 		});
@@ -279,8 +279,9 @@ namespace GameServerStandIn
 			if (!string.IsNullOrEmpty(fb) && expiredTokens.Contains(fb))
 				return Error(401, "Facebook token expired", new { facebook_error = new { message = "Error validating access token: Session has expired", type = "OAuthException", code = 190, error_subcode = "463" } });
 			(string Uid, string First, string Last) user = default;
+			// The user behind a sign-in token, as the sign-in service would tell: the stand-in's tokens name it before the dot.
 			if (!string.IsNullOrEmpty(fb) && !facebookUsers.TryGetValue(fb, out user))
-				user = ("fb" + Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(fb))).Substring(0, 12).ToLowerInvariant(), "Facebook", "Player");
+				user = ("fb" + Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(fb.Split('.')[0]))).Substring(0, 12).ToLowerInvariant(), "Facebook", "Player");
 			string key = string.IsNullOrEmpty(fb) ? "dev:" + uid : "fb:" + user.Uid;
 			if (!players.TryGetValue(key, out var p))
 			{
@@ -294,8 +295,13 @@ namespace GameServerStandIn
 			if (p.Token != null)
 			{
 				tokens.Remove(p.Token);
+				// Only the replaced device hears it, on the live channel it polls (not in the outbox this login's answer
+				// takes); the new device gets a channel of its own.
 				if (p.DeviceUid != uid)
-					Emit(p, Message(p, "Info_Disconnect", "info", new { info = "disconnect", client_id = p.ClientId, reason = "other_client" }));
+				{
+					Publish(p, new List<Envelope> { new Envelope { Msg = Message(p, "Info_Disconnect", "info", new { info = "disconnect", client_id = p.ClientId, reason = "other_client" }) } });
+					p.Channel = "ch_" + NewId().Substring(0, 20);
+				}
 			}
 			p.DeviceUid = uid;
 			p.Token = NewId();

@@ -257,8 +257,8 @@ namespace GameServerStandIn
 			if (path.EndsWith("/log") || path.EndsWith("client_log") || path.EndsWith("player_log") || path.EndsWith("/analytics")) return Json(new { status = "recorded" });
 			if (!path.StartsWith(Prefix)) return Error(404, "Not found: " + path);
 			string p = path.Substring(Prefix.Length).Trim('/');
+			if (p.StartsWith("pictures/") || p.StartsWith("assets/avatars/")) return new Reply { Body = Png, Type = "image/png" };
 			if (p.StartsWith("assets/")) return Asset(p);
-			if (p.StartsWith("pictures/")) return new Reply { Body = Png, Type = "image/png" };
 			if (p == "pubnub/subscribe") return Subscribe(f);
 			lock (sync)
 			{

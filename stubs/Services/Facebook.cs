@@ -56,7 +56,8 @@ namespace Facebook.Unity
         internal AccessToken(string userId)
         {
             UserId = userId;
-            TokenString = LocalIds.Random(32);
+            // The token names its user before the dot, so the game-server stand-in knows who it is.
+            TokenString = userId + "." + LocalIds.Random(32);
             ExpirationTime = DateTime.Now.AddDays(60);
         }
     }

@@ -1,9 +1,9 @@
 // Stand-in for the Soomla billing SDK: loads the catalogue from the IStoreAssets, prices each market
-// item from its own price, and answers every purchase unpaid (cancelled) unless a test sets
-// StoreStandIn.PayForTest. Events are raised later on the main thread.
+// item from the market's own price list (an item the market does not sell stays unpriced), and
+// answers every purchase unpaid (cancelled) unless a test sets StoreStandIn.PayForTest. Events are
+// raised later on the main thread.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -128,6 +128,13 @@ namespace Soomla.Store
     {
         /// <summary>Stand-in only: when a test sets this, purchases are paid and come with a receipt.</summary>
         public static bool PayForTest;
+
+        /// <summary>The market's own prices: the products the game's server sells, at their reference prices.</summary>
+        public static readonly Dictionary<string, string> MarketPrices = new Dictionary<string, string>
+        {
+            { "chips_1", "$1.99" }, { "chips_2", "$4.99" }, { "chips_3", "$9.99" }, { "chips_4", "$19.99" },
+            { "chips_5", "$49.99" }, { "chips_6", "$99.99" }, { "offer_chips", "$4.99" }
+        };
     }
 
     public static class StoreInfo
@@ -174,10 +181,10 @@ namespace Soomla.Store
         {
             EngineLoop.Post(() =>
             {
-                var marketItems = StoreInfo.MarketItems();
+                var marketItems = StoreInfo.MarketItems().Where(m => StoreStandIn.MarketPrices.ContainsKey(m.ProductId)).ToList();
                 foreach (var m in marketItems)
                 {
-                    m.MarketPriceAndCurrency = "$" + m.Price.ToString("0.00", CultureInfo.InvariantCulture);
+                    m.MarketPriceAndCurrency = StoreStandIn.MarketPrices[m.ProductId];
                 }
                 StoreEvents.OnMarketItemsRefreshFinished?.Invoke(marketItems);
             });
