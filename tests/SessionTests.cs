@@ -81,9 +81,9 @@ public class SessionTests
 		LaunchToLobby();
 		try
 		{
-			int mark = Server.Requests.Count;
+			int mark = Server.Requests.Count, guest = APIData.GetInstance().PlayerID.Value;
 			SocialConnection.LoginToFacebook();
-			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && NetworkManager.GetInstance().IsLoggedIn));
+			Assert.True(Run(() => Since(mark, "session/login").Length == 1 && APIData.GetInstance().PlayerID != guest));
 			string expired = AccessToken.CurrentAccessToken.TokenString;
 			Server.ExpireFacebookToken(expired);
 			int player = APIData.GetInstance().PlayerID.Value;
