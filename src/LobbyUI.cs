@@ -106,11 +106,39 @@ public class LobbyUI : MonoBehaviour
 
     /// <summary>
     /// Asks for an opponent at the chosen table; RoomSelector has already made it the current table.
+    /// A table whose bundle is not loaded yet downloads it on its card first, so the wait finds the
+    /// table's music; a failed download stays on the card and sends nothing.
     /// </summary>
     private void HandleRoomSelected(TableNG table, RoomSelector room)
     {
-        if (table.locked || !table.enabled)
+        if (table.locked || !table.enabled || room.AssetDownloadingInProgress)
         {
+            return;
+        }
+
+        if (AssetsLoader.GetGameObjectAsset(table.asset_id, "GameAudioPlayer") == null)
+        {
+            room.AssetDownloadingInProgress = true;
+            AssetBundleManager.UpdateProgress handleProgress = null;
+            handleProgress = progress =>
+            {
+                if (progress == 2 || progress == -1)
+                {
+                    AssetBundleManager.onProgressUpdated -= handleProgress;
+                    room.AssetDownloadingInProgress = false;
+                }
+
+                if (progress != 2)
+                {
+                    room.UpdateProgress(progress);
+                    return;
+                }
+
+                room.HideLoadingProgress();
+                HandleRoomSelected(table, room);
+            };
+            AssetBundleManager.onProgressUpdated += handleProgress;
+            AssetsLoader.DownloadMissingTableAssetBundle(table.asset_id);
             return;
         }
 

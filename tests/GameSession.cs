@@ -46,7 +46,11 @@ public sealed class GameSession : IDisposable
 		EngineLoop.Reset();
 		APIData.ResetAPI();
 		if (firstLaunch)
+		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			// A new install has no asset bundle in its download cache.
+			((System.Collections.IDictionary)typeof(Caching).GetField("entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		}
 		SceneManager.LoadScene((int)Scenes.Loading);
 		EngineLoop.Frame();
 	}
@@ -65,6 +69,7 @@ public sealed class GameSession : IDisposable
 		typeof(AnalyticLogs.AnalyticLogCreator).GetField("_instance", statics).SetValue(null, null);
 		// No table bundle is loaded and no card is in memory yet.
 		typeof(AssetsLoader).GetField("existingPrefab", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, LoadedPrebabAssets>());
+		typeof(AssetBundleManager).GetField("dictAssetBundleRefs", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, AssetBundleRef>());
 		CardsDealer.ClearGameCardsMemory();
 		AssetBundleManager.onAssetBundleDownloadingDone = null;
 		AssetBundleManager.onAssetBundleDownloadingFailed = null;

@@ -56,8 +56,15 @@ public class LobbyTests
 		{
 			LaunchToCards();
 			int mark = Server.Requests.Count;
-			Card("tablewildwest").OnRoomSelected();
+			var card = Card("tablewildwest");
+			card.OnRoomSelected();
+			Assert.True(card.AssetDownloadingInProgress, "the card downloads the table's bundle");
+			card.OnRoomSelected();   // another pick while it downloads does nothing
 			Assert.True(Run(() => Find<GameStateWait>() != null && Find<Popup_FindOpponent>() != null), "waiting with the find-opponent popup");
+			Assert.True(card.installPercetnage.text == "100%" && !card.installProgress.gameObject.activeSelf, "the card showed the download, then hid it");
+			var sent = Server.Requests.Skip(mark).Select(r => r.Path).ToList();
+			Assert.Single(sent, p => p.Contains("tablewildwest.unity3d"));
+			Assert.InRange(sent.FindIndex(p => p.Contains("tablewildwest.unity3d")), 0, sent.FindIndex(p => p.EndsWith("game/invite_random")) - 1);
 			Assert.Equal("ng01", Since(mark, "game/invite_random").Single().Fields["table"]);
 			var before = APIData.GetInstance().CurrentLobbyState;
 			Find<Popup_FindOpponent>().MarkCancelSelected();
@@ -318,14 +325,6 @@ public class LobbyTests
 		{
 			LaunchToCards();
 			Assert.True(Playing("LobbyMusic"));
-			Card("tablewildwest").OnRoomSelected();
-			Assert.True(Run(() => Find<CardsDealer>() != null && Playing("CardDeal")), "the cards are dealt with their sound");
-			Find<GameUI>().OnBackButtonClicked();
-			Assert.True(Run(() => Find<Popup_ExitFromGame>() != null), "the leave-table popup");
-			Find<Popup_ExitFromGame>().Exit();
-			Assert.True(Run(() => Find<GameStateLobby>() != null && Cards().Length > 0 && Playing("LobbyMusic")), "back in the lobby with its music");
-
-			// The table's bundle is loaded now: waiting for an opponent there plays the table's music.
 			Server.MatchDelaySeconds = 600;
 			Server.RecoupleAfterSeconds = 600;
 			Card("tablewildwest").OnRoomSelected();
@@ -334,6 +333,10 @@ public class LobbyTests
 			Find<Popup_FindOpponent>().MarkCancelSelected();
 			Assert.True(Playing("Cancel"));
 			Assert.True(Run(() => Find<GameStateLobby>() != null && Playing("LobbyMusic")), "the lobby music plays again");
+
+			Server.MatchDelaySeconds = 0.2;
+			Card("tablewildwest").OnRoomSelected();
+			Assert.True(Run(() => Find<CardsDealer>() != null && Playing("CardDeal")), "the cards are dealt with their sound");
 		}
 		finally
 		{

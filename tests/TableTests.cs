@@ -103,7 +103,7 @@ public class TableTests
 	}
 
 	[Fact]
-	public void C1_TableBundleThatFailsToLoadForfeitsToTheLobby()
+	public void C1_TableBundleThatFailsToLoadFailsOnItsCardAndForfeitsAGameToTheLobby()
 	{
 		var table = new Dictionary<string, string[]> { ["GameAudioPlayer"] = new[] { "GameAudioPlayer" },
 			["GameBackground"] = new[] { "UnityEngine.Animator", "GameBackground" },
@@ -115,6 +115,14 @@ public class TableTests
 		{
 			ToLobby();
 			Server.SetLevel(2);
+			LaunchToLobby();
+			Assert.True(Run(() => GameSession.Card("tableprison") != null), "the table's card");
+			var card = GameSession.Card("tableprison");
+			card.OnRoomSelected();
+			Assert.True(Run(() => card.installPercetnage.text == "Failed" && !card.AssetDownloadingInProgress), "the card shows the failed download");
+			Run(() => false, 0.5f);
+			Assert.Empty(Sent("game/invite_random"));
+
 			PickTable("ng03");
 			Assert.True(Run(() => Sent("game/forfeit_and_lobby").Length > 0), "the game is forfeited");
 			Assert.True(Run(() => Api.IsNowAtLobby && Find<GameStateLobby>() != null && Find<GameStateGameOn>() == null), "back in the lobby");
