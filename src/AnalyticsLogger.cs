@@ -83,8 +83,10 @@ public class AnalyticsLogger : MonoBehaviour
 	private void SendLogWithValues(AnalyticsLogValues logValues)
 	{
         ULogger.Analytics()("Log URL: " + AnalyticsURL);
-		// new Uri throws if AnalyticsURL is still null because the configuration has not arrived
-		// yet.
+		// Without the configuration's analytics URL there is nowhere to send the log, so it is skipped.
+		if (AnalyticsURL == null) {
+			return;
+		}
 		HTTPRequest request = new HTTPRequest (new Uri (AnalyticsURL), HTTPMethods.Post, 
 			(originalRequest, response) => 
 			{

@@ -230,10 +230,26 @@ public class SessionTests
 	{
 		LaunchToLobby();
 		int mark = Server.Requests.Count;
+		// A configuration without the analytics URL skips the log, and the next one goes once it has it.
+		var analytics = APIData.GetInstance().configuration.analytics;
+		APIData.GetInstance().configuration.analytics = null;
+		AnalyticsLogger.AddLog("Lobby_About");
+		APIData.GetInstance().configuration.analytics = analytics;
 		AnalyticsLogger.AddLog("Lobby_Rate");
 		Assert.True(Run(() => Since(mark, "analytics").Any(r => Field(r, "page") == "Lobby" && Field(r, "page_action") == "Rate")));
+		Assert.DoesNotContain(Since(mark, "analytics"), r => Field(r, "page_action") == "About");
 		var log = Since(mark, "analytics").First(r => Field(r, "page_action") == "Rate");
 		Assert.Equal(APIData.GetInstance().PlayerID.ToString(), Field(log, "player_id"));
+
+		// With a player ID but no current player loaded, the friends log is still sent.
+		var player = ServiceClientMessage.currentLocalPlayer;
+		try
+		{
+			ServiceClientMessage.currentLocalPlayer = null;
+			AnalyticsLogger.AddLog("Lobby_Friends");
+			Assert.True(Run(() => Since(mark, "analytics").Any(r => Field(r, "page_action") == "Friends" && Field(r, "amount") == "-1")));
+		}
+		finally { ServiceClientMessage.currentLocalPlayer = player; }
 	}
 
 	[Fact]

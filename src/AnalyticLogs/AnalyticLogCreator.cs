@@ -273,8 +273,7 @@ namespace AnalyticLogs
 			case AnalyticLogMessage.Lobby_CollectBonus:
 				break;
 			case AnalyticLogMessage.Lobby_Friends:
-				// Unlike the other cases, this reads CurrentPlayer without a null check.
-				analyticsLogData.AddInt (amount, apiData.CurrentPlayer.gifts_count);
+				analyticsLogData.AddInt (amount, apiData.CurrentPlayer == null ? -1 : apiData.CurrentPlayer.gifts_count);
 				break;
 			case AnalyticLogMessage.Lobby_NeedMoreChips:
 				AddAnalyticDataToLog (data, analyticsLogData);
