@@ -164,9 +164,8 @@ namespace AnalyticLogs
 		}
 
 		/// <summary>
-		/// amount and comments are removed when absent so a reused entry does not resend an earlier
-		/// call's value. amount2 to amount4 and opponent_id are only overwritten, so an earlier
-		/// value stays when a later call leaves them null.
+		/// Each custom field is removed when absent so a reused entry does not resend an earlier
+		/// call's value.
 		/// </summary>
 		private void AddAnalyticDataToLog(AnalyticData data, AnalyticsLogValues logData)
 		{
@@ -174,11 +173,10 @@ namespace AnalyticLogs
 				ULogger.Error()("logData null in AddAnalyticDataToLog!");
 				return;
 			}
-			// A null data here returns before the removals, so amount and comments keep whatever
-			// the previous log of this type set.
+			// A null data is read as no custom data, so every custom field is removed below.
 			if (data == null) {
 				ULogger.Error()("data null in AddAnalyticDataToLog!");
-				return;
+				data = new AnalyticData ((string)null);
 			}
 			if (data.amount != null) {
 				logData.AddInt (amount, (int)data.amount);
@@ -187,13 +185,19 @@ namespace AnalyticLogs
 			}
 			if (data.amount2 != null) {
 				logData.AddInt (amount2, (int)data.amount2);
-			} 
+			} else {
+				logData.RemoveInt (amount2);
+			}
 			if (data.amount3 != null) {
 				logData.AddInt (amount3, (int)data.amount3);
-			} 
+			} else {
+				logData.RemoveInt (amount3);
+			}
 			if (data.amount4 != null) {
 				logData.AddInt (amount4, (int)data.amount4);
-			} 
+			} else {
+				logData.RemoveInt (amount4);
+			}
 			if (data.comments != null) {
 				logData.AddString (comments, data.comments);
 			} else {
@@ -201,7 +205,9 @@ namespace AnalyticLogs
 			}
 			if (data.opponentID != null) {
 				logData.AddInt ("opponent_id", (int)data.opponentID);
-			} 
+			} else {
+				logData.RemoveInt ("opponent_id");
+			}
 		}
 
 		private AnalyticsLogValues FillLogData(AnalyticLogMessage logType, AnalyticData data = null)
