@@ -197,7 +197,8 @@ public class ProductPaymentsSoomla : ProductPaymentsBase{
                 string productID = splitPayload[0];
                 if(!String.IsNullOrEmpty(productID))
                 {
-                    Package purchasedPackage = processingPackage[productID];
+                    Package purchasedPackage;
+                    processingPackage.TryGetValue(productID, out purchasedPackage);
                     HandleReceipt(playerID, extra);
                     HandlePlatformPurchaseComplete(purchasedPackage);
                 }else{
@@ -236,7 +237,7 @@ public class ProductPaymentsSoomla : ProductPaymentsBase{
             receiptResponse = receiptOriginalJson;
         }
 
-        OnBadReceiptReceived("payload is null", receiptResponse);
+        OnBadReceiptReceived(errorString, receiptResponse);
         ULogger.Error()("Soomla receipt error: " + errorString + "! Can not complete receipt validation.");
     }
 
@@ -361,7 +362,7 @@ public class ProductPaymentsSoomla : ProductPaymentsBase{
             }
 
             float newPrice = UpdatePrice(priceAndCurrency);
-            if (newPrice == 999.66f) {
+            if (this.priceWithCurrency == null) {
                 this.price = newPrice;
                 this.priceWithCurrency = priceAndCurrency;
             }

@@ -202,7 +202,7 @@ public class Utils
 			}
 		}
 
-		if( float.TryParse( firstInteger, out price ) )
+		if( float.TryParse( firstInteger, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out price ) )
 		{
 			return price;
 		}

@@ -15,19 +15,42 @@ public class StoreTests
 		return Find<Popup_Store>();
 	}
 
-	[Fact]
-	public void D1_StoreListsCataloguePricedByTheMarket()
+	[Theory]
+	[InlineData(null)]
+	[InlineData("fr-FR")]   // a device whose decimal separator is a comma
+	public void D1_StoreListsCataloguePricedByTheMarket(string culture)
 	{
-		LaunchToLobby();
-		var api = APIData.GetInstance();
-		Assert.True(Run(() => api.CurrentStoreProducts != null && api.CurrentStoreProducts.packages.All(p => ProductManager.GetProductPrice(p) != null)), "the store prices the catalogue");
-		StateProcessor.ShowLocalPopup("Popup_Store", true, null);
-		Assert.True(Run(() => Find<Popup_Store>() != null), "Popup_Store runs");
-		var lines = Find<Popup_Store>().productsHolder.GetComponentsInChildren<ProductDetails>();
-		var packages = api.CurrentStoreProducts.packages.Reverse().ToArray();
-		Assert.NotEmpty(Requests("stores/google/chips"));
-		Assert.Equal(packages.Select(p => p.chips.Value.ToString("N0")), lines.Select(l => l.chipsAmount.text));
-		Assert.Equal(packages.Select(p => Soomla.Store.StoreStandIn.MarketPrices[p.ProductID]), lines.Select(l => l.price.text));
+		var deviceCulture = System.Globalization.CultureInfo.CurrentCulture;
+		int subscribes = Requests("pubnub/subscribe").Length;
+		try
+		{
+			if (culture != null)
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+			LaunchToLobby();
+			var api = APIData.GetInstance();
+			Assert.True(Run(() => api.CurrentStoreProducts != null && api.CurrentStoreProducts.packages.All(p => ProductManager.GetProductPrice(p) != null)), "the store prices the catalogue");
+			StateProcessor.ShowLocalPopup("Popup_Store", true, null);
+			Assert.True(Run(() => Find<Popup_Store>() != null), "Popup_Store runs");
+			var lines = Find<Popup_Store>().productsHolder.GetComponentsInChildren<ProductDetails>();
+			var packages = api.CurrentStoreProducts.packages.Reverse().ToArray();
+			Assert.NotEmpty(Requests("stores/google/chips"));
+			Assert.Equal(packages.Select(p => p.chips.Value.ToString("N0")), lines.Select(l => l.chipsAmount.text));
+			Assert.Equal(packages.Select(p => Soomla.Store.StoreStandIn.MarketPrices[p.ProductID]), lines.Select(l => l.price.text));
+
+			// A new market price replaces the old one at the next lobby update.
+			Find<Popup_Store>().Cancel();
+			Soomla.Store.StoreStandIn.MarketPrices["chips_1"] = "$2.49";
+			Assert.True(Run(() => Requests("pubnub/subscribe").Length > subscribes + 1), "the live channel is listened to");
+			var lobby = Newtonsoft.Json.Linq.JObject.Parse(Server.PeekState());
+			lobby["state_no"] = (int)lobby["state_no"] + 1;
+			Server.PushMessage(lobby.ToString());
+			Assert.True(Run(() => ProductManager.GetProductPrice(packages.Single(p => p.ProductID == "chips_1")) == "$2.49"), "the new price is shown");
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = deviceCulture;
+			Soomla.Store.StoreStandIn.MarketPrices["chips_1"] = "$1.99";
+		}
 	}
 
 	[Fact]
@@ -50,6 +73,16 @@ public class StoreTests
 		Assert.True(Run(() => Find<ReceiptManager>().receiptQueue == 0), "the refused receipt leaves the saved queue");
 		Assert.True(System.IO.File.Exists(Application.persistentDataPath + "/Android_Receipts/UnApprovedReceipts.bin"), "the queue is saved");
 		Assert.Equal(claims + 1, Requests("stores/google/claim_receipt").Length);
+
+		// A paid purchase the store delivers unasked (left pending by an earlier run) is claimed too.
+		Soomla.Store.StoreStandIn.PayForTest = true;
+		try
+		{
+			Soomla.Store.SoomlaStore.BuyMarketItem("chips_2", "chips_2 purchased! by playerID:#" + APIData.GetInstance().PlayerID);
+			Assert.True(Run(() => Requests("stores/google/claim_receipt").Length == claims + 2), "the pending receipt is claimed");
+		}
+		finally { Soomla.Store.StoreStandIn.PayForTest = false; }
+		Assert.Contains("chips_2", Requests("stores/google/claim_receipt").Last().Fields["receipt"]);
 	}
 
 	[Fact]
