@@ -71,9 +71,8 @@ public class AdsController : APIController
 
 	void ManualIntialization()
     {
-        // Only the Android ID is read here; iosGameId is not consulted.
         string gameId = null;
-        gameId = this.androidGameId;
+        gameId = Application.platform == RuntimePlatform.IPhonePlayer ? this.iosGameId : this.androidGameId;
 
         if (string.IsNullOrEmpty(gameId))
         {

@@ -250,8 +250,7 @@ public class AppsFlyerTrackerCallbacks : MonoBehaviour {
     }
 
     /// <summary>
-    /// Polls every 0.5 s. Time.deltaTime is only one frame's duration, so the 120 budget drains far
-    /// slower than 120 seconds of real time. If it does run out, the code stays in promoCodes and
+    /// Polls every 0.5 s for up to 120 seconds. If that runs out, the code stays in promoCodes and
     /// is never claimed this launch.
     /// </summary>
     IEnumerator BelatedNotification(string promoCode)
@@ -261,7 +260,7 @@ public class AppsFlyerTrackerCallbacks : MonoBehaviour {
 		while(networkManager == null && timeLeftToRetry > 0)
 		{
 			yield return new WaitForSeconds(0.5f);
-			timeLeftToRetry -= Time.deltaTime;
+			timeLeftToRetry -= 0.5f;
             networkManager = NetworkManager.GetInstance();
         }
 		if (timeLeftToRetry > 0) {

@@ -151,6 +151,10 @@ public class Utils
 			s = longMessage.Substring( i * chunk_size );
 			ULogger.Info().Invoke( "longMessage chunk " + chkCnt + ": " + s );
 		}
+		else
+		{
+			ULogger.Info().Invoke( longMessage );
+		}
 	}
 
 	/// <summary>
