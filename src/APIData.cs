@@ -551,15 +551,16 @@ public class APIData {
 	public int CurrentStep_No {
 		get
         {
-            // The finished-game board takes precedence over the game-on board. The property
-            // returns -1 when neither state exists.
-            if(_endGameState != null)
-            {
-                return _endGameState.board.step_no;
-            }
-            else if(_currentGameOn != null)
+            // The game-on board takes precedence: a finished game clears it, and a new game-on
+            // state (e.g. a rematch) arrives after the finished one. The property returns -1 when
+            // neither state exists.
+            if(_currentGameOn != null)
             {
                 return _currentGameOn.board.step_no;
+            }
+            else if(_endGameState != null)
+            {
+                return _endGameState.board.step_no;
             }
             ULogger.Error().Invoke("Asked for step_no, but no game states are set in the ApiData!");
             return -1; //anti pattern, better to fail hard here.

@@ -297,6 +297,7 @@ public class TableTests
 			"the rematch is dealt");
 		Assert.Equal("1", Sent("game/rematch").Single().Fields["ratio"]);
 		Assert.Equal(1, Api.CurrentBoard.rematch_ratio);
+		Assert.Equal(Api.CurrentBoard.step_no, Api.CurrentStep_No);
 		Assert.Null(Find<Popup_Win>());
 
 		// The rematch ends, its opponent leaves, and the player asks for a new one; the robot moved
