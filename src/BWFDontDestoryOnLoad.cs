@@ -5,12 +5,13 @@ public class BWFDontDestoryOnLoad : MonoBehaviour
 
 	void Awake()
 	{
-		// Keeps one instance and destroys the whole GameObject of any later copy.
+		// Keeps one instance across scene loads and destroys the whole GameObject of any later copy.
 		if (instance != null)
 		{
 			Destroy(this.gameObject);
 			return;
 		}
 		instance = this;
+		DontDestroyOnLoad(this.gameObject);
 	}
 }

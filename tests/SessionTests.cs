@@ -129,12 +129,14 @@ public class SessionTests
 	public void A6_MinuteAwayResetsTheGameToStartUp()
 	{
 		LaunchToLobby();
+		var badWords = GameObject.Find("BWF");
 		EngineLoop.Pause(true);
 		System.Threading.Thread.Sleep(60500);
 		int mark = Server.Requests.Count;
 		EngineLoop.Pause(false);
 		Assert.True(Run(() => Since(mark, "configuration").Length == 1 && Loading() != null && Loading().facebookConnectScreen.gameObject.activeSelf), "back at start-up, at the sign-in screen");
 		Assert.False(NetworkManager.GetInstance().IsLoggedIn);
+		Assert.True(badWords != null && GameObject.Find("BWF") == badWords, "the bad-word filter outlives the reset");
 		Loading().ContinueToLobby();
 		Assert.True(Run(() => Find<GameStateLobby>() != null && Since(mark, "session/login").Length == 1), "logged in again");
 	}
