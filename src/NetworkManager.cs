@@ -332,6 +332,8 @@ public class NetworkManager : MonoBehaviour
     void OnApplicationQuit()
     {
         Request(NetworkRequest.Logout);
+        // No Update runs after quitting, so the queued logout is sent now.
+        WWWRequestor();
     }
 
     void OnApplicationPause(bool pauseStatus)
@@ -1122,11 +1124,15 @@ public class NetworkManager : MonoBehaviour
             }
             finally
             {
-                // A missing or unparsable error body still yields an error object with a generic
-                // message, so the checks below can read errorObject.error.message.
+                // A missing or unparsable error body, or one without an error section, still
+                // yields an error object with a generic message, so the checks below can read
+                // errorObject.error.message.
                 if (errorObject == null)
                 {
                     errorObject = new RequestError();
+                }
+                if (errorObject.error == null)
+                {
                     errorObject.error = new RequestErrorData();
                     errorObject.error.message = "Unknown error!";
                 }

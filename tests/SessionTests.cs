@@ -121,7 +121,8 @@ public class SessionTests
 		Assert.True(Run(() => Since(mark, "game/state").Length == 1));
 		Assert.Empty(Since(mark, "session/login"));
 		EngineLoop.Quit();
-		Assert.True(Run(() => Since(mark, "session/logout").Length == 1));
+		// No frame runs after quitting: the logout goes out from the quit itself.
+		Assert.True(System.Threading.SpinWait.SpinUntil(() => Since(mark, "session/logout").Length == 1, 5000), "the logout is sent on quit");
 	}
 
 	// The 60 s rule reads the real clock, so this test spends a minute in the background.
