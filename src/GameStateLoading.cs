@@ -172,9 +172,9 @@ public class GameStateLoading : GameState
 
 	protected void ConfigureService()
 	{
-		// A timeout of 0 keeps the screen awake during loading; ConnectToService sets it back to
-		// 1.
-		Screen.sleepTimeout = 0;
+		// -1 (SleepTimeout.NeverSleep) keeps the screen awake during loading; ConnectToService sets
+		// it back to -2 (SleepTimeout.SystemSetting).
+		Screen.sleepTimeout = -1;
         ULogger.Info("ConfigureService");
 		networkManager.Request(NetworkRequest.Config, null);
 		socialConnection = FindObjectOfType<SocialConnection>();
@@ -182,7 +182,7 @@ public class GameStateLoading : GameState
 
 	protected void ConnectToService()
 	{
-		Screen.sleepTimeout = 1;
+		Screen.sleepTimeout = -2;
         ULogger.Info("ConnectToService");
 		networkManager.RequestByAction(new ApiAction(Actions.Login), null);
 	}
@@ -309,8 +309,8 @@ public class GameStateLoading : GameState
 		if (data == null) 
 		{
             ULogger.Error("HandleAssetBundleDownloadFailed. data is also missing");
-			return;
 		}
+		HandlePrefabLoadingFailed (data);
 	}
 
 	void HandlePrefabLoadingFailed (object data)
@@ -319,8 +319,21 @@ public class GameStateLoading : GameState
 		if (data == null) 
 		{
             ULogger.Error("HandlePrefabLoadingFailed. data is also missing");
-			return;
 		}
+
+		// A failed bundle is skipped: the next one is downloaded, or loading goes on without it.
+		var nextToLoad = preloadingAssets.GetNextToLoad();
+		if (nextToLoad == null) 
+		{
+			AssetBundleManager.onAssetBundleDownloadingDone 	-= HandleAssetBundleDownloadDone;
+			AssetBundleManager.onAssetBundleDownloadingFailed 	-= HandleAssetBundleDownloadFailed;
+			AssetBundleManager.onAssetBundleLoadingDone 		-= HandlePrefabLoadingDone;
+			AssetBundleManager.onAssetBundleLoadingFailed 		-= HandlePrefabLoadingFailed;
+			AssetBundleManager.onProgressUpdated -= OnProgressBarUpdated;
+			StartCoroutine (FadeLoadingBarAndContinue ());
+		}
+		else
+			AssetBundleManager.DownloadAssetBundle (nextToLoad.assetBundleName, nextToLoad);
 	}
 
 	void OnProgressBarUpdated (float value)
@@ -398,8 +411,9 @@ public class GameStateLoading : GameState
 			AssetBundleManager.onAssetBundleLoadingFailed 		-= HandlePrefabLoadingFailed;
 
 
-			// The progress handler is attached on every PreDownloadAssets call but removed only on
-			// this path; with nothing to load it stays attached.
+			// The progress handler is attached on every PreDownloadAssets call but removed only
+			// once the list is done (here or after a failed bundle); with nothing to load it stays
+			// attached.
 			AssetBundleManager.onProgressUpdated -= OnProgressBarUpdated;
 
 			StartCoroutine (FadeLoadingBarAndContinue ());
