@@ -10,7 +10,11 @@ public enum Actions
 	/// </summary>
 	InviteRandom = 13,
 	SyncWithOpponent,
-	SyncWithOpponentWithStep,
+	/// <summary>
+	/// Only a request template of ApiAction, never sent; numbered apart from Forfeit (15, sent as
+	/// GameForfeit).
+	/// </summary>
+	SyncWithOpponentWithStep = 31,
 	Leaderboard = 5,
 	GiftsSent = 10,
 	RegisterNotifications = 8,

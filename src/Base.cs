@@ -384,12 +384,9 @@ public class ApiAction
             case Actions.ActivateOffer:
                 break;
             case Actions.Bonus:
-                // Kind is set only when at most one value is given; with more it keeps its
-                // previous value.
-                if (values.Length <= 1)
-                {
-                    data[bonusKind] = values[0].ToString();
-                }
+                // Kind is the first value; with no values it is sent empty, not the previous
+                // request's kind.
+                data[bonusKind] = values.Length >= 1 ? values[0].ToString() : string.Empty;
                 break;
         }
 

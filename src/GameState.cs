@@ -255,7 +255,9 @@ public abstract class GameState : APINodeObject
     protected virtual void OnKilled()
     {
         runSync = false;
-        if (base.gameObject != null)
+        // Unity's overloaded null check: a state already destroyed (e.g. by a scene unload) may
+        // still be registered, and its gameObject cannot be read.
+        if (this != null)
             GameObject.Destroy(base.gameObject);
     }
 

@@ -93,15 +93,15 @@ public class SynchedQueue<T> : Queue where T : class
 
     public T[] ToArray()
     {   // return all events since last Extract() before a Dequeue
-        if (Count == 0)
-            return null;
-
-        T[] ret = new T[Count];
         lock (lockObj)
         {
+            if (Count == 0)
+                return null;
+
+            T[] ret = new T[Count];
             base.CopyTo(ret, 0);
+            return ret;
         }
-        return ret;
     }
 
 
