@@ -84,9 +84,13 @@ public class APINodeData {
             return false;
         }
 
-        _currentInstance = UnityEngine.Object.Instantiate<APINodeObject>(prefab);
-        _currentInstance.apiObjectName = nodeName;
-        _currentInstance.loadingData = data;
+        // A node without a prefab gets no instance; the error below is logged and false returned.
+        _currentInstance = prefab != null ? UnityEngine.Object.Instantiate<APINodeObject>(prefab) : null;
+        if (_currentInstance != null)
+        {
+            _currentInstance.apiObjectName = nodeName;
+            _currentInstance.loadingData = data;
+        }
 
         if (_currentInstance != null)
             ULogger.Warning().Invoke("ApiNode: '" + nodeName + "' instantiated!");

@@ -103,12 +103,13 @@ public abstract class APINodeObject : MonoBehaviour
     {
         isDestoryed = true;
         OnDistroyedCalled();
-        // Removes the entry for this name, even one registered by a different object.
+        // Removes the entry for this name only when this object registered it.
         if (InstantiatedNodes == null || string.IsNullOrEmpty(apiObjectName))
             return;
 
+        GameObject registered;
         lock (lockObj)
-            if (InstantiatedNodes.ContainsKey(apiObjectName))
+            if (InstantiatedNodes.TryGetValue(apiObjectName, out registered) && registered == gameObject)
                 InstantiatedNodes.Remove(apiObjectName);
     }
 

@@ -38,6 +38,11 @@ public class DebugUtils : MonoBehaviour
         apiData.onDataWasSet += HandleDataWasSet;
     }
 
+    void OnDestroy()
+    {
+        apiData.onDataWasSet -= HandleDataWasSet;
+    }
+
 
     private static DebugUtils instance = null;
 
