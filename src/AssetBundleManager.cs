@@ -379,7 +379,7 @@ public class AssetBundleManager : MonoBehaviour
         // only gates the call.
         if (AssetBundleDefinitions.availableAssets.TryGetValue(assetID, out definition))
         {
-            // If no variant matches ScreenVariant, nothing is downloaded and no failure callback
+            // If no variant matches ScreenVariant, nothing is downloaded and the failure callback
             // fires.
             foreach (AssetVariantData variant in definition.variantData)
             {
@@ -402,9 +402,10 @@ public class AssetBundleManager : MonoBehaviour
 
                     instance.StartCoroutine(instance.DownloadAssetBundle(url, hash128, crcCode, assetID, data));
                     
-                    break;
+                    return;
                 }
             }
+            if (onAssetBundleDownloadingFailed != null) { onAssetBundleDownloadingFailed(data); }
         }
         else
         {
@@ -595,7 +596,9 @@ public class AssetBundleManager : MonoBehaviour
 						assetBundleDownloadingDone = true;
 						activeAssetBundleRefProccesses.Remove(abRef);
 
-						if (www.error != null || timeoutRequest <= 0)
+						// A download with no bundle (a file that does not load as one, or one given
+						// up after its last stall) fails too.
+						if (www.error != null || timeoutRequest <= 0 || www.assetBundle == null)
 						{
 							ULogger.Error()("Error downloading assetBundle " + url);
 							if (timeoutRequest <= 0) { ULogger.Error()("Due to timeout! (of 60 seconds!)"); }

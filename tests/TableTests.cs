@@ -102,21 +102,31 @@ public class TableTests
 		Assert.NotNull(Find<GameUI>());
 	}
 
-	[Fact]
-	public void C1_TableBundleThatFailsToLoadFailsOnItsCardAndForfeitsAGameToTheLobby()
+	[Theory]
+	[InlineData("without the table's prefabs")]
+	[InlineData("not a bundle")]
+	[InlineData("listed without this screen's variant")]
+	public void C1_TableBundleThatFailsToLoadFailsOnItsCardAndForfeitsAGameToTheLobby(string bundle)
 	{
 		var table = new Dictionary<string, string[]> { ["GameAudioPlayer"] = new[] { "GameAudioPlayer" },
 			["GameBackground"] = new[] { "UnityEngine.Animator", "GameBackground" },
 			["GameUI"] = new[] { "UnityEngine.RectTransform", "UnityEngine.UI.GraphicRaycaster", "GameUI" },
 			["CardsCanvas"] = new[] { "UnityEngine.RectTransform", "UnityEngine.UI.CanvasScaler", "CardsDealer" } };
 		foreach (var k in table.Keys.ToList()) table[k + "_SD"] = table[k];
-		Server.SetBundle("tableprison", new Dictionary<string, string[]>());
+		// A null content serves a file that does not load as a bundle.
+		Server.SetBundle("tableprison", bundle == "not a bundle" ? null : new Dictionary<string, string[]>());
 		try
 		{
 			ToLobby();
 			Server.SetLevel(2);
 			LaunchToLobby();
 			Assert.True(Run(() => GameSession.Card("tableprison") != null), "the table's card");
+			if (bundle == "listed without this screen's variant")
+			{
+				// As a list naming only the other screen size's variant of the table would be read.
+				var listed = AssetBundleDefinitions.availableAssets["tableprison"];
+				listed.variantData = listed.variantData.Where(v => v.variant != AssetBundleManager.ScreenVariant).ToArray();
+			}
 			var card = GameSession.Card("tableprison");
 			card.OnRoomSelected();
 			Assert.True(Run(() => card.installPercetnage.text == "Failed" && !card.AssetDownloadingInProgress), "the card shows the failed download");
