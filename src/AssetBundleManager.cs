@@ -509,9 +509,7 @@ public class AssetBundleManager : MonoBehaviour
 			if (prefabLoading.prefab == null)
 			{
 				ULogger.Error ()("The asset request returned an object which is not a GameObject");
-				// This passes the bundle ref, whereas the other failure paths pass its data
-				// object.
-				if (onAssetBundleLoadingFailed != null) { onAssetBundleLoadingFailed(assetBundleRef); }
+				if (onAssetBundleLoadingFailed != null) { onAssetBundleLoadingFailed(assetBundleRef.data); }
 				yield break;
 			}
 		}
@@ -597,8 +595,8 @@ public class AssetBundleManager : MonoBehaviour
 						activeAssetBundleRefProccesses.Remove(abRef);
 
 						// A download with no bundle (a file that does not load as one, or one given
-						// up after its last stall) fails too.
-						if (www.error != null || timeoutRequest <= 0 || www.assetBundle == null)
+						// up after its last stall) fails too, unless the same key is stored already.
+						if (www.error != null || timeoutRequest <= 0 || (!dictAssetBundleRefs.ContainsKey(keyName) && www.assetBundle == null))
 						{
 							ULogger.Error()("Error downloading assetBundle " + url);
 							if (timeoutRequest <= 0) { ULogger.Error()("Due to timeout! (of 60 seconds!)"); }
@@ -609,10 +607,19 @@ public class AssetBundleManager : MonoBehaviour
 						else
 						{
 							// Only a successful download is stored. A second download of the same
-							// key that finished at the same time would throw on Add.
-							abRef.data = data;
-							abRef.assetBundle = www.assetBundle;
-							dictAssetBundleRefs.Add(keyName, abRef);
+							// key that finished later reports the stored bundle, as one already in
+							// memory is reported above.
+							AssetBundleRef storedRef;
+							if (dictAssetBundleRefs.TryGetValue(keyName, out storedRef))
+							{
+								abRef = storedRef;
+							}
+							else
+							{
+								abRef.data = data;
+								abRef.assetBundle = www.assetBundle;
+								dictAssetBundleRefs.Add(keyName, abRef);
+							}
 							lastDownloadedAssetBundle = abRef;
 
 							if (onProgressUpdated != null) { onProgressUpdated(COMPLETED_DOWNLOAD); }

@@ -235,14 +235,16 @@ public class AssetsLoader : MonoBehaviour
     private static void HandleAssetBundleDownloadFailed(System.Object data)
     {
         ULogger.Error().Invoke("HandleAssetBundleDownloadFailed!");
-        // -1 reports failure to progress listeners. A successful load reports 2.
-        AssetBundleManager.onProgressUpdated(-1);
+        // -1 reports failure to progress listeners, if any are left. A successful load reports 2.
+        if (AssetBundleManager.onProgressUpdated != null)
+            AssetBundleManager.onProgressUpdated(-1);
     }
 
     private static void HandleAssetsLoadingFailed(System.Object data)
     {
         ULogger.Error().Invoke("HandleAssetsLoadingFailed!");
-        AssetBundleManager.onProgressUpdated(-1);
+        if (AssetBundleManager.onProgressUpdated != null)
+            AssetBundleManager.onProgressUpdated(-1);
     }
 
     private static void OnLoadedAssetsReady(AssetBundleRef assetBundleRef)
@@ -256,6 +258,7 @@ public class AssetsLoader : MonoBehaviour
             return;
         }
 
-        AssetBundleManager.onProgressUpdated(2);
+        if (AssetBundleManager.onProgressUpdated != null)
+            AssetBundleManager.onProgressUpdated(2);
     }
 }
