@@ -15,23 +15,20 @@ public class RequestManager
         {
         if (response != null && (response.IsSuccess && response.Data != null)) {
             ULogger.Net().Invoke("Texture '" + imageURL + "' downloaded.");
-            Texture2D texture = null;
-
-            // The texture is decoded only when there is a placeholder; without one the memory
-            // cache and callback are skipped and the file save gets a null texture.
+            // The texture is decoded and cached, and the caller told, with or without a placeholder.
+            Texture2D texture = LoadTextureWithBytes(response.Data);
             if (placeHolder != null)
             {
-                texture = LoadTextureWithBytes(response.Data);
                 placeHolder.uvRect = new Rect(0, 0, 1, 1);
                 placeHolder.texture = texture;
-                if (saveToRuntimeMemory)
-                {
-                    ImageCache.AddImageToMemory(imageURL, texture);
-                }
-                if (onImageDownloaded != null)
-                {
-                    onImageDownloaded(placeHolder);
-                }
+            }
+            if (saveToRuntimeMemory)
+            {
+                ImageCache.AddImageToMemory(imageURL, texture);
+            }
+            if (onImageDownloaded != null)
+            {
+                onImageDownloaded(placeHolder);
             }
             if (saveToFile)
             {

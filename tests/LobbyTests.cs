@@ -311,6 +311,16 @@ public class LobbyTests
 		Assert.Same(avatar.texture, settings.avatarImage.texture);
 		Run(() => false, 0.3f);
 		Assert.Equal(downloads, Server.Requests.Count(r => r.Path == picture));
+
+		// A picture asked for with no place to show it is still kept in memory, and its caller told.
+		string unplaced = Server.BaseUrl + "pictures/unplaced.png";
+		bool told = false;
+		NetworkManager.GetInstance().GetTextureFromRuntimeOrDownloadTexture(unplaced, (UnityEngine.UI.RawImage)null, false, image => told = true);
+		Assert.True(Run(() => told), "the caller is told of the download");
+		NetworkManager.GetInstance().GetTextureFromRuntimeOrDownloadTexture(unplaced, settings.avatarImage);
+		Assert.True(settings.avatarImage.texture is Texture2D, "the picture comes from memory");
+		Run(() => false, 0.3f);
+		Assert.Single(Server.Requests, r => r.Path.EndsWith("pictures/unplaced.png"));
 	}
 
 	static bool Playing(string clip)
