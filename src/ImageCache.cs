@@ -264,7 +264,9 @@ public class ImageCache : MonoBehaviour
             return;
 
         // Cleanup must run before the list is rewritten, because it compares the previous
-        // session's list with this session's names.
+        // session's list, read now if no load has read it yet, with this session's names.
+        if (imagesAlreadySavedToFile == null)
+            LoadImageList();
         instance.DeleteUnusedImagesFromMememory();
 
         string storeImagePath = Application.persistentDataPath + LOCAL_IMAGE_FOLDER + IMAGE_LIST_FILE;
@@ -348,7 +350,8 @@ public class ImageCache : MonoBehaviour
                 sprite = CreateSprite(imageBytes, spriteWidth, spriteHeight);
             }
 
-            savedSprites.Add(imageName, sprite);
+            if (sprite != null)
+                savedSprites.Add(imageName, sprite);
             ULogger.Info().Invoke("Image '" + imageName + "' was found and was loaded from disk");
         }
         else
@@ -368,7 +371,8 @@ public class ImageCache : MonoBehaviour
     }
     /// <summary>
     /// LoadImage replaces the texture's size and pixels with the decoded image and returns false on
-    /// bad data, which yields null. The sprite pivot is the centre.
+    /// bad data, which yields null and destroys the texture. The sprite covers the decoded image
+    /// and its pivot is the centre.
     /// </summary>
     private Sprite CreateSprite(byte[] imageBytes, float widthOfSprite = spriteWidth, float heightOfSprite = spriteHeight)
     {
@@ -381,8 +385,12 @@ public class ImageCache : MonoBehaviour
 
         if (img2D.LoadImage(imageBytes))
         {
-            sprite = Sprite.Create(img2D, new Rect(0, 0, widthOfSrite, heightOfSrite), new Vector2(0.5f, 0.5f));
+            sprite = Sprite.Create(img2D, new Rect(0, 0, img2D.width, img2D.height), new Vector2(0.5f, 0.5f));
             ULogger.Info().Invoke("Created sprite from bytes count = " + imageBytes.Length);
+        }
+        else
+        {
+            Destroy(img2D);
         }
 
         return sprite;
