@@ -18,9 +18,17 @@ public class AudioClipDef
 
     public void PlayWithSource(AudioSource newSource, bool restart = true)
     {
+        // A clip that has ended, or whose pooled source now plays another clip, is no longer playing.
+        if (this.source == null || !this.source.isPlaying || this.source.clip != this.clip)
+            this.isPlaying = false;
+
         // With restart false an already playing clip keeps its current source.
         if (this.isPlaying && !restart)
             return;
+
+        // A looping clip never ends by itself, so the source it leaves is stopped.
+        if (this.isLoop)
+            this.Stop();
 
         this.source = newSource;
         this.Play(false, restart);
@@ -30,7 +38,8 @@ public class AudioClipDef
     {
         this.isPlaying = false;
 
-        if (this.source != null)
+        // A pooled source handed on to another clip is left playing that clip.
+        if (this.source != null && this.source.clip == this.clip)
         {
             this.source.Stop();
         }

@@ -344,9 +344,23 @@ public class LobbyTests
 			Assert.True(Playing("Cancel"));
 			Assert.True(Run(() => Find<GameStateLobby>() != null && Playing("LobbyMusic")), "the lobby music plays again");
 
+			// The lobby asked for again (a popup's lobby button) starts its music anew; none is left at the table.
+			var lobby = Find<GameStateLobby>();
+			NetworkManager.GetInstance().Request(NetworkRequest.GameLobby);
+			Assert.True(Run(() => Find<GameStateLobby>() != null && Find<GameStateLobby>() != lobby && Playing("LobbyMusic")), "the lobby is shown again");
+
 			Server.MatchDelaySeconds = 0.2;
 			Card("tablewildwest").OnRoomSelected();
 			Assert.True(Run(() => Find<CardsDealer>() != null && Playing("CardDeal")), "the cards are dealt with their sound");
+			Assert.True(Run(() => !Playing("LobbyMusic"), 5), "no lobby music at the table");
+
+			// A clip whose pooled source has gone on to other clips plays again when asked without a restart.
+			var sounds = AudioPlayer.MainAudio;
+			sounds.PlayClip("OK");
+			for (int i = 0; i < sounds.fxAudioSourcesPoolSize; i++)
+				sounds.PlayClip("Cancel");
+			sounds.PlayClip("OK", false);
+			Assert.True(Playing("OK"), "the clip plays again");
 		}
 		finally
 		{
