@@ -317,9 +317,9 @@ public class CardsDealer : MonoBehaviour
 					}
 				}
 
-				// This runs for every valid move that does not match the drop, not only when no
-				// move matches at all.
-				ShowOneTimeTipByIndex( TIP_COMPLETET_ROW );
+				// Shown only once every valid move has been passed without a match.
+				if( i == validMoves.Length - 1 )
+					ShowOneTimeTipByIndex( TIP_COMPLETET_ROW );
 			}
 		}
 
@@ -882,7 +882,7 @@ public class CardsDealer : MonoBehaviour
 			currentCard.dropAtValidLocation = HandleCardDropped;
 		}
 
-		if( board != null && board.IsYourMove() && card == TOP_DEALER_CARD_COL )
+		if( board != null && board.IsYourMove() && deck == DEALER_DECK_INDEX && card == TOP_DEALER_CARD_COL )
 		{
 			currentCard.SetAsSelectedCard();
 		}
@@ -1125,10 +1125,10 @@ public class CardsDealer : MonoBehaviour
 
 		DestroyCurrentCards();
 
-		dealerDeckXstartFitted = dealerDeckXstart;
+		dealerDeckXstartFitted = 0;
 		scaler = GetComponent< CanvasScaler >();
 		// The card dictionary is static and outlives this view. When it already exists, only the
-		// sprites are refreshed, and drawnCards and deckPanels are not rebuilt.
+		// sprites are refreshed.
 		if( CardsDealer.gameCards == null ) // Add all cards to memory so that it won't have to generate it again on the next game
 		{
 			gameCards = new Dictionary< string, GameCard>( cardsInDeck );
@@ -1147,36 +1147,6 @@ public class CardsDealer : MonoBehaviour
 				}
 				colorIndex++;
 			}
-
-			drawnCards = new List< List< List< CardHandler >>>( deckCount );
-			for( int deck = 0; deck < deckCount-1; deck++ )
-			{
-				drawnCards.Add( new List< List< CardHandler >>(handsPerPlayer) );
-				for( int hand = 0; hand < handsPerPlayer; hand++ )
-				{
-					drawnCards[deck].Add( new List< CardHandler>(cardsPerHand) );
-					for( int card = 0; card < cardsPerHand; card++ )
-					{
-						drawnCards[deck][hand].Add( null );
-					}
-				}
-			}
-			drawnCards.Add( new List< List< CardHandler >>(dealerDecks) );
-			for( int dealerDeck = 0; dealerDeck < dealerDecks; dealerDeck++ )
-			{
-				drawnCards[DEALER_DECK_INDEX].Add( new List< CardHandler >(cardsAtDealerDeck) );
-				for( int dealerCard = 0; dealerCard < cardsAtDealerDeck; dealerCard++ )
-				{
-					drawnCards[DEALER_DECK_INDEX][0].Add( null );
-				}
-			}
-
-			deckPanels = new List< DeckPanelLayout >( deckCount );
-			deckPanels.Add( new DeckPanelLayout( topRowPanels ) );
-			deckPanels.Add( new DeckPanelLayout( bottomRowPanels ) );
-			// The dealer deck uses deckPanel for all three of its slots. Each slot's position
-			// comes only from the x offset in DealToDealerDeck.
-			deckPanels.Add( new DeckPanelLayout( new RectTransform[]{ deckPanel, deckPanel, deckPanel } ) );
 		}
 		else if( gameCards.Count >= cardsInDeck ) // If cards are already in memory just update the sprites
 		{
@@ -1191,6 +1161,37 @@ public class CardsDealer : MonoBehaviour
 				colorIndex++;
 			}
 		}
+
+		// Each view builds its own card slots and panels.
+		drawnCards = new List< List< List< CardHandler >>>( deckCount );
+		for( int deck = 0; deck < deckCount-1; deck++ )
+		{
+			drawnCards.Add( new List< List< CardHandler >>(handsPerPlayer) );
+			for( int hand = 0; hand < handsPerPlayer; hand++ )
+			{
+				drawnCards[deck].Add( new List< CardHandler>(cardsPerHand) );
+				for( int card = 0; card < cardsPerHand; card++ )
+				{
+					drawnCards[deck][hand].Add( null );
+				}
+			}
+		}
+		drawnCards.Add( new List< List< CardHandler >>(dealerDecks) );
+		for( int dealerDeck = 0; dealerDeck < dealerDecks; dealerDeck++ )
+		{
+			drawnCards[DEALER_DECK_INDEX].Add( new List< CardHandler >(cardsAtDealerDeck) );
+			for( int dealerCard = 0; dealerCard < cardsAtDealerDeck; dealerCard++ )
+			{
+				drawnCards[DEALER_DECK_INDEX][0].Add( null );
+			}
+		}
+
+		deckPanels = new List< DeckPanelLayout >( deckCount );
+		deckPanels.Add( new DeckPanelLayout( topRowPanels ) );
+		deckPanels.Add( new DeckPanelLayout( bottomRowPanels ) );
+		// The dealer deck uses deckPanel for all three of its slots. Each slot's position
+		// comes only from the x offset in DealToDealerDeck.
+		deckPanels.Add( new DeckPanelLayout( new RectTransform[]{ deckPanel, deckPanel, deckPanel } ) );
 	}
 
 	private void OnDestroy()
