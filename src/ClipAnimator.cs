@@ -6,17 +6,16 @@ public class ClipAnimator : MonoBehaviour
     public string clipToPlayOnStart;
     private Animator myAnimation;
 
-    private void Start()
+    private void Awake()
     {
         myAnimation = GetComponent<Animator>();
     }
 
     /// <summary>
-    /// Unity only calls a method named OnEnable, so as spelled this method never runs on its own.
+    /// Plays the clip each time the object is enabled; Awake has found the animator by then.
     /// </summary>
-    void OnEnabled()
+    void OnEnable()
     {
-        // Needs Start to have run first, or myAnimation is still null.
         myAnimation.Play(clipToPlayOnStart);
     }
 }

@@ -5,15 +5,15 @@ public class CollectionChipAnimator : MonoBehaviour
 {
     private Animation myAnimation;
 
-    private void Start()
+    private void Awake()
     {
         myAnimation = GetComponent<Animation>();
     }
 
     /// <summary>
-    /// Unity only calls a method named OnEnable, so this is not called on its own.
+    /// Plays the pop each time the object is enabled; Awake has found the animation by then.
     /// </summary>
-    void OnEnabled()
+    void OnEnable()
     {
         myAnimation.Play("PopCollectionChipToView");
     }
