@@ -21,7 +21,7 @@ public class GameObjectCuller : MonoBehaviour
     {
         // Compares local rect bounds with screen size. The child is hidden when the rect lies
         // outside the screen.
-        if (myRectTransform.rect.min.x > screenSize.x || myRectTransform.rect.max.x < 0 || myRectTransform.rect.min.y < 0 || myRectTransform.rect.max.y > screenSize.y)
+        if (myRectTransform.rect.min.x > screenSize.x || myRectTransform.rect.max.x < 0 || myRectTransform.rect.min.y > screenSize.y || myRectTransform.rect.max.y < 0)
         {
             firstChild.SetActive(false);
         }
