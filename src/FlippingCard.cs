@@ -19,7 +19,7 @@ public class FlippingCard : MonoBehaviour
     public void ChangeImage(bool toBack)
     {
 
-        // Without an alpha back, the overlay stays hidden. Nothing in this class turns it back on.
+        // Without an alpha back, the overlay stays hidden. FlipImage turns it back on for an alpha back.
         if (backWithAlpha == null)
         {
             topImage.gameObject.SetActive(false);
@@ -37,6 +37,7 @@ public class FlippingCard : MonoBehaviour
             isOnBack                   = false;
             myImage.sprite             = front;
             topImage.sprite            = null;
+            MirrorImages(1);
         }
     }
 
@@ -48,6 +49,8 @@ public class FlippingCard : MonoBehaviour
         {
             myImage.sprite = back;
             topImage.sprite = backWithAlpha;
+            topImage.gameObject.SetActive(backWithAlpha != null);
+            MirrorImages();
         }
         else
         {
