@@ -87,8 +87,7 @@ public class ChipsAnimator : MonoBehaviour
     }
 
     /// <summary>
-    /// Every enable starts a new drop, and new chips are added to the same DealtChipsTransform
-    /// lists.
+    /// Every enable starts a new drop, which replaces the chips in the DealtChipsTransform lists.
     /// </summary>
     private void OnEnable()
     {
@@ -133,6 +132,11 @@ public class ChipsAnimator : MonoBehaviour
 
     private void BeginPileDrop(ChipPileDropData pile)
     {
+        // A new drop replaces the chips of an earlier one, so a deal moves the chips just dropped.
+        foreach (var chip in pile.DealtChipsTransform)
+            Destroy(chip.gameObject);
+        pile.DealtChipsTransform.Clear();
+
         // Spreads the chips evenly across the time of the second startDropTimeCurve key. For
         // example, a key at 1.0 with 10 chips gives offsets 0, 0.1 … 0.9.
         float offset = (startDropTimeCurve.keys[1].time / (pile.chipAmount));
