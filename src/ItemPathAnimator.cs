@@ -58,6 +58,18 @@ public class ItemPathAnimator : MonoBehaviour {
 		}
 	}
 
+	void OnDisable()
+	{
+		// Disabling stops the running coroutine: its items go now, and a later start runs again.
+		if (activeObjecs != null) {
+			for (int i = 0; i < activeObjecs.Count; i++) {
+				Destroy (activeObjecs[i]);
+			}
+			activeObjecs = null;
+		}
+		animationRunning = false;
+	}
+
 	public float TimeUntilFirstItemEnds {
 		get {
 			return itemAnimationTime;
