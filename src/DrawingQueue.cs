@@ -45,7 +45,8 @@ public class DrawingQueue : Queue {
 
     public new object Dequeue()
     {
-        isAtEnqueingProcess = false;
+        // Still true while items other than this one are queued.
+        isAtEnqueingProcess = this.Count > 1;
 
         return base.Dequeue();
     }
