@@ -108,8 +108,8 @@ public class Popup_LevelUp : PopupPainter
 
         if (levelMessage.level_no != null)
         {
-            // chips.Value is read without a null check here, unlike the assignments below.
-            AnalyticsLogger.AddLog(AnalyticLogMessage.Level_Show, new AnalyticData(levelMessage.level_no.Value, levelMessage.chips.Value));
+            // A message without chips logs zero, as the assignments below show it.
+            AnalyticsLogger.AddLog(AnalyticLogMessage.Level_Show, new AnalyticData(levelMessage.level_no.Value, levelMessage.chips.GetValueOrDefault()));
             levelCount.text = levelMessage.level_no.ToString();
         }
 

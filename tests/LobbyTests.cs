@@ -135,6 +135,10 @@ public class LobbyTests
 	public void B4_LevelUpCollectsBonusAndShowsUnlockedTable()
 	{
 		LaunchToCards();
+		// A level-up that carries no chips value still fills its popup.
+		Assert.True(Push("{\"type\":\"Popup_Level\",\"kind\":\"popup\",\"level_no\":2}", () => Find<Popup_LevelUp>()?.levelCount.text == "2"), "the level-up popup without chips");
+		Find<Popup_LevelUp>().Cancel();
+		Assert.True(Run(() => Find<Popup_LevelUp>() == null), "the popup closes");
 		int mark = Server.Requests.Count;
 		Assert.True(Push("{\"type\":\"Popup_Level\",\"kind\":\"popup\",\"level_no\":2,\"chips\":500,\"bonus_id\":777,\"max_table_stake\":500," +
 			"\"refill_amount\":300,\"unlocked_tables\":[{\"table_no\":103,\"name\":\"ng03\",\"asset_id\":\"tableprison\",\"stake\":500,\"enabled\":true}]}",
