@@ -179,10 +179,15 @@ public class PlayerSetupController : APIController
 
     public void HandleNetworkResponse(NetworkRequest requestType, System.Object dataReceived, System.Object error)
     {
-        // The dialog is destroyed only on a SetPlayer reply; the error argument is not checked
-        // here.
+        // The dialog is destroyed only on a successful SetPlayer reply; a failed one leaves it open
+        // with the edits, so the player can accept again or decline.
         if(requestType == NetworkRequest.SetPlayer)
         {
+            if (dataReceived == null)
+            {
+                this.loadingIndicator.SetActive(false);
+                return;
+            }
 		AnalyticData customData = this.updatedPlayerData.analyticsData;
 		AnalyticsLogger.AddLog(AnalyticLogMessage.Avatar_Accept, customData);
             this.lobbyUI.UpdateProfilePictures();

@@ -276,8 +276,16 @@ public class LobbyTests
 			setup = OpenProfile();
 			setup.inputField.text = current;
 			setup.OnNameChanged();
+			// The server refuses the change: the dialog stays open with the edit, and accepting again sends it.
+			Server.InjectError("configuration/player", 400, times: 2);
 			setup.OnAccept();
-			Assert.True(Run(() => APIData.GetInstance().CurrentPlayer.first_name == current), "the name is back for later tests");
+			Assert.True(Run(() => Since(mark, "configuration/player").Length == 3), "the refused change and its retry");
+			Run(() => false, 0.5f);
+			Assert.True(setup != null && !setup.loadingIndicator.activeSelf, "the dialog stays open");
+			Assert.Equal(current, setup.inputField.text);
+			Assert.Equal(name, APIData.GetInstance().CurrentPlayer.first_name);
+			setup.OnAccept();
+			Assert.True(Run(() => APIData.GetInstance().CurrentPlayer.first_name == current && setup == null), "the name is back for later tests");
 		}
 	}
 
