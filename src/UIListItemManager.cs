@@ -186,8 +186,13 @@ public class UIListItemManager : MonoBehaviour
     {
         currentTotalDataItemsInList = 0;
 
+        // Forgotten at once, since Destroy takes effect only at the end of the frame and a SetupData
+        // in the same frame must not park its rows in it.
         if (noneDrawingParent != null)
+        {
             Destroy(noneDrawingParent.gameObject);
+            noneDrawingParent = null;
+        }
 
         if (items != null)
         {

@@ -151,6 +151,15 @@ public class FriendsTests
 			list.InviteSelectedFriends();
 			Assert.True(Run(() => Names(list).Length == 9), "only the one invited friend leaves");
 			Assert.Equal(Enumerable.Range(51, 9).Select(i => "Friend " + i), Names(list));
+
+			// The page turned with a search term typed hides the unmatched rows; clearing the term shows them again.
+			list.GetComponentInChildren<UnityEngine.UI.InputField>().text = "Friend 55";
+			list.NextPage();
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "Friend 55" }, Names(list));
+			list.GetComponentInChildren<UnityEngine.UI.InputField>().text = "";
+			list.UpdateListUsingSearchTerm();
+			Assert.Equal(Enumerable.Range(51, 9).Select(i => "Friend " + i), Names(list));
 		}
 		finally { FB.LogOut(); }
 	}
