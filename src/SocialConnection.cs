@@ -508,12 +508,12 @@ public class SocialConnection : MonoBehaviour{
 			return null;
 		}
 
-		// Without a search term the shared list itself is returned, not a copy, and may be null
-		// before the first load.
+		// Without a search term the shared list itself is returned, not a copy; either way the
+		// result is null before the first load.
 		lock (friendsListLock) {
 			if (string.IsNullOrEmpty (searchTerm)) {
 				friendsList = instance.facebookFriends;
-			} else {
+			} else if (instance.facebookFriends != null) {
 				friendsList = instance.facebookFriends.FindAll (delegate(ISearchableListItem friend) {
 					return friend.TextKey.IndexOf (searchTerm, StringComparison.CurrentCultureIgnoreCase) >= 0;
 				});
@@ -532,7 +532,7 @@ public class SocialConnection : MonoBehaviour{
 		lock (playingFriendsListLock) {
 			if (string.IsNullOrEmpty (searchTerm)) {
 				friendsList = instance.playingFriends;
-			} else {
+			} else if (instance.playingFriends != null) {
 				friendsList = instance.playingFriends.FindAll (delegate(ISearchableListItem friend) {
 					return friend.TextKey.IndexOf (searchTerm, StringComparison.CurrentCultureIgnoreCase) >= 0;
 				});

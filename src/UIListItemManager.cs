@@ -329,7 +329,7 @@ public class UIListItemManager : MonoBehaviour
             }
         }
         
-        currentTotalDataItemsInList = matchedItems.Count;
+        currentTotalDataItemsInList = matchedItems != null ? matchedItems.Count : 0;
         currentMatchedDataItems = matchedItems;
 
         FillDataToCurrentInstances(clearSelection);

@@ -37,9 +37,17 @@ public class FriendsTests
 		try
 		{
 			ToLobbyOnFacebook();
+			// Friends searched before their lists have loaded: none found.
+			Assert.Null(SocialConnection.GetFriends("Ann"));
+			Assert.Null(SocialConnection.GetPlayingFriends("Ann"));
 			int gets = Requests("gifts").Length, friends = Requests("friends").Length;
 			var popup = OpenGifts();
 			Assert.True(Run(() => Requests("gifts").Length > gets && Requests("friends").Length > friends && APIData.GetInstance().CurrentGifts != null), "friends and gifts are fetched");
+			// A search typed on the friends tab of a player with no friends to invite lists nothing.
+			var invite = Find<FacebookFriends>();
+			invite.GetComponentInChildren<UnityEngine.UI.InputField>().text = "Ann";
+			invite.UpdateListUsingSearchTerm();
+			Assert.Empty(Names(invite));
 			popup.TabClicked(1);
 			var gifts = Find<CollectableGifts>();
 			Assert.NotNull(gifts);
