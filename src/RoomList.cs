@@ -150,13 +150,17 @@ public class RoomList
 				widthSizePerTable = rt.rect.size.x; 
 			}
 
-			// Selectors that are inactive keep their old data but still get the new sprite.
+			// Selectors that are inactive keep their old data but still get the new sprite; a
+			// destroyed one gets neither.
 			if (room != null && room.isActiveAndEnabled)
 			{
 				room.UpdateRoom(table, atRoomSelected);
 			}
 
-			room.mainImage.sprite = gameAssets.tableSprite;
+			if (room != null)
+			{
+				room.mainImage.sprite = gameAssets.tableSprite;
+			}
 
 			// Spaces out the table additions over several frames.
 			yield return new WaitForSeconds(0.25f);
