@@ -194,8 +194,8 @@ public class PanelPainter : APINodeObject
         {
             openedPanels.Remove(this);
 
-            // The name is removed even if another live panel carries the same name.
-            if (singletonPanels.Contains(this.name))
+            // The name stays while a newer panel of that name is still open.
+            if (singletonPanels.Contains(this.name) && !openedPanels.Exists(panel => panel.name == this.name))
             {
                 singletonPanels.Remove(this.name);
             }

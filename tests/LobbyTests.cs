@@ -193,6 +193,11 @@ public class LobbyTests
 		settings.StopNotifications();
 		Assert.True(Run(() => Since(mark, "configuration/push_notifications").Length == 1), "push token withdrawn");
 		Assert.Equal("", Since(mark, "configuration/push_notifications")[0].Fields["token"]);
+		// Opened again by name, the newest settings panel replaces the open one each time.
+		Show<Popup_Settings>("Popup_Settings");
+		EngineLoop.Frame();
+		StateProcessor.ShowLocalPopup("Popup_Settings");
+		Assert.True(Run(() => Object.FindObjectsOfType<Popup_Settings>().Length == 1), "one settings panel is open");
 	}
 
 	[Fact]
