@@ -34,7 +34,8 @@ public class TipDialog : MonoBehaviour {
     }
 
     public void Hide() {
-        if(gameObject.activeSelf) {
+        // A hide already playing is left to finish.
+        if(gameObject.activeSelf && !isHidding) {
             StopCoroutine("HidePanel");
             StartCoroutine("HidePanel");
         }

@@ -166,6 +166,12 @@ public class TableTests
 	public void C3_DroppingTheDealtCardOnAValidHandSendsTheMoveAndTheOpponentAnswers()
 	{
 		EnterTable("ng01");
+		// Tips hidden a second time while the first hide plays: the tip dialog still goes.
+		var ui = Find<GameUI>();
+		Assert.True(ui.tipDialog.gameObject.activeSelf);
+		ui.HideTips();
+		ui.HideTips();
+		Assert.True(Run(() => !ui.tipDialog.gameObject.activeSelf), "the tip dialog is hidden");
 		int step = Api.CurrentBoard.step_no;
 		DropOnLast(2);
 		Assert.True(Run(() => Sent("game/make_move").Length > 0), "the move is sent");
