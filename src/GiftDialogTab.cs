@@ -11,9 +11,9 @@ public class GiftDialogTab : MonoBehaviour {
 	{
 		if (giftCounter == null)
 			return;
-		// The holder is hidden at zero but is never shown again here for counts above zero.
-		if ((count == 0)&&(giftCountHolder!=null))
-			giftCountHolder.gameObject.SetActive(false);
+		// The holder is hidden at zero and shown for counts above zero.
+		if (giftCountHolder!=null)
+			giftCountHolder.gameObject.SetActive(count > 0);
 		giftCounter.text = count.ToString();
 	}
 	
