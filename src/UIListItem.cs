@@ -107,8 +107,14 @@ public class UIListItem : MonoBehaviour
 		{
 			return;
 		}
-		// Selection is stored as a one-element array holding only the toggled selector's state.
-		currentItemData.Selected = new bool[1] { selectors[toggleIndex].isOn };
+		// Only the toggled selector's state changes; the array grows to the row's selectors if needed.
+		bool[] selected = currentItemData.Selected ?? new bool[0];
+		if (selected.Length <= toggleIndex)
+		{
+			Array.Resize(ref selected, selectors.Length);
+		}
+		selected[toggleIndex] = selectors[toggleIndex].isOn;
+		currentItemData.Selected = selected;
 		if (onListItemUpdated != null)
 		{
 			onListItemUpdated(selectors[toggleIndex].isOn);
