@@ -198,8 +198,8 @@ public class UIListItem : MonoBehaviour
 	{
 		lock (imageCollectionLock)
 		{
-			// A URL maps to its latest image only, and each image to its latest URL, so a recycled
-			// row shows only its newest image.
+			// Each image maps to its latest URL, so a recycled row shows only its newest image; the
+			// texture goes to every image mapped to the URL.
 			if (currentImageInstance.ContainsKey(imageURL))
 			{
 				currentImageInstance[imageURL] = placeHolder;
@@ -308,13 +308,16 @@ public class UIListItem : MonoBehaviour
 
 	private void SetSpriteToImage(string imageUrl, Texture2D texture)
 	{
-		RawImage value = null;
-		// Applied only if the image is still bound to this URL both ways, so late downloads never
-		// overwrite a recycled row.
-		if (currentImageInstance != null && currentImageInstance.TryGetValue(imageUrl, out value) && !(value == null) && imagePlaceHolder.TryGetValue(value, out var value2) && !(value2 != imageUrl))
+		// Applied to every image still bound to this URL, so rows sharing a URL all get it and late
+		// downloads never overwrite a recycled row.
+		foreach (KeyValuePair<RawImage, string> binding in imagePlaceHolder)
 		{
-			value.uvRect = new Rect(0f, 0f, 1f, 1f);
-			value.texture = texture;
+			RawImage value = binding.Key;
+			if (!(value == null) && binding.Value == imageUrl)
+			{
+				value.uvRect = new Rect(0f, 0f, 1f, 1f);
+				value.texture = texture;
+			}
 		}
 	}
 }
