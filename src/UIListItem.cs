@@ -175,6 +175,11 @@ public class UIListItem : MonoBehaviour
 				AddImage(imageURLS[l], images[l]);
 			}
 		}
+		// Objects hidden for the row's earlier item are shown again first.
+		foreach (GameObject inactivable in inactivableGameObjects)
+		{
+			inactivable.SetActive(value: true);
+		}
 		if (inactiveItems == null)
 		{
 			return;
@@ -182,7 +187,7 @@ public class UIListItem : MonoBehaviour
 		int num = 0;
 		int num2 = 0;
 		// Walks both lists together, so InactiveItems must be in ascending order; an out-of-order
-		// index stops later ones matching. Objects are only deactivated, never reactivated.
+		// index stops later ones matching.
 		while (num < inactivableGameObjects.Length && num2 < inactiveItems.Length)
 		{
 			if (num == inactiveItems[num2])
