@@ -172,7 +172,11 @@ public class UIListItem : MonoBehaviour
 				{
 					images[l].texture = defaultTextures[l];
 				}
-				AddImage(imageURLS[l], images[l]);
+				// A missing image slot or URL leaves the slot with its default texture.
+				if (images[l] != null && imageURLS[l] != null)
+				{
+					AddImage(imageURLS[l], images[l]);
+				}
 			}
 		}
 		// Objects hidden for the row's earlier item are shown again first.
@@ -304,6 +308,8 @@ public class UIListItem : MonoBehaviour
 		else
 		{
 			ULogger.Error()("Unabled to complete a texture download. timeoutRequest = " + timeoutRequest + "; www.error = " + www.error);
+			// A failed URL may be queued again by the next row that shows it.
+			imageDownloadRequested.Remove(url);
 		}
 		lock (runningDownloadsLock)
 		{
