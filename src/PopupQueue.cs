@@ -20,11 +20,11 @@ public class PopupQueue : Queue<PopupMessage>
     public PopupMessage Dequeue(int index)
     {
         PopupMessage popupMessage = null;
-        if (Count > 0)
-            lock (lockObject)
-            {
+        lock (lockObject)
+        {
+            if (Count > 0)
                 popupMessage = base.Dequeue();
-            }
+        }
 
         return popupMessage;
     }

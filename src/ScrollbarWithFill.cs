@@ -48,7 +48,8 @@ public class ScrollbarWithFill : MonoBehaviour {
 		availableValues 			= stepSizes;
 		mainScrollBar.numberOfSteps = availableValues.Length;
 
-		// Resets the displayed choice to the first step after new values are set.
+		// Resets the handle, fill and displayed choice to the first step after new values are set.
+		mainScrollBar.value = 0;
 		OnScrollChange(0);
 	}
 
