@@ -89,7 +89,7 @@ namespace UnityEngine
             foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public T GetComponentInChildren<T>() { var a = InChildren<T>(true); return a.Count > 0 ? a[0] : (T)(object)BlankWidget(typeof(T)); }
+        public T GetComponentInChildren<T>() { var found = InChildren<T>(true); return found.Count > 0 ? found[0] : (T)(object)BlankWidget(typeof(T)); }
         public T[] GetComponentsInChildren<T>() { return InChildren<T>(false).ToArray(); }
 
         // Own components, then those of active children, depth first (prefabs count as active).
