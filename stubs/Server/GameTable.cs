@@ -148,8 +148,8 @@ namespace GameServerStandIn
 			{
 				for (int h = 0; h < Hands; h++)
 				{
-					int a = PokerHands.Score(H[0][h]), b = PokerHands.Score(H[1][h]);
-					if (a > b) won.Add(h); else if (b > a) lost++;
+					int playerScore = PokerHands.Score(H[0][h]), botScore = PokerHands.Score(H[1][h]);
+					if (playerScore > botScore) won.Add(h); else if (botScore > playerScore) lost++;
 				}
 				Winner = won.Count > lost ? 0 : lost > won.Count ? 1 : -1;
 			}
