@@ -247,7 +247,7 @@ namespace GameServerStandIn
 			var today = DateTime.Today;
 			Func<PlayerState, int> score = page == "yesterday" ? x => x.WonIn(today.AddDays(-1), today)
 				: page == "weekly" ? x => x.WonIn(WeekStart(today), today.AddDays(1))
-				: page == "all_time" ? x => x.Chips : (Func<PlayerState, int>)(x => x.WonIn(today, today.AddDays(1)));
+				: page == "all_time" ? x => x.Chips : x => x.WonIn(today, today.AddDays(1));
 			var rows = players.Values.Select(x => (x, s: score(x))).Where(r => r.s > 0).OrderByDescending(r => r.s).ThenBy(r => r.x.Id).Take(50)
 				.Select((r, i) => new { position = i + 1, chips = r.s, player = PlayerJson(r.x) });
 			return JObject.FromObject(new { page, ends_at = page == "weekly" ? WeekStart(today).AddDays(7) : today.AddDays(1), players = rows });
