@@ -64,7 +64,7 @@ public sealed class GameSession : IDisposable
 		var statics = BindingFlags.Static | BindingFlags.NonPublic;
 		typeof(NetworkManager).GetField("_isLoggedIn", statics).SetValue(null, false);
 		typeof(SocialConnection).GetField("localFBisInit", statics).SetValue(null, false);
-		typeof(SocialConnection).GetField("localFBisLoggedIn", statics).SetValue(null, (bool?)false);
+		typeof(SocialConnection).GetField("localFBisLoggedIn", statics).SetValue(null, false);
 		// The analytics log creator holds the APIData and NetworkManager it first met.
 		typeof(AnalyticLogs.AnalyticLogCreator).GetField("_instance", statics).SetValue(null, null);
 		// No table bundle is loaded and no card is in memory yet.
