@@ -24,7 +24,7 @@ public class AssetBundleManager : MonoBehaviour
 	public const float FAILED_DOWNLOAD = -1f;
 	public const float CANCELED_DOWNLOAD = -2f;
 	public const float COMPLETED_DOWNLOAD = 1f;
-	public const float COMPLETED_LOADADING = 2f;
+	public const float COMPLETED_LOADING = 2f;
 	public static QualityAssetVariant ScreenVariant { get; private set; }
 
 	/// <summary> A static container for the singleton pattern</summary>
