@@ -237,14 +237,14 @@ public class AssetsLoader : MonoBehaviour
         ULogger.Error().Invoke("HandleAssetBundleDownloadFailed!");
         // -1 reports failure to progress listeners, if any are left. A successful load reports 2.
         if (AssetBundleManager.onProgressUpdated != null)
-            AssetBundleManager.onProgressUpdated(-1);
+            AssetBundleManager.onProgressUpdated(AssetBundleManager.FAILED_DOWNLOAD);
     }
 
     private static void HandleAssetsLoadingFailed(System.Object data)
     {
         ULogger.Error().Invoke("HandleAssetsLoadingFailed!");
         if (AssetBundleManager.onProgressUpdated != null)
-            AssetBundleManager.onProgressUpdated(-1);
+            AssetBundleManager.onProgressUpdated(AssetBundleManager.FAILED_DOWNLOAD);
     }
 
     private static void OnLoadedAssetsReady(AssetBundleRef assetBundleRef)
@@ -254,11 +254,11 @@ public class AssetsLoader : MonoBehaviour
         if (assetBundleRef == null)
         {
             ULogger.Error().Invoke("OnLoadedAssetsReady error due to null references! assetBundleRef = " + assetBundleRef);
-            AssetBundleManager.onProgressUpdated(-1);
+            AssetBundleManager.onProgressUpdated(AssetBundleManager.FAILED_DOWNLOAD);
             return;
         }
 
         if (AssetBundleManager.onProgressUpdated != null)
-            AssetBundleManager.onProgressUpdated(2);
+            AssetBundleManager.onProgressUpdated(AssetBundleManager.COMPLETED_LOADING);
     }
 }
