@@ -34,7 +34,7 @@ public class AssetBundleManager : MonoBehaviour
 	private static Dictionary<string, AssetBundleRef> dictAssetBundleRefs = new Dictionary<string, AssetBundleRef>();
 
 	/// <Summary> Holds references to active downloads</summary>
-	private static List<AssetBundleRef> activeAssetBundleRefProccesses = new List<AssetBundleRef>();
+	private static List<AssetBundleRef> activeAssetBundleRefProcesses = new List<AssetBundleRef>();
 
 	/// <Summary> Holds references to the prefab names left to be loaded from Asset bundles</summary>
 	private static Dictionary<string, AssetBundlePrefabNames> dictAssetBundlePrefabNames = new Dictionary<string, AssetBundlePrefabNames>();
@@ -148,11 +148,11 @@ public class AssetBundleManager : MonoBehaviour
 		// Marks every pending download dead, so its coroutine stops waiting on the next frame. The
 		// list is then replaced, not cleared, so later Remove calls from those coroutines find
 		// nothing.
-		foreach (AssetBundleRef abRef in activeAssetBundleRefProccesses)
+		foreach (AssetBundleRef abRef in activeAssetBundleRefProcesses)
 		{
 			abRef.KillRef();
 		}
-		activeAssetBundleRefProccesses = new List<AssetBundleRef>();
+		activeAssetBundleRefProcesses = new List<AssetBundleRef>();
 	}
 
 	/// <summary> Get's the URL for the AssetBundle</summary>
@@ -553,7 +553,7 @@ public class AssetBundleManager : MonoBehaviour
 			int retriesAllowed = 3;
 
 			abRef = new AssetBundleRef(assetID, url, hash);
-			activeAssetBundleRefProccesses.Add(abRef);
+			activeAssetBundleRefProcesses.Add(abRef);
 
 			while (!assetBundleDownloadingDone)
 			{
@@ -592,7 +592,7 @@ public class AssetBundleManager : MonoBehaviour
 					else // timed out without progress fill or some other serious error. Exit
 					{
 						assetBundleDownloadingDone = true;
-						activeAssetBundleRefProccesses.Remove(abRef);
+						activeAssetBundleRefProcesses.Remove(abRef);
 
 						// A download with no bundle (a file that does not load as one, or one given
 						// up after its last stall) fails too, unless the same key is stored already.
