@@ -47,7 +47,7 @@ public class AssetBundleManager : MonoBehaviour
 	{
 		get
 		{
-			// Returns null until GetAssetsUFolderVersionFromAssetsJson has parsed the assets json,
+			// Returns null until GetAssetsFolderVersionFromAssetsJson has parsed the assets json,
 			// and while the assets url is missing.
 			if (_projectDefs == null)
 				return null;
@@ -170,7 +170,7 @@ public class AssetBundleManager : MonoBehaviour
 			return url;
 		}
 
-		string assetBundlesSubFolder = GetAssetsUFolderVersionFromAssetsJson(data.configuration.assets.configuration2);
+		string assetBundlesSubFolder = GetAssetsFolderVersionFromAssetsJson(data.configuration.assets.configuration2);
 
 		// Example: assets_url + "AssetBundles_7" + "/Production/" when the json has no
 		// assetBundlesPath and maps the client version to 7.
@@ -239,7 +239,7 @@ public class AssetBundleManager : MonoBehaviour
 		instance.LoadAssets(namedPrefabs, assetBundleRef);
 	}
 
-	private static string GetAssetsUFolderVersionFromAssetsJson(string assetsJson)
+	private static string GetAssetsFolderVersionFromAssetsJson(string assetsJson)
 	{
 		if (string.IsNullOrEmpty(assetsJson))
 		{
