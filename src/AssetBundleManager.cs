@@ -132,7 +132,7 @@ public class AssetBundleManager : MonoBehaviour
 		}
 
 		// Decide which asset variant we should use for this screen.
-		if (Screen.width < 1440)
+		if (Screen.width < Definitions.MAX_WIDTH_OF_SD)
 		{
 			ScreenVariant = QualityAssetVariant.SD;
 		}
