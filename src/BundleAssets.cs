@@ -106,27 +106,27 @@ public class AssetBundleRef
     public System.Object data;
     public Hash128 hash;
     public string url;
-    private bool isDeafRef = false;
+    private bool isDeadRef = false;
 
     public AssetBundleRef(string assetBundleName, string strUrlIn, Hash128 hashIn)
     {
         this.assetBundleName = assetBundleName;
         url = strUrlIn;
         hash = hashIn;
-        isDeafRef = false;
+        isDeadRef = false;
     }
 
     /// <summary>
-    /// Reads the isDeafRef flag, which only KillRef sets.
+    /// Reads the isDeadRef flag, which only KillRef sets.
     /// </summary>
     public bool IsDeadRef
     {
-        get { return isDeafRef; }
+        get { return isDeadRef; }
     }
 
     public void KillRef()
     {
-        isDeafRef = true;
+        isDeadRef = true;
     }
 }
 
