@@ -9,12 +9,12 @@ public class AssetsLoader : MonoBehaviour
 {
 	static AssetsLoader instance;
 
-	static Dictionary<string, LoadedPrebabAssets> existingPrefab = new Dictionary<string, LoadedPrebabAssets>();
+	static Dictionary<string, LoadedPrefabAssets> existingPrefab = new Dictionary<string, LoadedPrefabAssets>();
 	static Dictionary<string, GameObject> existingGeneralPrefabs = new Dictionary<string, GameObject>();
 
 	public bool usePreBuiltAssetsIfExisting;
 
-	public LoadedPrebabAssets[] loadedPrefabs;
+	public LoadedPrefabAssets[] loadedPrefabs;
 	public NamedPrefab[] generalNamedPrefabs;
 
 	void Awake()
@@ -42,7 +42,7 @@ public class AssetsLoader : MonoBehaviour
 		// The maps are filled only when empty, because Add would throw on keys already present.
 		if(existingPrefab.Count == 0)
 		{
-			foreach(LoadedPrebabAssets loadedPrefabAsset in loadedPrefabs)
+			foreach(LoadedPrefabAssets loadedPrefabAsset in loadedPrefabs)
 			{
 				existingPrefab.Add (loadedPrefabAsset.assetID, loadedPrefabAsset);
 			}
@@ -81,12 +81,12 @@ public class AssetsLoader : MonoBehaviour
 		if (namedPrefabs == null)
 			return;
 
-		LoadedPrebabAssets loadedPrefabObjects = null;
+		LoadedPrefabAssets loadedPrefabObjects = null;
 
 		// An existing entry for this bundle is kept, and the new list is ignored.
 		if (existingPrefab.TryGetValue (assetBundleName, out loadedPrefabObjects) == false)
 		{
-			loadedPrefabObjects = new LoadedPrebabAssets(namedPrefabs);
+			loadedPrefabObjects = new LoadedPrefabAssets(namedPrefabs);
 
 			existingPrefab.Add (assetBundleName, loadedPrefabObjects);
 		}
@@ -96,7 +96,7 @@ public class AssetsLoader : MonoBehaviour
 
 	public static GameObject GetGameObjectAsset(string assetBundleName, string nameOfGameObject)
 	{
-		LoadedPrebabAssets loadedPrefabObjects = null;
+		LoadedPrefabAssets loadedPrefabObjects = null;
 
 		if (existingPrefab.TryGetValue (assetBundleName, out loadedPrefabObjects))
 		{
@@ -123,7 +123,7 @@ public class AssetsLoader : MonoBehaviour
 				existingPrefab.Remove (keyToRemove);
 			}
 
-			existingPrefab = new Dictionary<string, LoadedPrebabAssets>();
+			existingPrefab = new Dictionary<string, LoadedPrefabAssets>();
 		}
 
 		if(existingGeneralPrefabs != null)

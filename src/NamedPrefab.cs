@@ -20,7 +20,7 @@ public class NamedPrefab
 /// Maps prefab names to prefabs for one bundle, built once from namedPrefabs.
 /// </summary>
 [Serializable]
-public class LoadedPrebabAssets
+public class LoadedPrefabAssets
 {
 	public string assetID;
 	public NamedPrefab[] namedPrefabs;
@@ -33,12 +33,12 @@ public class LoadedPrebabAssets
 	/// For serialized instances, namedPrefabs may still be null here. Init then returns early, and
 	/// GetGameObject builds the map later.
 	/// </summary>
-	public LoadedPrebabAssets()
+	public LoadedPrefabAssets()
 	{
 		Init();
 	}
 
-	public LoadedPrebabAssets(List<NamedPrefab> namedPrefabs)
+	public LoadedPrefabAssets(List<NamedPrefab> namedPrefabs)
 	{
 		if (namedPrefabs == null)
 			return;

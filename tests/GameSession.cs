@@ -68,7 +68,7 @@ public sealed class GameSession : IDisposable
 		// The analytics log creator holds the APIData and NetworkManager it first met.
 		typeof(AnalyticLogs.AnalyticLogCreator).GetField("_instance", statics).SetValue(null, null);
 		// No table bundle is loaded and no card is in memory yet.
-		typeof(AssetsLoader).GetField("existingPrefab", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, LoadedPrebabAssets>());
+		typeof(AssetsLoader).GetField("existingPrefab", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, LoadedPrefabAssets>());
 		typeof(AssetBundleManager).GetField("dictAssetBundleRefs", statics).SetValue(null, new System.Collections.Generic.Dictionary<string, AssetBundleRef>());
 		CardsDealer.ClearGameCardsMemory();
 		AssetBundleManager.onAssetBundleDownloadingDone = null;
