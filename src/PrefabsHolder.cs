@@ -14,10 +14,10 @@ public class PrefabCollection<T> where T : MonoBehaviour
 
     object syncLock = new object();
 
-    public PrefabCollection(T prefab, int maxPrefabsToInstanitate)
+    public PrefabCollection(T prefab, int maxPrefabsToInstantiate)
     {
         this.prefab = prefab;
-        this.maxPrefabs = maxPrefabsToInstanitate;
+        this.maxPrefabs = maxPrefabsToInstantiate;
         // Keys 0 to max-1 are pre-filled with null, so the indexer never throws for an index in
         // that range.
         this.availablePrefabs = new Dictionary<int, T>(maxPrefabs);
