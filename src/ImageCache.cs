@@ -267,7 +267,7 @@ public class ImageCache : MonoBehaviour
         // session's list, read now if no load has read it yet, with this session's names.
         if (imagesAlreadySavedToFile == null)
             LoadImageList();
-        instance.DeleteUnusedImagesFromMememory();
+        instance.DeleteUnusedImagesFromMemory();
 
         string storeImagePath = Application.persistentDataPath + LOCAL_IMAGE_FOLDER + IMAGE_LIST_FILE;
 
@@ -449,7 +449,7 @@ public class ImageCache : MonoBehaviour
     /// Deletes files from the previous session's list that were not touched this session, then
     /// drops them from every cache.
     /// </summary>
-    private void DeleteUnusedImagesFromMememory()
+    private void DeleteUnusedImagesFromMemory()
     {
         string localFolderImagePath = Application.persistentDataPath + LOCAL_IMAGE_FOLDER;
 
