@@ -378,9 +378,7 @@ public class ImageCache : MonoBehaviour
     {
         Sprite sprite = null;
 
-        float widthOfSrite = widthOfSprite;
-        float heightOfSrite = heightOfSprite;
-        Texture2D img2D = new Texture2D((int)widthOfSrite, (int)heightOfSrite, TextureFormat.RGB24, false);
+        Texture2D img2D = new Texture2D((int)widthOfSprite, (int)heightOfSprite, TextureFormat.RGB24, false);
         img2D.filterMode = FilterMode.Bilinear;
 
         if (img2D.LoadImage(imageBytes))
