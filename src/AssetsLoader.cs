@@ -72,7 +72,7 @@ public class AssetsLoader : MonoBehaviour
 		}
 		else
 		{
-			return (GameObject)Object.Instantiate(source);
+			return Object.Instantiate(source);
 		}
 	}
 	
