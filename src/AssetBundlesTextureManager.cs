@@ -86,11 +86,11 @@ public class AssetBundlesTextureManager : MonoBehaviour
 		
 	public static GameAssets GetGameAssetsByName(string gameName)
 	{
-		GameAssets r = null;
+		GameAssets gameAssets = null;
 		// Throws if no instance exists, for example after KillObject.
-		if (instance.Assets.TryGetValue(gameName, out r))
+		if (instance.Assets.TryGetValue(gameName, out gameAssets))
 		{
-			return r;			
+			return gameAssets;			
 		}
 		else
 		{
