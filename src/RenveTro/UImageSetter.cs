@@ -150,15 +150,15 @@ namespace RenveTro
 			for ( int i = 0; i < imageRefs.Length; i++ ) 
 			{
 				int characterMatched = 0;
-				var n = imageRefs[ i ].name;
-				if( string.IsNullOrEmpty( n ) )
+				var refName = imageRefs[ i ].name;
+				if( string.IsNullOrEmpty( refName ) )
 				{
 					continue;
 				}
 			
 				for (int j = 0; j < imageObjs.Length; j++) 
 				{
-					if( imageObjs[ j ].name.Contains( n ) )
+					if( imageObjs[ j ].name.Contains( refName ) )
 					{
 						// Zero means no match has been found yet for this ref.
 						if( characterMatched < 1 || imageObjs[ j ].name.Length < characterMatched )
@@ -298,11 +298,11 @@ namespace RenveTro
 			var rawImgNames = rawImgSetter.SetImageRefsByTheirGameObjectName( go, nameOfGameObjects );
 			rawImageRefs = rawImgSetter.imageRefs;
 
-			foreach (string n in nameOfGameObjects) 
+			foreach (string gameObjectName in nameOfGameObjects) 
 			{
-				if( !reImgNames.Contains( n ) && !rawImgNames.Contains( n ) )
+				if( !reImgNames.Contains( gameObjectName ) && !rawImgNames.Contains( gameObjectName ) )
 				{
-					ULogger.Error().Invoke( "You were looking for a game object which was never found! It might have been removed or renamed or it is inactive! " + n );
+					ULogger.Error().Invoke( "You were looking for a game object which was never found! It might have been removed or renamed or it is inactive! " + gameObjectName );
 					Debug.Break();
 				}
 			}
