@@ -24,7 +24,7 @@ public class AssetBundleManager : MonoBehaviour
 	public const float FAILED_DOWNLOAD = -1f;
 	public const float CANCELED_DOWNLOAD = -2f;
 	public const float COMPLETED_DOWNLOAD = 1f;
-	public const float COMPLETED_LOADADING = 2f;
+	public const float COMPLETED_LOADING = 2f;
 	public static QualityAssetVariant ScreenVariant { get; private set; }
 
 	/// <summary> A static container for the singleton pattern</summary>
@@ -34,7 +34,7 @@ public class AssetBundleManager : MonoBehaviour
 	private static Dictionary<string, AssetBundleRef> dictAssetBundleRefs = new Dictionary<string, AssetBundleRef>();
 
 	/// <Summary> Holds references to active downloads</summary>
-	private static List<AssetBundleRef> activeAssetBundleRefProccesses = new List<AssetBundleRef>();
+	private static List<AssetBundleRef> activeAssetBundleRefProcesses = new List<AssetBundleRef>();
 
 	/// <Summary> Holds references to the prefab names left to be loaded from Asset bundles</summary>
 	private static Dictionary<string, AssetBundlePrefabNames> dictAssetBundlePrefabNames = new Dictionary<string, AssetBundlePrefabNames>();
@@ -47,7 +47,7 @@ public class AssetBundleManager : MonoBehaviour
 	{
 		get
 		{
-			// Returns null until GetAssetsUFolderVersionFromAssetsJson has parsed the assets json,
+			// Returns null until GetAssetsFolderVersionFromAssetsJson has parsed the assets json,
 			// and while the assets url is missing.
 			if (_projectDefs == null)
 				return null;
@@ -132,7 +132,7 @@ public class AssetBundleManager : MonoBehaviour
 		}
 
 		// Decide which asset variant we should use for this screen.
-		if (Screen.width < 1440)
+		if (Screen.width < Definitions.MAX_WIDTH_OF_SD)
 		{
 			ScreenVariant = QualityAssetVariant.SD;
 		}
@@ -148,11 +148,11 @@ public class AssetBundleManager : MonoBehaviour
 		// Marks every pending download dead, so its coroutine stops waiting on the next frame. The
 		// list is then replaced, not cleared, so later Remove calls from those coroutines find
 		// nothing.
-		foreach (AssetBundleRef abRef in activeAssetBundleRefProccesses)
+		foreach (AssetBundleRef abRef in activeAssetBundleRefProcesses)
 		{
 			abRef.KillRef();
 		}
-		activeAssetBundleRefProccesses = new List<AssetBundleRef>();
+		activeAssetBundleRefProcesses = new List<AssetBundleRef>();
 	}
 
 	/// <summary> Get's the URL for the AssetBundle</summary>
@@ -170,7 +170,7 @@ public class AssetBundleManager : MonoBehaviour
 			return url;
 		}
 
-		string assetBundlesSubFolder = GetAssetsUFolderVersionFromAssetsJson(data.configuration.assets.configuration2);
+		string assetBundlesSubFolder = GetAssetsFolderVersionFromAssetsJson(data.configuration.assets.configuration2);
 
 		// Example: assets_url + "AssetBundles_7" + "/Production/" when the json has no
 		// assetBundlesPath and maps the client version to 7.
@@ -239,7 +239,7 @@ public class AssetBundleManager : MonoBehaviour
 		instance.LoadAssets(namedPrefabs, assetBundleRef);
 	}
 
-	private static string GetAssetsUFolderVersionFromAssetsJson(string assetsJson)
+	private static string GetAssetsFolderVersionFromAssetsJson(string assetsJson)
 	{
 		if (string.IsNullOrEmpty(assetsJson))
 		{
@@ -553,7 +553,7 @@ public class AssetBundleManager : MonoBehaviour
 			int retriesAllowed = 3;
 
 			abRef = new AssetBundleRef(assetID, url, hash);
-			activeAssetBundleRefProccesses.Add(abRef);
+			activeAssetBundleRefProcesses.Add(abRef);
 
 			while (!assetBundleDownloadingDone)
 			{
@@ -592,7 +592,7 @@ public class AssetBundleManager : MonoBehaviour
 					else // timed out without progress fill or some other serious error. Exit
 					{
 						assetBundleDownloadingDone = true;
-						activeAssetBundleRefProccesses.Remove(abRef);
+						activeAssetBundleRefProcesses.Remove(abRef);
 
 						// A download with no bundle (a file that does not load as one, or one given
 						// up after its last stall) fails too, unless the same key is stored already.

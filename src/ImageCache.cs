@@ -267,7 +267,7 @@ public class ImageCache : MonoBehaviour
         // session's list, read now if no load has read it yet, with this session's names.
         if (imagesAlreadySavedToFile == null)
             LoadImageList();
-        instance.DeleteUnusedImagesFromMememory();
+        instance.DeleteUnusedImagesFromMemory();
 
         string storeImagePath = Application.persistentDataPath + LOCAL_IMAGE_FOLDER + IMAGE_LIST_FILE;
 
@@ -378,9 +378,7 @@ public class ImageCache : MonoBehaviour
     {
         Sprite sprite = null;
 
-        float widthOfSrite = widthOfSprite;
-        float heightOfSrite = heightOfSprite;
-        Texture2D img2D = new Texture2D((int)widthOfSrite, (int)heightOfSrite, TextureFormat.RGB24, false);
+        Texture2D img2D = new Texture2D((int)widthOfSprite, (int)heightOfSprite, TextureFormat.RGB24, false);
         img2D.filterMode = FilterMode.Bilinear;
 
         if (img2D.LoadImage(imageBytes))
@@ -449,7 +447,7 @@ public class ImageCache : MonoBehaviour
     /// Deletes files from the previous session's list that were not touched this session, then
     /// drops them from every cache.
     /// </summary>
-    private void DeleteUnusedImagesFromMememory()
+    private void DeleteUnusedImagesFromMemory()
     {
         string localFolderImagePath = Application.persistentDataPath + LOCAL_IMAGE_FOLDER;
 
