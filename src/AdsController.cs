@@ -53,7 +53,7 @@ public class AdsController : APIController
     protected override void OnAwake()
     {
         base.OnAwake();
-        this.ManualIntialization();
+        this.ManualInitialization();
     }
 
     protected override void OnUpdate()
@@ -69,7 +69,7 @@ public class AdsController : APIController
         this.FireVideoAdIfTime();
 	}
 
-	void ManualIntialization()
+	void ManualInitialization()
     {
         string gameId = null;
         gameId = Application.platform == RuntimePlatform.IPhonePlayer ? this.iosGameId : this.androidGameId;
