@@ -32,7 +32,7 @@ public class AppsFlyerManager : MonoBehaviour
 		AppsFlyer.setAppID("com.prilanex.FiveOPoker");
 		AppsFlyer.setIsDebug (IS_DEV);
 
-        if (ShouleGetConversionData())
+        if (ShouldGetConversionData())
         {
             // The string names are the callback GameObject and its method names, so they must
             // match AppsFlyerTrackerCallbacks exactly.
@@ -45,7 +45,7 @@ public class AppsFlyerManager : MonoBehaviour
     /// The claimed flag is saved before the data arrives. If the request then fails, it is not
     /// requested again on later launches.
     /// </summary>
-    private bool ShouleGetConversionData()
+    private bool ShouldGetConversionData()
     {
         if (isConversionDataClaimed)
         {
