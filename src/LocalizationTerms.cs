@@ -13,7 +13,7 @@ public static class LocalizationTerms
 	/// </summary>
 	public const string MESSAGE_PURCHASE_FAILURE = "Message_PurchaseFailed";
 	public const string MESSAGE_PURCHASE_LATER = "Message_PurchaseLater";
-	public const string MESSAGE_PURCHASE_ALREADY_FULLFILLED = "Message_PurchaseAlreadyFulfilled";
+	public const string MESSAGE_PURCHASE_ALREADY_FULFILLED = "Message_PurchaseAlreadyFulfilled";
 	
 	public const string OFFER_EXPIRED = "Message_OfferExpired";
 	
@@ -22,7 +22,7 @@ public static class LocalizationTerms
 	public const string LEVEL_UP_TITLE = "NewLevelTitle";
 	public const string LEVEL_UP_MAX_BET = "LevelUP_MaxBet";
 	public const string LEVEL_UP_SPECIAL_BONUS = "LevelUP_SpecialBonus";
-	public const string LEVEL_UP_MEGA_BONOUS = "LevelUP_MegaBonus";
+	public const string LEVEL_UP_MEGA_BONUS = "LevelUP_MegaBonus";
 	
 	public const string DEAL_CHIPS_AND_PRICE = "DealChipsAndPrice";
 	public const string DEAL_EXPIRES_IN = "DealExpiresInMessage";
