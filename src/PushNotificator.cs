@@ -19,7 +19,7 @@ public class PushNotificator : MonoBehaviour
 	/// </summary>
 	private static int attemptNotificationRetries = 5;
 
-	private Pushwoosh pooshwosh{ get{ return Pushwoosh.Instance; } }
+	private Pushwoosh pushwoosh{ get{ return Pushwoosh.Instance; } }
 
 	private static PushNotificator instance;
 	public static PushNotificator Instance{ get{ return instance; } }
@@ -31,12 +31,12 @@ public class PushNotificator : MonoBehaviour
 	/// </summary>
 	public string Token{ 
 		get{
-			if( string.IsNullOrEmpty( _token ) && pooshwosh != null )
+			if( string.IsNullOrEmpty( _token ) && pushwoosh != null )
 			{
-				var t = pooshwosh.PushToken;
+				var t = pushwoosh.PushToken;
 				if( string.Compare( t, "Unsupported platform" ) != 0 )
 				{
-					_token = pooshwosh.PushToken;
+					_token = pushwoosh.PushToken;
 				}
 			}
 			return _token;
@@ -68,13 +68,13 @@ public class PushNotificator : MonoBehaviour
 
 	private void Start()
 	{
-		if ( pooshwosh != null ) 
+		if ( pushwoosh != null ) 
 		{
-			pooshwosh.OnRegisteredForPushNotifications += onRegisteredForPushNotifications;
-			pooshwosh.OnFailedToRegisteredForPushNotifications += onFailedToRegisteredForPushNotifications;
-			pooshwosh.OnPushNotificationsReceived += onPushNotificationsReceived;
+			pushwoosh.OnRegisteredForPushNotifications += onRegisteredForPushNotifications;
+			pushwoosh.OnFailedToRegisteredForPushNotifications += onFailedToRegisteredForPushNotifications;
+			pushwoosh.OnPushNotificationsReceived += onPushNotificationsReceived;
 
-			pooshwosh.RegisterForPushNotifications();
+			pushwoosh.RegisterForPushNotifications();
 		}
 	}
 
@@ -87,11 +87,11 @@ public class PushNotificator : MonoBehaviour
 			apiData.onDataWasSet -= HandleUpdatedAPIData;
 		}
 
-		if ( pooshwosh != null ) 
+		if ( pushwoosh != null ) 
 		{
-			pooshwosh.OnRegisteredForPushNotifications -= onRegisteredForPushNotifications;
-			pooshwosh.OnFailedToRegisteredForPushNotifications -= onFailedToRegisteredForPushNotifications;
-			pooshwosh.OnPushNotificationsReceived -= onPushNotificationsReceived;
+			pushwoosh.OnRegisteredForPushNotifications -= onRegisteredForPushNotifications;
+			pushwoosh.OnFailedToRegisteredForPushNotifications -= onFailedToRegisteredForPushNotifications;
+			pushwoosh.OnPushNotificationsReceived -= onPushNotificationsReceived;
 		}
 	}
 
@@ -180,7 +180,7 @@ public class PushNotificator : MonoBehaviour
 
 	private void SendTokenToAPIServer( string token )
 	{
-		if( pooshwosh == null )
+		if( pushwoosh == null )
 		{
 			ULogger.Error().Invoke( "Pooshwoosh not yet ready." );
 			// Stops any pending retry by name first, so only one delayed retry is ever queued.
@@ -189,7 +189,7 @@ public class PushNotificator : MonoBehaviour
 			return;
 		}
 
-		var hwid = pooshwosh.HWID;
+		var hwid = pushwoosh.HWID;
 		ULogger.Info().Invoke( "Pushwoosh gives HWID = " + hwid );
 		// With no HWID the request is dropped and no retry is scheduled.
 		if( !string.IsNullOrEmpty( hwid ) )
