@@ -33,8 +33,8 @@ public class PushNotificator : MonoBehaviour
 		get{
 			if( string.IsNullOrEmpty( _token ) && pushwoosh != null )
 			{
-				var t = pushwoosh.PushToken;
-				if( string.Compare( t, "Unsupported platform" ) != 0 )
+				var pushToken = pushwoosh.PushToken;
+				if( string.Compare( pushToken, "Unsupported platform" ) != 0 )
 				{
 					_token = pushwoosh.PushToken;
 				}
