@@ -191,7 +191,7 @@ public class SocialConnection : MonoBehaviour{
 		} else {
 			// True only when the SDK session is usable and the local flag is exactly true; null
 			// and false both count as logged out.
-			return (!instance.isFaceookConnectionNeeded && localFBisLoggedIn != null && localFBisLoggedIn == true);
+			return (!instance.isFacebookConnectionNeeded && localFBisLoggedIn != null && localFBisLoggedIn == true);
 		}
 	}
 
@@ -205,7 +205,7 @@ public class SocialConnection : MonoBehaviour{
 		instance.RequestLogin ();
 	}
 
-	public bool isFaceookConnectionNeeded{
+	public bool isFacebookConnectionNeeded{
 		get{
 			// Needed when the SDK is not initialized, not logged in, or the stored token is
 			// missing or expired.
