@@ -70,10 +70,10 @@ public class FileManager
             return "ERROR";
         }
 
-        StreamWriter strReader = new StreamWriter(file);
+        StreamWriter strWriter = new StreamWriter(file);
 
-        strReader.Write(newContent);
-        strReader.Close();
+        strWriter.Write(newContent);
+        strWriter.Close();
 
         file.Close();
 
