@@ -164,14 +164,14 @@ public class Utils
 	public static int SecondsUntilMidnight()
 	{
 		// Uses UTC and counts to 23:59:59. For example, 22:30:00 gives 1*3600 + 29*60 + 59 = 5399.
-		DateTime localTime = DateTime.UtcNow;
+		DateTime utcNow = DateTime.UtcNow;
 		int hours = 0;
 		int minutes = 0;
 		int seconds = 0;
 		
-		hours = 24 - localTime.Hour - 1;
-		minutes = 60 - localTime.Minute - 1;
-		seconds = 60 - localTime.Second - 1;
+		hours = 24 - utcNow.Hour - 1;
+		minutes = 60 - utcNow.Minute - 1;
+		seconds = 60 - utcNow.Second - 1;
 	
 		return seconds + minutes*60 + hours*3600;
 	}
