@@ -188,14 +188,14 @@ public class Utils
 		}
 
 		float price = 0;
-		var commaIndex = stringWithPrice.IndexOf('.');
+		var decimalPointIndex = stringWithPrice.IndexOf('.');
 		var firstInteger = string.Empty;
 
 		firstInteger = FindFirstIntegerInString( stringWithPrice );
 		//add decimal places, if they exist
-		if( commaIndex >= 0 && commaIndex < stringWithPrice.Length - 1 )
+		if( decimalPointIndex >= 0 && decimalPointIndex < stringWithPrice.Length - 1 )
 		{
-			var substr = stringWithPrice.Substring( commaIndex + 1 );
+			var substr = stringWithPrice.Substring( decimalPointIndex + 1 );
 			if( !string.IsNullOrEmpty( substr ) )
 			{
 				var decimalPlaces = FindFirstIntegerInString( substr );
