@@ -140,18 +140,18 @@ public class AppsFlyerTrackerCallbacks : MonoBehaviour {
         string promoCode = null;
 
         //Look for "fiveopoker://promotion(s)/code?" part of the URL
-		string pc = "/promotions/";
+		string promoPathSegment = "/promotions/";
         // "/promotions/" is checked first because it does not contain "/promotion/".
-        int promoIndex = appURL.IndexOf(pc);
+        int promoIndex = appURL.IndexOf(promoPathSegment);
 		if (promoIndex == -1){
-			pc = "/promotion/";
-			promoIndex = appURL.IndexOf(pc);
+			promoPathSegment = "/promotion/";
+			promoIndex = appURL.IndexOf(promoPathSegment);
 		}
         // The test is > 0 rather than != -1, so a match at position 0 counts as not found.
         if (promoIndex > 0)
         {
 
-            promoIndex += pc.Length;
+            promoIndex += promoPathSegment.Length;
             string subPromoCode = appURL.Substring(promoIndex);
             // Split always returns at least one element, so codeFinds[0] is the path remainder up
             // to the first '?' or '&'. It may be empty, and the caller then treats it as no code.
