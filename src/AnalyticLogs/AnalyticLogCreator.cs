@@ -90,10 +90,8 @@ namespace AnalyticLogs
 		/// </summary>
 		public static AnalyticsLogValues CreateLog(AnalyticLogMessage logType, AnalyticData data = null)
 		{
-			AnalyticsLogValues newLogData = null;
 			InitializeInstance ();
-			newLogData = Instance.FillLogData (logType, data);
-			return newLogData;
+			return Instance.FillLogData (logType, data);
 		}
 
 		/// <summary>
@@ -115,8 +113,7 @@ namespace AnalyticLogs
 				analyticNameToType.Add (logName, logType);
 			}
 
-			AnalyticsLogValues newLogData = CreateLog (logType, data);
-			return newLogData;
+			return CreateLog (logType, data);
 		}
 
 		/// <summary>
