@@ -16,8 +16,7 @@ public class Utils
 	{
 		System.Type T = System.Type.GetType("UnityEditor.GameView,UnityEditor");
 		System.Reflection.MethodInfo GetSizeOfMainGameView = T.GetMethod("GetSizeOfMainGameView",System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-		System.Object Res = GetSizeOfMainGameView.Invoke(null,null);
-		return (Vector2)Res;
+		return (Vector2)GetSizeOfMainGameView.Invoke(null,null);
 	}
 	
 	public static void ShowMainBackground( bool on )
@@ -91,8 +90,7 @@ public class Utils
 	
 	private static GameObject[] FindAllGameObjects()
 	{
-		GameObject[] gos = GameObject.FindObjectsOfType<GameObject>();
-		return gos;
+		return GameObject.FindObjectsOfType<GameObject>();
 	}
 
 	public static void OpenURL( string url )
@@ -107,8 +105,7 @@ public class Utils
 		int minutes = Mathf.FloorToInt( secondsLeft / 60 ) % 60;
 		
 		int seconds = secondsLeft % 60;
-		string formattedText = string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
-		return formattedText;
+		return string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
 	}
 
 	/// <summary>
