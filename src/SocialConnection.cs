@@ -668,7 +668,7 @@ public class SocialConnection : MonoBehaviour{
 					ULogger.Info().Invoke ("facebook friends counted now = " + fbFriendsList.data.Length);
 					List<ISearchableListItem> newFriends = new List<ISearchableListItem>();
 					foreach (ISearchableListItem friend in fbFriendsList.data) {
-						newFriends.Add (friend as ISearchableListItem);
+						newFriends.Add (friend);
 					}
 					// The whole list is replaced under the lock, so readers see either the old or
 					// the new list.
