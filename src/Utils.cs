@@ -16,8 +16,7 @@ public class Utils
 	{
 		System.Type T = System.Type.GetType("UnityEditor.GameView,UnityEditor");
 		System.Reflection.MethodInfo GetSizeOfMainGameView = T.GetMethod("GetSizeOfMainGameView",System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-		System.Object Res = GetSizeOfMainGameView.Invoke(null,null);
-		return (Vector2)Res;
+		return (Vector2)GetSizeOfMainGameView.Invoke(null,null);
 	}
 	
 	public static void ShowMainBackground( bool on )
@@ -91,8 +90,7 @@ public class Utils
 	
 	private static GameObject[] FindAllGameObjects()
 	{
-		GameObject[] gos = GameObject.FindObjectsOfType<GameObject>();
-		return gos;
+		return GameObject.FindObjectsOfType<GameObject>();
 	}
 
 	public static void OpenURL( string url )
@@ -107,8 +105,7 @@ public class Utils
 		int minutes = Mathf.FloorToInt( secondsLeft / 60 ) % 60;
 		
 		int seconds = secondsLeft % 60;
-		string formattedText = string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
-		return formattedText;
+		return string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
 	}
 
 	/// <summary>
@@ -164,14 +161,14 @@ public class Utils
 	public static int SecondsUntilMidnight()
 	{
 		// Uses UTC and counts to 23:59:59. For example, 22:30:00 gives 1*3600 + 29*60 + 59 = 5399.
-		DateTime localTime = DateTime.UtcNow;
+		DateTime utcNow = DateTime.UtcNow;
 		int hours = 0;
 		int minutes = 0;
 		int seconds = 0;
 		
-		hours = 24 - localTime.Hour - 1;
-		minutes = 60 - localTime.Minute - 1;
-		seconds = 60 - localTime.Second - 1;
+		hours = 24 - utcNow.Hour - 1;
+		minutes = 60 - utcNow.Minute - 1;
+		seconds = 60 - utcNow.Second - 1;
 	
 		return seconds + minutes*60 + hours*3600;
 	}
@@ -188,14 +185,14 @@ public class Utils
 		}
 
 		float price = 0;
-		var commaIndex = stringWithPrice.IndexOf('.');
+		var decimalPointIndex = stringWithPrice.IndexOf('.');
 		var firstInteger = string.Empty;
 
 		firstInteger = FindFirstIntegerInString( stringWithPrice );
 		//add decimal places, if they exist
-		if( commaIndex >= 0 && commaIndex < stringWithPrice.Length - 1 )
+		if( decimalPointIndex >= 0 && decimalPointIndex < stringWithPrice.Length - 1 )
 		{
-			var substr = stringWithPrice.Substring( commaIndex + 1 );
+			var substr = stringWithPrice.Substring( decimalPointIndex + 1 );
 			if( !string.IsNullOrEmpty( substr ) )
 			{
 				var decimalPlaces = FindFirstIntegerInString( substr );
