@@ -127,8 +127,8 @@ public class TutorialCardsDealer : CardsDealer
 	{
 		// Each hand gets one slot of vs + win + next-card delay; deck 1 flips at the slot start
 		// and deck 0 one second later. With defaults the slot is 4s, so hand 2 flips at 8s and 9s.
-		float num = vsIconDelay + winIconDelay + delayToNextCard;
-		cardHandler.FlipUp((float)hand * num + (float)(1 - deck));
+		float slotDuration = vsIconDelay + winIconDelay + delayToNextCard;
+		cardHandler.FlipUp((float)hand * slotDuration + (float)(1 - deck));
 	}
 
 	protected override void SetWinDrawing(Board board, CardHandler currentCard, int deck, int hand, int card)
@@ -139,20 +139,20 @@ public class TutorialCardsDealer : CardsDealer
 		{
 			return;
 		}
-		float num = vsIconDelay + winIconDelay + delayToNextCard;
-		float num2 = 0f;
-		float num3 = (float)hand * num + vsIconDelay + delayToNextCard;
+		float slotDuration = vsIconDelay + winIconDelay + delayToNextCard;
+		float winMarkDelay = 0f;
+		float hideDelay = (float)hand * slotDuration + vsIconDelay + delayToNextCard;
 		// Only the last card of the winning deck's hand is marked, at slot start + vs + win
 		// (defaults: hand 2 marks at 11s).
 		if (deck == 1 && card == board.cards[1][hand].Length - 1 && WinningHands.ContainsKey(hand) && WinningHands[hand])
 		{
-			num2 = (float)hand * num + vsIconDelay + winIconDelay;
-			currentCard.MarkWin(num2);
+			winMarkDelay = (float)hand * slotDuration + vsIconDelay + winIconDelay;
+			currentCard.MarkWin(winMarkDelay);
 		}
 		else if (deck == 0 && card == board.cards[0][hand].Length - 1 && WinningHands.ContainsKey(hand) && !WinningHands[hand])
 		{
-			num2 = (float)hand * num + vsIconDelay + winIconDelay;
-			currentCard.MarkWin(num2);
+			winMarkDelay = (float)hand * slotDuration + vsIconDelay + winIconDelay;
+			currentCard.MarkWin(winMarkDelay);
 		}
 		// Step two leaves the third deck entry null, and step one leaves the whole table null, so
 		// both checks are needed.
@@ -162,17 +162,17 @@ public class TutorialCardsDealer : CardsDealer
 			if (tutorialBoardCard != null)
 			{
 				// Same flip time as FlipUpCardWithDelay so the label appears with its card.
-				float flipDelay = (float)hand * num + (float)(1 - deck);
+				float flipDelay = (float)hand * slotDuration + (float)(1 - deck);
 				if (tutorialBoardCard.hasVsIcon)
 				{
 					// With a vs icon the ranking waits until the icon's delay has passed; both
 					// hide at slot start + vs + next-card.
-					tutorialCardHandler.ShowVSIcon(flipDelay, num3);
-					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, (float)hand * num + vsIconDelay, num3);
+					tutorialCardHandler.ShowVSIcon(flipDelay, hideDelay);
+					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, (float)hand * slotDuration + vsIconDelay, hideDelay);
 				}
 				else
 				{
-					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, flipDelay, num3);
+					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, flipDelay, hideDelay);
 				}
 			}
 		}
