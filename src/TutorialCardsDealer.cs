@@ -128,7 +128,7 @@ public class TutorialCardsDealer : CardsDealer
 		// Each hand gets one slot of vs + win + next-card delay; deck 1 flips at the slot start
 		// and deck 0 one second later. With defaults the slot is 4s, so hand 2 flips at 8s and 9s.
 		float slotDuration = vsIconDelay + winIconDelay + delayToNextCard;
-		cardHandler.FlipUp((float)hand * slotDuration + (float)(1 - deck));
+		cardHandler.FlipUp(hand * slotDuration + (1 - deck));
 	}
 
 	protected override void SetWinDrawing(Board board, CardHandler currentCard, int deck, int hand, int card)
@@ -141,17 +141,17 @@ public class TutorialCardsDealer : CardsDealer
 		}
 		float slotDuration = vsIconDelay + winIconDelay + delayToNextCard;
 		float winMarkDelay = 0f;
-		float hideDelay = (float)hand * slotDuration + vsIconDelay + delayToNextCard;
+		float hideDelay = hand * slotDuration + vsIconDelay + delayToNextCard;
 		// Only the last card of the winning deck's hand is marked, at slot start + vs + win
 		// (defaults: hand 2 marks at 11s).
 		if (deck == 1 && card == board.cards[1][hand].Length - 1 && WinningHands.ContainsKey(hand) && WinningHands[hand])
 		{
-			winMarkDelay = (float)hand * slotDuration + vsIconDelay + winIconDelay;
+			winMarkDelay = hand * slotDuration + vsIconDelay + winIconDelay;
 			currentCard.MarkWin(winMarkDelay);
 		}
 		else if (deck == 0 && card == board.cards[0][hand].Length - 1 && WinningHands.ContainsKey(hand) && !WinningHands[hand])
 		{
-			winMarkDelay = (float)hand * slotDuration + vsIconDelay + winIconDelay;
+			winMarkDelay = hand * slotDuration + vsIconDelay + winIconDelay;
 			currentCard.MarkWin(winMarkDelay);
 		}
 		// Step two leaves the third deck entry null, and step one leaves the whole table null, so
@@ -162,13 +162,13 @@ public class TutorialCardsDealer : CardsDealer
 			if (tutorialBoardCard != null)
 			{
 				// Same flip time as FlipUpCardWithDelay so the label appears with its card.
-				float flipDelay = (float)hand * slotDuration + (float)(1 - deck);
+				float flipDelay = hand * slotDuration + (1 - deck);
 				if (tutorialBoardCard.hasVsIcon)
 				{
 					// With a vs icon the ranking waits until the icon's delay has passed; both
 					// hide at slot start + vs + next-card.
 					tutorialCardHandler.ShowVSIcon(flipDelay, hideDelay);
-					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, (float)hand * slotDuration + vsIconDelay, hideDelay);
+					tutorialCardHandler.ShowHandRanking(tutorialBoardCard.handRankingTerm, hand * slotDuration + vsIconDelay, hideDelay);
 				}
 				else
 				{
@@ -199,7 +199,7 @@ public class TutorialCardsDealer : CardsDealer
 	private IEnumerator ShowWinnerLabelAfterAwhile()
 	{
 		// Waits for every hand slot to finish, e.g. 5 hands × 4s = 20s with defaults.
-		float timeToShow = (float)handsPerPlayer * (vsIconDelay + winIconDelay + delayToNextCard);
+		float timeToShow = handsPerPlayer * (vsIconDelay + winIconDelay + delayToNextCard);
 		yield return new WaitForSeconds(timeToShow);
 		winnerLabel.SetActive(true);
 		DrakenBackground();
@@ -211,7 +211,7 @@ public class TutorialCardsDealer : CardsDealer
 		// hands are done; with fewer than five hands timeLeft is negative.
 		float handsToShowAfter = 5f;
 		float timeToShow = handsToShowAfter * (vsIconDelay + winIconDelay + delayToNextCard);
-		float maxTimeToShow = (float)handsPerPlayer * (vsIconDelay + winIconDelay + delayToNextCard);
+		float maxTimeToShow = handsPerPlayer * (vsIconDelay + winIconDelay + delayToNextCard);
 		float timeLeft = maxTimeToShow - timeToShow;
 		playButtonText.font = FontManager.MainTMPFont;
 		yield return new WaitForSeconds(timeToShow);
