@@ -190,7 +190,7 @@ public class TutorialCardsDealer : CardsDealer
 		}
 	}
 
-	private IEnumerator ShowGoalAfteAwhile()
+	private IEnumerator ShowGoalAfterAwhile()
 	{
 		yield return new WaitForSeconds(0.1f);
 		ShowTipByIndex(TIP_GOAL_OF_GAME);
@@ -202,7 +202,7 @@ public class TutorialCardsDealer : CardsDealer
 		float timeToShow = handsPerPlayer * (vsIconDelay + winIconDelay + delayToNextCard);
 		yield return new WaitForSeconds(timeToShow);
 		winnerLabel.SetActive(true);
-		DrakenBackground();
+		DarkenBackground();
 	}
 
 	private IEnumerator ShowPlayButtonAfterAwhile()
@@ -220,7 +220,7 @@ public class TutorialCardsDealer : CardsDealer
 		playButton.Play("PlayButtonCenter");
 	}
 
-	private void DrakenBackground()
+	private void DarkenBackground()
 	{
 		GameBackground gameBackground = UnityEngine.Object.FindObjectOfType<GameBackground>();
 		// Assumes a GameBackground with an Animator child exists in the scene.
@@ -260,7 +260,7 @@ public class TutorialCardsDealer : CardsDealer
 		tutorialBoard.tutorialBoardCards = null;
 		tutorialBoard.valid_moves = null;
 		DrawBoard(tutorialBoard);
-		StartCoroutine(ShowGoalAfteAwhile());
+		StartCoroutine(ShowGoalAfterAwhile());
 	}
 
 	private void TutorialBoardStep02()
