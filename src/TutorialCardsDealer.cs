@@ -144,12 +144,12 @@ public class TutorialCardsDealer : CardsDealer
 		float hideDelay = hand * slotDuration + vsIconDelay + delayToNextCard;
 		// Only the last card of the winning deck's hand is marked, at slot start + vs + win
 		// (defaults: hand 2 marks at 11s).
-		if (deck == 1 && card == board.cards[1][hand].Length - 1 && WinningHands.ContainsKey(hand) && WinningHands[hand])
+		if (deck == LOCAL_PLAYER_INDEX && card == board.cards[LOCAL_PLAYER_INDEX][hand].Length - 1 && WinningHands.ContainsKey(hand) && WinningHands[hand])
 		{
 			winMarkDelay = hand * slotDuration + vsIconDelay + winIconDelay;
 			currentCard.MarkWin(winMarkDelay);
 		}
-		else if (deck == 0 && card == board.cards[0][hand].Length - 1 && WinningHands.ContainsKey(hand) && !WinningHands[hand])
+		else if (deck == OPPONENT_PLAYER_INDEX && card == board.cards[OPPONENT_PLAYER_INDEX][hand].Length - 1 && WinningHands.ContainsKey(hand) && !WinningHands[hand])
 		{
 			winMarkDelay = hand * slotDuration + vsIconDelay + winIconDelay;
 			currentCard.MarkWin(winMarkDelay);
