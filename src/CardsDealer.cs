@@ -13,7 +13,7 @@ public class CardsDealer : MonoBehaviour
 	public const int TOP_DEALER_CARD_COL = 2;
 
 	private const int TIP_PLACE_CARD = 0;
-	private const int TIP_COMPLETET_ROW = 1;
+	private const int TIP_COMPLETE_ROW = 1;
 	private const int TIP_FIFTH_ROW = 2;
 
 	public static Dictionary<string, GameCard> gameCards;
@@ -265,7 +265,7 @@ public class CardsDealer : MonoBehaviour
 	public bool HandleCardDropped( CardHandler droppedCard, CardHandler cardDroppedUpon )
 	{
 		// A drop made while cards are still moving is remembered instead of discarded, but only
-		// while selecting is allowed. NotifiyIfCardsAreDone replays it once every card has
+		// while selecting is allowed. NotifyIfCardsAreDone replays it once every card has
 		// settled.
 		if( StillDrawing || CardHandler.isSelectingACardAllowed == false )
 		{
@@ -319,7 +319,7 @@ public class CardsDealer : MonoBehaviour
 
 				// Shown only once every valid move has been passed without a match.
 				if( i == validMoves.Length - 1 )
-					ShowOneTimeTipByIndex( TIP_COMPLETET_ROW );
+					ShowOneTimeTipByIndex( TIP_COMPLETE_ROW );
 			}
 		}
 
@@ -464,13 +464,13 @@ public class CardsDealer : MonoBehaviour
 				cardToDraw.Draw ();
 			}
 		}
-		else // Imidiatly set it to false if no cards are in queue so NotifiyIfCardsAreDone() is called to detect game start sequence.
+		else // Imidiatly set it to false if no cards are in queue so NotifyIfCardsAreDone() is called to detect game start sequence.
 		{
 			updateOngoing = false;
 		}
 
 		updateOngoing = false;
-		NotifiyIfCardsAreDone();
+		NotifyIfCardsAreDone();
 	}
 
 	private void MarkCardUpdate( CardHandler card )
@@ -500,10 +500,10 @@ public class CardsDealer : MonoBehaviour
 			ULogger.Error().Invoke( "A card was done moving but wasn't in list of moving cards." );
 		}
 
-		NotifiyIfCardsAreDone();
+		NotifyIfCardsAreDone();
 	}
 
-	private void NotifiyIfCardsAreDone()
+	private void NotifyIfCardsAreDone()
 	{
 		if( updatingCards.Count <= 0 )
 		{
@@ -560,8 +560,8 @@ public class CardsDealer : MonoBehaviour
 		// Plays the top dealer card onto the last card of the only valid column, through the same
 		// path a manual drop takes.
 		CardHandler availableCard = drawnCards[DEALER_DECK_INDEX][0][TOP_DEALER_CARD_COL];
-		CardHandler validCardToDropUppon = drawnCards[LOCAL_PLAYER_INDEX][validColumn][lastCardInColumn];
-		HandleCardDropped( availableCard, validCardToDropUppon );
+		CardHandler validCardToDropUpon = drawnCards[LOCAL_PLAYER_INDEX][validColumn][lastCardInColumn];
+		HandleCardDropped( availableCard, validCardToDropUpon );
 	}
 
 	private IEnumerator DelayedForceDoneWithCards()
@@ -572,7 +572,7 @@ public class CardsDealer : MonoBehaviour
 		// A fallback for when a card reports done as null: after 10 s the pending set is dropped
 		// so that the end-of-deal logic still runs.
 		updatingCards = new HashSet<int>();
-		NotifiyIfCardsAreDone();
+		NotifyIfCardsAreDone();
 	}
 
 	#region Card Drawing
@@ -1115,7 +1115,7 @@ public class CardsDealer : MonoBehaviour
 	{
 		int colorIndex = 0;
 		int rankIndex;
-		int ranksLenght = Definitions.stringedRanks.Length;
+		int ranksLength = Definitions.stringedRanks.Length;
 
 		positionedCards = new PositionedCards();
 		if( cardHandlerCollection == null )
@@ -1139,7 +1139,7 @@ public class CardsDealer : MonoBehaviour
 				{
 					// The sprite index is suit index × rank count + rank index. This needs sprites
 					// to be ordered by suit first, then by rank.
-					GameCard gameCard = new GameCard( suit, rank, sprites[ colorIndex * ranksLenght + rankIndex ] );
+					GameCard gameCard = new GameCard( suit, rank, sprites[ colorIndex * ranksLength + rankIndex ] );
 					gameCards.Add( rank+suit, gameCard );
 					// Add black cards
 					gameCards.Add( rank+suit+"b", gameCard );
@@ -1155,7 +1155,7 @@ public class CardsDealer : MonoBehaviour
 				rankIndex = 0;
 				foreach( string rank in Definitions.stringedRanks )
 				{
-					gameCards[rank+suit].sprite = sprites[ colorIndex * ranksLenght + rankIndex ];
+					gameCards[rank+suit].sprite = sprites[ colorIndex * ranksLength + rankIndex ];
 					rankIndex++;
 				}
 				colorIndex++;
