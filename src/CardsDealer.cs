@@ -1024,7 +1024,7 @@ public class CardsDealer : MonoBehaviour
     private void SetupCanvas()
 	{
 		RectTransform rt = transform as RectTransform;
-		float currentScreenRatio = (float)Screen.width / (float)Screen.height;
+		float currentScreenRatio = (float)Screen.width / Screen.height;
 		float newScreenWidth;
 
 		// The canvas width is chosen from the screen aspect ratio, and the height always follows
