@@ -62,7 +62,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     private const float DurationDistanceReference = 1920f;
     private const float DurationEffectLimiter = 2f;
     /// <summary>
-    /// Matches the wait in FlipWithPrespective before the real sprite is restored, and is added to
+    /// Matches the wait in FlipWithPerspective before the real sprite is restored, and is added to
     /// the flip delay so the win icon shows after the flip ends.
     /// </summary>
     private const float FlippingAnimationWaitTime = 1f;
@@ -70,11 +70,11 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     public delegate bool DropAtValidLocation(CardHandler droppedCard, CardHandler cardDroppedUpon);
     public delegate void NotifyOnCardSelected(CardHandler card);
     public delegate void NotifyOnCardDoneUpdating(CardHandler card);
-    public delegate void NotifiyOnDragStarted(CardHandler card);
+    public delegate void NotifyOnDragStarted(CardHandler card);
     public DropAtValidLocation dropAtValidLocation;
     public NotifyOnCardSelected notifyOnCardSelected;
     public NotifyOnCardDoneUpdating notifyOnCardDoneUpdating;
-    public NotifiyOnDragStarted notifyOnDragStarted;
+    public NotifyOnDragStarted notifyOnDragStarted;
 
 	public static bool isSelectingACardAllowed = false;
     public bool IsSelectable
@@ -408,7 +408,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         isFlipping = true;
         // The win icon delay covers the start delay plus the full flip animation.
         currentFlipDelay = delay + FlippingAnimationWaitTime;
-        yield return StartCoroutine(FlipWithPrespective(delay));
+        yield return StartCoroutine(FlipWithPerspective(delay));
         isFlipping = false;
         CardDoneUpdating();
     }
@@ -421,7 +421,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         StartCoroutine(KeyedEasing(drawingKeys));
     }
 
-    IEnumerator FlipWithPrespective(float delay)
+    IEnumerator FlipWithPerspective(float delay)
     {
         // The flipper draws the turning card to a render texture, and this card shows it through a
         // RawImage added for the length of the flip.
