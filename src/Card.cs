@@ -286,7 +286,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         {
             clipsAdded.Add(HIDE_ANIM_CLIP);
 
-            cardAnimation = GetComponent<Animation>() as Animation;
+            cardAnimation = GetComponent<Animation>();
 
             AnimationClip hideClip = new AnimationClip();
 			// Parks the card below the bottom edge: one screen height plus four card heights down,
@@ -319,7 +319,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         if (rTransform == null)
         {
-            rTransform = GetComponent<RectTransform>() as RectTransform;
+            rTransform = GetComponent<RectTransform>();
         }
     }
 
@@ -425,7 +425,7 @@ public class CardHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         // The flipper draws the turning card to a render texture, and this card shows it through a
         // RawImage added for the length of the flip.
-        CardRenderTextureFlipper flipper = Instantiate(cardToFlipPrefab) as CardRenderTextureFlipper;
+        CardRenderTextureFlipper flipper = Instantiate(cardToFlipPrefab);
         GameObject rawImageGO = rawImageObject;
         RawImage rendererToDisplayFlipper = rawImageGO.AddComponent<RawImage>();
         rendererToDisplayFlipper.texture = flipper.GetUsedRenderTexture();

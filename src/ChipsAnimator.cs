@@ -217,7 +217,7 @@ public class ChipsAnimator : MonoBehaviour
     {
         yield return new WaitForSeconds(waitTime);
 
-        Animation newChip = Instantiate(pile.chipPrefab) as Animation;
+        Animation newChip = Instantiate(pile.chipPrefab);
 
         RectTransform rectTransform = newChip.gameObject.GetComponent<RectTransform>();
         // The chip is recorded in creation order, which only matches its stack index while the

@@ -540,7 +540,7 @@ public class GameUI : MonoBehaviour
 			return;
 		}
 
-		var prefab = (GameObject)Instantiate (usedPrefabIndex);
+		var prefab = Instantiate (usedPrefabIndex);
 		int elements = 1;
 		bool playBackwards = false;
 
