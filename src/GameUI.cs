@@ -515,32 +515,32 @@ public class GameUI : MonoBehaviour
 
 	private void PlayChipAnimation(GameChipAnimationType chipAnimation, int chipsMoved)
 	{
-		GameObject usedPrefabIndex = null;
+		GameObject usedPrefab = null;
 
 		switch (chipAnimation) {
 			case GameChipAnimationType.OpponentToPot:
-				usedPrefabIndex = PrefabsHolder.OpponentPotChipsAnimator;
+				usedPrefab = PrefabsHolder.OpponentPotChipsAnimator;
 				break;
 			case GameChipAnimationType.PotToOpponent:
-				usedPrefabIndex = PrefabsHolder.PotToOpponentChipsAnimator;
+				usedPrefab = PrefabsHolder.PotToOpponentChipsAnimator;
 				break;
 			case GameChipAnimationType.PlayerToPot:
-				usedPrefabIndex = PrefabsHolder.PlayerPotChipsAnimator;
+				usedPrefab = PrefabsHolder.PlayerPotChipsAnimator;
 				break;
 			case GameChipAnimationType.PotToPlayer:
-				usedPrefabIndex = PrefabsHolder.PotToPlayerChipsAnimator;
+				usedPrefab = PrefabsHolder.PotToPlayerChipsAnimator;
 				break;
 			default:
 				ULogger.Error ()("Unhandled GameChipAnimationType.");
 				return;
 		}
 
-		if (usedPrefabIndex == null) {
+		if (usedPrefab == null) {
 			ULogger.Error ()("Did not find a prefab to use for the chip animation.");
 			return;
 		}
 
-		var prefab = Instantiate (usedPrefabIndex);
+		var prefab = Instantiate (usedPrefab);
 		int elements = 1;
 		bool playBackwards = false;
 
