@@ -1035,12 +1035,12 @@ public class APIData {
 				if(messageType == typeof(State_GameOn))
 				{
 					if(onGameStateRefreshReset != null)
-						onGameStateRefreshReset(GameTimers.PeridodicalStateCheckDuration);
+						onGameStateRefreshReset(GameTimers.PeriodicalStateCheckDuration);
 					NotifyUpdateReceived(APIUpdateReceived.GameOn);
 				}else if(messageType == typeof(State_GameFinished))
 				{
 					if(onGameStateRefreshReset != null)
-						onGameStateRefreshReset(GameTimers.PeridodicalStateCheckDuration);
+						onGameStateRefreshReset(GameTimers.PeriodicalStateCheckDuration);
 					NotifyUpdateReceived(APIUpdateReceived.GameFinished);
 				}else if(messageType == typeof(State_Wait))
 				{

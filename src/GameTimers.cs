@@ -9,7 +9,7 @@ public class GameTimers
     /// <summary>
     /// Seconds without a new game state after which the client asks for it.
     /// </summary>
-    public const float PeridodicalStateCheckDuration = 30f;
+    public const float PeriodicalStateCheckDuration = 30f;
 
     public DateTime? started_at;
     public float? alarm;
