@@ -13,7 +13,7 @@ public class TutorialCardHandler : CardHandler {
     public void ShowVSIcon (float? showDelay, float? hideDelay)
     {
 		// A null delay counts as 0; a hide delay of 0 never hides.
-		StartCoroutine (ShowGamObjecAfterAWhile (vsIcon, showDelay.HasValue ? showDelay.Value: 0, hideDelay.HasValue ? hideDelay.Value: 0));
+		StartCoroutine (ShowGameObjectAfterAWhile (vsIcon, showDelay.HasValue ? showDelay.Value: 0, hideDelay.HasValue ? hideDelay.Value: 0));
     }
     
     public void HideVSIcon ()
@@ -25,14 +25,14 @@ public class TutorialCardHandler : CardHandler {
 		handRankingText.text = text;
         handRankingText.font = FontManager.MainTMPFont;
 
-		StartCoroutine(ShowGamObjecAfterAWhile(handRanking, showDelay.HasValue ? showDelay.Value: 0, hideDelay.HasValue ? hideDelay.Value: 0));
+		StartCoroutine(ShowGameObjectAfterAWhile(handRanking, showDelay.HasValue ? showDelay.Value: 0, hideDelay.HasValue ? hideDelay.Value: 0));
 	}
 
 	public void HideHandRanking() {
 		handRanking.SetActive(false);
 	}
 		
-	IEnumerator ShowGamObjecAfterAWhile(GameObject go, float showTime, float hideTime) {
+	IEnumerator ShowGameObjectAfterAWhile(GameObject go, float showTime, float hideTime) {
 		yield return new WaitForSeconds(showTime);
 		if(!go.activeInHierarchy) {
 			go.SetActive(true);
