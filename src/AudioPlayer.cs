@@ -383,14 +383,14 @@ public class AudioPlayer : MonoBehaviour
         return (Snapshots)((AudioPlayer.IsMusicOn() ? (int)Snapshots.Music : 0) | (AudioPlayer.IsFXOn() ? (int)Snapshots.FX : 0));
     }
 
-    IEnumerator StopAllWhenDone(bool killWheDone)
+    IEnumerator StopAllWhenDone(bool killWhenDone)
     {
         foreach (var audioClip in this.clipList)
         {
             audioClip.Stop();
         }
 
-        if (killWheDone)
+        if (killWhenDone)
         {
             Destroy(this.gameObject);
         }
@@ -398,7 +398,7 @@ public class AudioPlayer : MonoBehaviour
         yield break;
     }
 
-    IEnumerator StopClipWhenDone(string clipName, bool killWheDone)
+    IEnumerator StopClipWhenDone(string clipName, bool killWhenDone)
     {
         // Waits transitionOutTime before stopping; there is no fade.
         yield return new WaitForSeconds(this.transitionOutTime);
@@ -409,7 +409,7 @@ public class AudioPlayer : MonoBehaviour
         {
             audioClipDef.Stop();
         }
-        if (killWheDone)
+        if (killWhenDone)
         {
             Destroy(this.gameObject);
         }

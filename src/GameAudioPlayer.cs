@@ -12,7 +12,7 @@ public class GameAudioPlayer : AudioPlayer
     #endregion
 
     bool objectIsDone = false;
-    bool killGameOjectWhenDone = true;
+    bool killGameObjectWhenDone = true;
 
     public bool IsGameDone
     {
@@ -58,6 +58,6 @@ public class GameAudioPlayer : AudioPlayer
     public void GameDone()
     {
         this.objectIsDone = true;
-        this.StopAllClips(this.killGameOjectWhenDone);
+        this.StopAllClips(this.killGameObjectWhenDone);
     }
 }
