@@ -12,7 +12,7 @@ public class TipDialog : MonoBehaviour {
     /// <summary>
     /// Prevents a second HidePanel from restarting the drop animation while one is playing.
     /// </summary>
-    bool isHidding = false;
+    bool isHiding = false;
 
     int currentStep = -1;
 
@@ -28,14 +28,14 @@ public class TipDialog : MonoBehaviour {
         }
         else {
             StopCoroutine("HidePanel");
-            isHidding = false;
+            isHiding = false;
             animator.Play("TipPopAnim");
         }
     }
 
     public void Hide() {
         // A hide already playing is left to finish.
-        if(gameObject.activeSelf && !isHidding) {
+        if(gameObject.activeSelf && !isHiding) {
             StopCoroutine("HidePanel");
             StartCoroutine("HidePanel");
         }
@@ -80,10 +80,10 @@ public class TipDialog : MonoBehaviour {
     }
 
     IEnumerator HidePanel() {
-        if(isHidding) {
+        if(isHiding) {
             yield break;
         }
-        isHidding = true;
+        isHiding = true;
         animator.Play("TipDropAnim");
 
         // Waits for the current state's length, which is the drop clip only if it took effect in
@@ -97,6 +97,6 @@ public class TipDialog : MonoBehaviour {
         }
 
         gameObject.SetActive(false);
-        isHidding = false;
+        isHiding = false;
     }
 }
