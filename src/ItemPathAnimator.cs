@@ -40,7 +40,7 @@ public class ItemPathAnimator : MonoBehaviour {
 	public bool killWhenDone = false;
 
 	//Private
-	private List<GameObject> activeObjecs = null;
+	private List<GameObject> activeObjects = null;
 
 	private bool animationRunning = false;
 
@@ -61,11 +61,11 @@ public class ItemPathAnimator : MonoBehaviour {
 	void OnDisable()
 	{
 		// Disabling stops the running coroutine: its items go now, and a later start runs again.
-		if (activeObjecs != null) {
-			for (int i = 0; i < activeObjecs.Count; i++) {
-				Destroy (activeObjecs[i]);
+		if (activeObjects != null) {
+			for (int i = 0; i < activeObjects.Count; i++) {
+				Destroy (activeObjects[i]);
 			}
-			activeObjecs = null;
+			activeObjects = null;
 		}
 		animationRunning = false;
 	}
@@ -126,7 +126,7 @@ public class ItemPathAnimator : MonoBehaviour {
 		int itemsLeftToAnimate = itemCount;
 		float timeToDie = TimeUntilLastItemEnds;
 
-		activeObjecs = new List<GameObject> (itemCount);
+		activeObjects = new List<GameObject> (itemCount);
 
 		while (itemsLeftToAnimate > 0) {
 			yield return null;
@@ -141,10 +141,10 @@ public class ItemPathAnimator : MonoBehaviour {
 
 		yield return new WaitForSeconds (timeToDie);
 
-		for (int i =0; i < activeObjecs.Count; i++) {
-			Destroy (activeObjecs[i]);
+		for (int i =0; i < activeObjects.Count; i++) {
+			Destroy (activeObjects[i]);
 		}
-		activeObjecs = null;
+		activeObjects = null;
 
 		animationRunning = false;
 
@@ -168,7 +168,7 @@ public class ItemPathAnimator : MonoBehaviour {
 	{
 		AnimationClip clip = new AnimationClip ();
 		Animation newItem = Instantiate (itemPrefab);
-		activeObjecs.Add (newItem.gameObject);
+		activeObjects.Add (newItem.gameObject);
 
 		newItem.gameObject.transform.SetParent (myTransform);
 		newItem.gameObject.transform.localScale = Vector3.one;
