@@ -346,7 +346,7 @@ public class Popup_Win : PopupPainter
 
     void DisplayChipsWon(bool winnerOnTheLeft, int chipsWon)
     {
-        int index = winnerOnTheLeft ? 0 : 1;
+        int index = winnerOnTheLeft ? LEFT_PLAYER_ID : RIGHT_PLAYER_ID;
         // "N0" adds group separators for the current culture. For example, 12500 becomes "+12,500"
         // in en-US.
         animatedChipsWonText.text = string.Format("+{0}", chipsWon.ToString("N0"));
