@@ -122,7 +122,7 @@ public class PanelPainter : APINodeObject
 
         // Matching panels are collected inside the lock but closed outside it, because HideAndKill
         // destroys them and their destroy handler takes the same lock.
-        List<PanelPainter> panelsToParish = new List<PanelPainter>();
+        List<PanelPainter> panelsToPerish = new List<PanelPainter>();
 
         lock (lockPanelStack)
         {
@@ -132,15 +132,15 @@ public class PanelPainter : APINodeObject
                 {
                     if(string.Compare(openedPanels[idx].name, name) == 0)
                     {
-                        panelsToParish.Add(openedPanels[idx]);
+                        panelsToPerish.Add(openedPanels[idx]);
                     }
                 }
             }
         }
 
-        for(int idx = 0; idx < panelsToParish.Count; idx++)
+        for(int idx = 0; idx < panelsToPerish.Count; idx++)
         {
-            panelsToParish[idx].HideAndKill();
+            panelsToPerish[idx].HideAndKill();
         }
 
         lock (lockPanelStack)
