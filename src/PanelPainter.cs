@@ -304,10 +304,10 @@ public class PanelPainter : APINodeObject
         // stay valid inside the mailto link.
         string subject = "" + playerName + " " + playerID + " has a request!";
         string firstLineBody = "How may we assit you " + playerName + " ?";
-        string escapeLen = "\n\n\n\n\n--- Message sent from " + platformUsed + " ---";
+        string messageFooter = "\n\n\n\n\n--- Message sent from " + platformUsed + " ---";
 
         subject = ValidURL(subject);
-        firstLineBody = ValidURL(firstLineBody + escapeLen);
+        firstLineBody = ValidURL(firstLineBody + messageFooter);
 
         string urlPath = "mailto:" + emailTo + "?subject=" + subject + "&body=" + firstLineBody;
         Application.OpenURL(urlPath);
