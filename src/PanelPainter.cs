@@ -333,18 +333,18 @@ public class PanelPainter : APINodeObject
 
         List<GameObject> itemsSwitchedOn = new List<GameObject>();
 
-        HashSet<string> hs = new HashSet<string>();
+        HashSet<string> requestedIDs = new HashSet<string>();
         currentItemsSwitchedOn = new List<string>();
 
         foreach(string item in itemsID)
         {
             currentItemsSwitchedOn.Add(item);
-            hs.Add(item);
+            requestedIDs.Add(item);
         }
 
         foreach(UIPanelElements panelElement in itemsToSwitchBetween)
         {
-            bool obtained = hs.Contains(panelElement.switchName);
+            bool obtained = requestedIDs.Contains(panelElement.switchName);
 
             foreach(GameObject item in panelElement.referrences)
             {
@@ -367,18 +367,18 @@ public class PanelPainter : APINodeObject
             return;
         }
             
-        HashSet<string> hs = new HashSet<string>();
+        HashSet<string> requestedIDs = new HashSet<string>();
         foreach(string item in itemsID)
         {
             if(currentItemsDisplayed.Contains(item) == false)
                 currentItemsDisplayed.Add(item);
 
-            hs.Add(item);
+            requestedIDs.Add(item);
         }
 
         foreach(UIPanelElements panelElement in itemsToDisplay)
         {
-            bool obtained = hs.Contains(panelElement.switchName);
+            bool obtained = requestedIDs.Contains(panelElement.switchName);
 
             // Unlike SwitchToItems, this only turns objects on; a name that is not passed leaves
             // its objects as they are.
