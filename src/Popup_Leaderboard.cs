@@ -156,7 +156,7 @@ public class Popup_Leaderboard : PopupPainter
     /// Called once per top-ranked row when its avatar is set; when the countdown reaches zero the
     /// loading indicator hides and the stored avatars are revealed one by one.
     /// </summary>
-    public void HanldeAvatarImageSet(UnityEngine.UI.RawImage image, int rank)
+    public void HandleAvatarImageSet(UnityEngine.UI.RawImage image, int rank)
     {
         int index = rank - 1;
         lock (topPlayersSyncLock)
@@ -300,7 +300,7 @@ public class Popup_Leaderboard : PopupPainter
                 topPlayers[player.position - 1].SetView(player.player.first_name, player.chips); //we need to set name and chips regardless of avatar image is downloaded or not.
                 // Assigned before PictureURL so the callback is already in place when the image
                 // load starts.
-                playerRow.onAvatarImageSet = HanldeAvatarImageSet;
+                playerRow.onAvatarImageSet = HandleAvatarImageSet;
             }
             playerRow.PictureURL = player.player.SmallPictureURL;
         }
