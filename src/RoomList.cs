@@ -136,7 +136,7 @@ public class RoomList
 
 				room.transform.SetParent(roomListRect.transform);
 				
-				rt = room.MyRectTranform;
+				rt = room.MyRectTransform;
 				
 				rt.localScale = Vector3.one;
 

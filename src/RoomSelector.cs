@@ -73,7 +73,7 @@ public class RoomSelector : MonoBehaviour {
         }
     }
 
-    public RectTransform MyRectTranform { 
+    public RectTransform MyRectTransform { 
         get { 
             if( _rectTransform == null ) 
                 _rectTransform = this.GetComponent<RectTransform> (); 
