@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public class Popup_Settings : PopupPainter
 {
-    PushNotificator notificatior = PushNotificator.Instance;
+    PushNotificator notificator = PushNotificator.Instance;
 
     public UnityEngine.UI.RawImage avatarImage;
     public UnityEngine.UI.Text playerName;
@@ -57,20 +57,20 @@ public class Popup_Settings : PopupPainter
 
     public void StopNotifications()
     {
-        notificatior.StopNotifications();
+        notificator.StopNotifications();
     }
 
     public void ResumeNotifications()
     {
         // If push cannot be used on this device, the switch shows as off and nothing is resumed.
-        if (!notificatior.IsPushReadyOnDevice)
+        if (!notificator.IsPushReadyOnDevice)
         {
             notificationsOff.SetActive(true);
             notificationsOn.SetActive(false);
         }
         else
         {
-            notificatior.ResumeNotifications();
+            notificator.ResumeNotifications();
         }
     }
 
