@@ -128,7 +128,7 @@ public class Popup_Settings : PopupPainter
     {
         if(updateType == APIUpdateReceived.NotificationChange)
         {
-            UpdateNotificatonSwitch();
+            UpdateNotificationSwitch();
         }
     }
 
@@ -158,10 +158,10 @@ public class Popup_Settings : PopupPainter
         fxOn.SetActive(IsFXOn);
         fxOff.SetActive(!IsFXOn);
 
-        UpdateNotificatonSwitch();
+        UpdateNotificationSwitch();
     }
 
-    private void UpdateNotificatonSwitch()
+    private void UpdateNotificationSwitch()
     {        
         var isPushActive = PushNotificator.Instance != null && PushNotificator.Instance.IsPushReadyOnDevice;
 
