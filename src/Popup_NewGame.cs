@@ -62,10 +62,10 @@ public class Popup_NewGame : PopupPainter {
 
     private void ShowNewGameImage()
     {        
-        var asssets = AssetBundlesTextureManager.GetGameAssetsByName(newGameAssetName);
-        if (asssets != null && asssets.newGameTexture != null && newGameImage != null)
+        var assets = AssetBundlesTextureManager.GetGameAssetsByName(newGameAssetName);
+        if (assets != null && assets.newGameTexture != null && newGameImage != null)
         {
-            newGameImage.texture = asssets.newGameTexture;
+            newGameImage.texture = assets.newGameTexture;
             SwitchToItems(new string[] { "PerGameImage" });
         }
         else { SwitchToItems(new string[] { "DefaultGameImage" }); }
