@@ -28,9 +28,9 @@ public class Popup_RateGame : PopupPainter
         }
     }
 
-    public static IEnumerator DelayRequest(NetworkManager netManage)
+    public static IEnumerator DelayRequest(NetworkManager netManager)
     {
         yield return new WaitForSeconds(2f);
-        netManage.Request(NetworkRequest.GameLobby);
+        netManager.Request(NetworkRequest.GameLobby);
     }
 }
