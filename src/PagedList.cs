@@ -59,21 +59,21 @@ public class PagedList
 		lock (syncLock)
 		{
 			pagedList = new List<List<ISearchableListItem>>(pageCount);
-			int num = -1;
+			int indexInPage = -1;
 			currentPage = 0;
 			pagedList.Add(new List<ISearchableListItem>(itemsPerPage));
 			IList valueList = sortedList.GetValueList();
-			foreach (ISearchableListItem item2 in valueList)
+			foreach (ISearchableListItem sortedItem in valueList)
 			{
-				// num starts at -1 so the first item lands at index 0; e.g. with 50 per page item
+				// indexInPage starts at -1 so the first item lands at index 0; e.g. with 50 per page item
 				// 51 opens page two.
-				if (++num >= itemsPerPage)
+				if (++indexInPage >= itemsPerPage)
 				{
-					num = 0;
+					indexInPage = 0;
 					currentPage++;
 					pagedList.Add(new List<ISearchableListItem>(itemsPerPage));
 				}
-				pagedList[currentPage].Add(item2);
+				pagedList[currentPage].Add(sortedItem);
 			}
 			// Always at least one page, empty when the list is empty.
 			pageCount = pagedList.Count;
