@@ -128,17 +128,17 @@ public class PagedList
 			ULogger.Error()("Out of bounds!");
 			return;
 		}
-		List<List<ISearchableListItem>> list = new List<List<ISearchableListItem>>();
+		List<List<ISearchableListItem>> remainingPages = new List<List<ISearchableListItem>>();
 		lock (syncLock)
 		{
 			for (int j = 0; j < pagedList.Count; j++)
 			{
 				if (i != j)
 				{
-					list.Add(pagedList[j]);
+					remainingPages.Add(pagedList[j]);
 				}
 			}
-			pagedList = list;
+			pagedList = remainingPages;
 			pageCount = pagedList.Count;
 			// Removing the last page moves back one page.
 			if (currentPage >= pageCount)
