@@ -188,18 +188,18 @@ public class UIListItem : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
-		int num2 = 0;
+		int objectIndex = 0;
+		int inactiveIndex = 0;
 		// Walks both lists together, so InactiveItems must be in ascending order; an out-of-order
 		// index stops later ones matching.
-		while (num < inactivableGameObjects.Length && num2 < inactiveItems.Length)
+		while (objectIndex < inactivableGameObjects.Length && inactiveIndex < inactiveItems.Length)
 		{
-			if (num == inactiveItems[num2])
+			if (objectIndex == inactiveItems[inactiveIndex])
 			{
-				num2++;
-				inactivableGameObjects[num].SetActive(value: false);
+				inactiveIndex++;
+				inactivableGameObjects[objectIndex].SetActive(value: false);
 			}
-			num++;
+			objectIndex++;
 		}
 	}
 
