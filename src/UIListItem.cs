@@ -323,11 +323,11 @@ public class UIListItem : MonoBehaviour
 		// downloads never overwrite a recycled row.
 		foreach (KeyValuePair<RawImage, string> binding in imagePlaceHolder)
 		{
-			RawImage value = binding.Key;
-			if (!(value == null) && binding.Value == imageUrl)
+			RawImage image = binding.Key;
+			if (!(image == null) && binding.Value == imageUrl)
 			{
-				value.uvRect = new Rect(0f, 0f, 1f, 1f);
-				value.texture = texture;
+				image.uvRect = new Rect(0f, 0f, 1f, 1f);
+				image.texture = texture;
 			}
 		}
 	}
