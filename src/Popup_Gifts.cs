@@ -155,9 +155,9 @@ public class Popup_Gifts : PopupPainter
         {
             // Turns on only the matching tab object and remembers it. If no tab has that type,
             // currentTab keeps its previous value.
-            bool start = (tabToSwitchTo == entry.Key);
-            entry.Value.gameObject.SetActive(start);
-            if (start)
+            bool isChosenTab = (tabToSwitchTo == entry.Key);
+            entry.Value.gameObject.SetActive(isChosenTab);
+            if (isChosenTab)
             {
                 currentTab = entry.Value;
             }
