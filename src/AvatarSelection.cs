@@ -208,7 +208,7 @@ public class AvatarSelection : MonoBehaviour
 
         // "HD" fills {0} and the file name fills {1}. For example, "{0}/{1}" with Avatars_M1 gives
         // "HD/man_glassed.png".
-        string fileExtension = "HD";
+        string qualityFolder = "HD";
 
         string fullAvatarPath = AssetBundleManager.AvatarsPath;
         ULogger.Info().Invoke("Server sent us fullAvatarPath = " + fullAvatarPath);
@@ -218,7 +218,7 @@ public class AvatarSelection : MonoBehaviour
             return null;
         }
 
-        fullAvatarPath = string.Format(fullAvatarPath, fileExtension, selectedAvatarName);
+        fullAvatarPath = string.Format(fullAvatarPath, qualityFolder, selectedAvatarName);
         ULogger.Info().Invoke("Bulit fullAvatarPath into = " + fullAvatarPath);
 
         return fullAvatarPath;
