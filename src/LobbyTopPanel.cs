@@ -44,7 +44,7 @@ public class LobbyTopPanel
     public GameObject facebookButton;
     public GameObject fullscreenButton;
 
-    private TextMeshProUGUI textObj;
+    private TextMeshProUGUI dealTimeText;
 
     #region Chips
     /// <summary>
@@ -134,12 +134,12 @@ public class LobbyTopPanel
     /// </summary>
     private void WriteDealTime(int secondsLeft)
     {
-        if (textObj == null)
+        if (dealTimeText == null)
         {
-            textObj = doubleButtonRight.GetComponentInChildren<TextMeshProUGUI>();
+            dealTimeText = doubleButtonRight.GetComponentInChildren<TextMeshProUGUI>();
         }
         
-        textObj.text = string.Format(ScriptLocalization.Get("Lobby_DealTime"), Utils.SecondsToFormattedTimeString(secondsLeft));
+        dealTimeText.text = string.Format(ScriptLocalization.Get("Lobby_DealTime"), Utils.SecondsToFormattedTimeString(secondsLeft));
     }
     #endregion
 
