@@ -198,7 +198,7 @@ public class SpecialBonusView
 
                 // Fraction of the countdown already elapsed, e.g. start 3600 with 900 left gives
                 // 0.75.
-                scrollBar.size = (float)(startTime - value) / (float)startTime;
+                scrollBar.size = (float)(startTime - value) / startTime;
             }
 
         }

@@ -85,7 +85,7 @@ public class LobbyTopPanel
         progression.level.text = string.Format(ScriptLocalization.Get("Lobby_LevelNumber"), Utils.KiloFormat(levelData.level_no));
         // A level_xp of zero makes this division give infinity or NaN, e.g. 250 of 1000 xp gives
         // 0.25.
-        progression.levelProgressBar.size = (float)levelData.xp / (float)levelData.level_xp;
+        progression.levelProgressBar.size = (float)levelData.xp / levelData.level_xp;
         progression.totalMaxBet.text = Utils.KiloFormat(apiData.TotalMaxBet);
         progression.levelUpBonus.text = Utils.KiloFormat(levelData.bonus);
         progression.xp.text = Utils.KiloFormat(levelData.level_xp - levelData.xp);
