@@ -192,10 +192,10 @@ public class RoomSelector : MonoBehaviour {
             // indicator stays up.
             StopCoroutine("HideRoomSelectorLoadingIndicatorAfterAwhile");
         }
-        else if(currentProgress == -1f) {
+        else if(currentProgress == AssetBundleManager.FAILED_DOWNLOAD) {
             progressText = "Failed";
         }
-        else if(currentProgress == -2f) {
+        else if(currentProgress == AssetBundleManager.CANCELED_DOWNLOAD) {
             // Restarting the coroutine resets the 3 second timer if cancel is reported twice.
             StopCoroutine("HideRoomSelectorLoadingIndicatorAfterAwhile");
             StartCoroutine("HideRoomSelectorLoadingIndicatorAfterAwhile");
