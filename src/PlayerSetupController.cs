@@ -166,8 +166,7 @@ public class PlayerSetupController : APIController
             this.updatedPlayerData = playerData;
             this.loadingIndicator.SetActive(true);
             // send request to server to change player name and avatar
-            NetworkManager nm = NetworkManager.GetInstance();
-            nm.RequestByAction(new ApiAction(Actions.SetPlayer, playerData), this.HandleNetworkResponse);
+            NetworkManager.GetInstance().RequestByAction(new ApiAction(Actions.SetPlayer, playerData), this.HandleNetworkResponse);
         }
         else 
         {
@@ -188,8 +187,7 @@ public class PlayerSetupController : APIController
                 this.loadingIndicator.SetActive(false);
                 return;
             }
-		AnalyticData customData = this.updatedPlayerData.analyticsData;
-		AnalyticsLogger.AddLog(AnalyticLogMessage.Avatar_Accept, customData);
+		AnalyticsLogger.AddLog(AnalyticLogMessage.Avatar_Accept, this.updatedPlayerData.analyticsData);
             this.lobbyUI.UpdateProfilePictures();
             UnityEngine.Object.Destroy(this.gameObject);
         }
