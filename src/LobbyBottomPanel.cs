@@ -192,8 +192,7 @@ public class SpecialBonusView
                 }
 
                 string formattedTime = Utils.SecondsToFormattedTimeString(value);
-                string bonusText = string.Format(ScriptLocalization.Get("SpecialBonusIn"),formattedTime);
-                this.bonusText.text = bonusText;
+                this.bonusText.text = string.Format(ScriptLocalization.Get("SpecialBonusIn"),formattedTime);
 
 
                 // Fraction of the countdown already elapsed, e.g. start 3600 with 900 left gives
