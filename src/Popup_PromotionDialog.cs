@@ -42,10 +42,9 @@ public class Popup_PromotionDialog : PopupPainter
 
         mainText01.text = text;
         
-        var message = AnalyticLogMessage.Promo_Show;
         var isClaimedString = isClaimedNow ? "1" : "0";
         // Logs the count with "1" only for a fresh claim; already claimed, expired and not found
         // all log 0 with "0".
-        AnalyticsLogger.AddLog(message, new AnalyticData(chipsCollected, isClaimedString));
+        AnalyticsLogger.AddLog(AnalyticLogMessage.Promo_Show, new AnalyticData(chipsCollected, isClaimedString));
     }
 }
