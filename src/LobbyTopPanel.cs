@@ -44,7 +44,7 @@ public class LobbyTopPanel
     public GameObject facebookButton;
     public GameObject fullscreenButton;
 
-    private TextMeshProUGUI textObj;
+    private TextMeshProUGUI dealTimeText;
 
     #region Chips
     /// <summary>
@@ -85,7 +85,7 @@ public class LobbyTopPanel
         progression.level.text = string.Format(ScriptLocalization.Get("Lobby_LevelNumber"), Utils.KiloFormat(levelData.level_no));
         // A level_xp of zero makes this division give infinity or NaN, e.g. 250 of 1000 xp gives
         // 0.25.
-        progression.levelProgressBar.size = (float)levelData.xp / (float)levelData.level_xp;
+        progression.levelProgressBar.size = (float)levelData.xp / levelData.level_xp;
         progression.totalMaxBet.text = Utils.KiloFormat(apiData.TotalMaxBet);
         progression.levelUpBonus.text = Utils.KiloFormat(levelData.bonus);
         progression.xp.text = Utils.KiloFormat(levelData.level_xp - levelData.xp);
@@ -134,12 +134,12 @@ public class LobbyTopPanel
     /// </summary>
     private void WriteDealTime(int secondsLeft)
     {
-        if (textObj == null)
+        if (dealTimeText == null)
         {
-            textObj = doubleButtonRight.GetComponentInChildren<TextMeshProUGUI>();
+            dealTimeText = doubleButtonRight.GetComponentInChildren<TextMeshProUGUI>();
         }
         
-        textObj.text = string.Format(ScriptLocalization.Get("Lobby_DealTime"), Utils.SecondsToFormattedTimeString(secondsLeft));
+        dealTimeText.text = string.Format(ScriptLocalization.Get("Lobby_DealTime"), Utils.SecondsToFormattedTimeString(secondsLeft));
     }
     #endregion
 

@@ -122,7 +122,7 @@ public class PanelPainter : APINodeObject
 
         // Matching panels are collected inside the lock but closed outside it, because HideAndKill
         // destroys them and their destroy handler takes the same lock.
-        List<PanelPainter> panelsToParish = new List<PanelPainter>();
+        List<PanelPainter> panelsToPerish = new List<PanelPainter>();
 
         lock (lockPanelStack)
         {
@@ -132,15 +132,15 @@ public class PanelPainter : APINodeObject
                 {
                     if(string.Compare(openedPanels[idx].name, name) == 0)
                     {
-                        panelsToParish.Add(openedPanels[idx]);
+                        panelsToPerish.Add(openedPanels[idx]);
                     }
                 }
             }
         }
 
-        for(int idx = 0; idx < panelsToParish.Count; idx++)
+        for(int idx = 0; idx < panelsToPerish.Count; idx++)
         {
-            panelsToParish[idx].HideAndKill();
+            panelsToPerish[idx].HideAndKill();
         }
 
         lock (lockPanelStack)
@@ -304,10 +304,10 @@ public class PanelPainter : APINodeObject
         // stay valid inside the mailto link.
         string subject = "" + playerName + " " + playerID + " has a request!";
         string firstLineBody = "How may we assit you " + playerName + " ?";
-        string escapeLen = "\n\n\n\n\n--- Message sent from " + platformUsed + " ---";
+        string messageFooter = "\n\n\n\n\n--- Message sent from " + platformUsed + " ---";
 
         subject = ValidURL(subject);
-        firstLineBody = ValidURL(firstLineBody + escapeLen);
+        firstLineBody = ValidURL(firstLineBody + messageFooter);
 
         string urlPath = "mailto:" + emailTo + "?subject=" + subject + "&body=" + firstLineBody;
         Application.OpenURL(urlPath);
@@ -333,18 +333,18 @@ public class PanelPainter : APINodeObject
 
         List<GameObject> itemsSwitchedOn = new List<GameObject>();
 
-        HashSet<string> hs = new HashSet<string>();
+        HashSet<string> requestedIDs = new HashSet<string>();
         currentItemsSwitchedOn = new List<string>();
 
         foreach(string item in itemsID)
         {
             currentItemsSwitchedOn.Add(item);
-            hs.Add(item);
+            requestedIDs.Add(item);
         }
 
         foreach(UIPanelElements panelElement in itemsToSwitchBetween)
         {
-            bool obtained = hs.Contains(panelElement.switchName);
+            bool obtained = requestedIDs.Contains(panelElement.switchName);
 
             foreach(GameObject item in panelElement.referrences)
             {
@@ -367,18 +367,18 @@ public class PanelPainter : APINodeObject
             return;
         }
             
-        HashSet<string> hs = new HashSet<string>();
+        HashSet<string> requestedIDs = new HashSet<string>();
         foreach(string item in itemsID)
         {
             if(currentItemsDisplayed.Contains(item) == false)
                 currentItemsDisplayed.Add(item);
 
-            hs.Add(item);
+            requestedIDs.Add(item);
         }
 
         foreach(UIPanelElements panelElement in itemsToDisplay)
         {
-            bool obtained = hs.Contains(panelElement.switchName);
+            bool obtained = requestedIDs.Contains(panelElement.switchName);
 
             // Unlike SwitchToItems, this only turns objects on; a name that is not passed leaves
             // its objects as they are.
