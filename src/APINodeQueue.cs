@@ -84,20 +84,20 @@ public abstract class APINodeQueue
                 ULogger.Error().Invoke("Node named: '" + localNodeName + "' was not found!");
         }
 
-        ServiceClientMessage neqtorkMessage = null;
+        ServiceClientMessage networkMessage = null;
         if (dequeueNetworkMessage != null)
-            neqtorkMessage = dequeueNetworkMessage(currentNodeIndex);
+            networkMessage = dequeueNetworkMessage(currentNodeIndex);
 
-        if (neqtorkMessage != null)
+        if (networkMessage != null)
         {
-            ULogger.Info().Invoke("ClientMessage '" + neqtorkMessage.type + "' was dequeued and will now be processed");
-            currentNode = APINodeData.GetApiNodeDataByName(neqtorkMessage.type);
+            ULogger.Info().Invoke("ClientMessage '" + networkMessage.type + "' was dequeued and will now be processed");
+            currentNode = APINodeData.GetApiNodeDataByName(networkMessage.type);
 
             // A clearing message empties the queue before it is loaded itself.
-            if (neqtorkMessage.isClearingMessage)
+            if (networkMessage.isClearingMessage)
                 ClearMessageQueue();
 
-            int index = LoadNetworkedInstance(neqtorkMessage);
+            int index = LoadNetworkedInstance(networkMessage);
             if (index > -1)
             {
                 currentNodeIndex = index;
