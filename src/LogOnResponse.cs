@@ -10,10 +10,10 @@ public static class LogOnResponse
 	public struct AnalyticToSend
 	{
 		public AnalyticLogMessage logType;
-		private HandleFetechData onFetchData;
+		private HandleFetchData onFetchData;
 		private object data;
 
-		public AnalyticToSend(AnalyticLogMessage logType, HandleFetechData fetchDataCallback, object dataToUseWithCallback)
+		public AnalyticToSend(AnalyticLogMessage logType, HandleFetchData fetchDataCallback, object dataToUseWithCallback)
 		{
 			this.logType = logType;
 			this.onFetchData = fetchDataCallback;
@@ -29,7 +29,7 @@ public static class LogOnResponse
             return null;
         }
 	}
-	public delegate AnalyticData HandleFetechData(object data);
+	public delegate AnalyticData HandleFetchData(object data);
 
 	private static Dictionary<APIUpdateReceived, List<AnalyticToSend>> _analyticsToSend;
 	private static Dictionary<APIUpdateReceived, List<AnalyticToSend>> AnalyticsListsToSend
@@ -92,11 +92,11 @@ public static class LogOnResponse
 		AddLog(analytic, responseType);
 	}
 
-	public static void HandleAPIdataWasSet(APIUpdateReceived updateReceieved)
+	public static void HandleAPIdataWasSet(APIUpdateReceived updateReceived)
 	{
 		List<AnalyticToSend> analyticsList = null;
-		ULogger.Info().Invoke("LogOnResponse, APIUpdateReceived: " + updateReceieved);
-		if (AnalyticsListsToSend.TryGetValue(updateReceieved, out analyticsList))
+		ULogger.Info().Invoke("LogOnResponse, APIUpdateReceived: " + updateReceived);
+		if (AnalyticsListsToSend.TryGetValue(updateReceived, out analyticsList))
 		{
 			ULogger.Info().Invoke("analyticsList = " + analyticsList);
 			if (analyticsList != null)
@@ -107,7 +107,7 @@ public static class LogOnResponse
 					AnalyticsLogger.AddLog(analytic.logType, fetchedData);
 				}
 			}
-			AnalyticsListsToSend.Remove(updateReceieved);
+			AnalyticsListsToSend.Remove(updateReceived);
 		}
 	}
 }
