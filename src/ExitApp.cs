@@ -44,10 +44,10 @@ public class ExitApp : MonoBehaviour
             return;
         }
 
-        Popup_FindOpponent findOponentDialog = GetFindAnOpponent();
-        if (findOponentDialog != null)
+        Popup_FindOpponent findOpponentDialog = GetFindAnOpponent();
+        if (findOpponentDialog != null)
         {
-            findOponentDialog.MarkCancelSelected();
+            findOpponentDialog.MarkCancelSelected();
             return;
         }
 
