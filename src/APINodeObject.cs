@@ -69,7 +69,7 @@ public abstract class APINodeObject : MonoBehaviour
 
     public object loadingData;
     public string[] analyticsToLogOnStart;
-    protected bool isDestoryed = false;
+    protected bool isDestroyed = false;
 
     protected virtual void OnAwake() { }
     protected virtual void OnStart() {
@@ -101,7 +101,7 @@ public abstract class APINodeObject : MonoBehaviour
 
     void OnDestroy()
     {
-        isDestoryed = true;
+        isDestroyed = true;
         OnDistroyedCalled();
         // Removes the entry for this name only when this object registered it.
         if (InstantiatedNodes == null || string.IsNullOrEmpty(apiObjectName))

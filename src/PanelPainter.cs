@@ -511,7 +511,7 @@ public class PanelPainter : APINodeObject
     {
         // Stops a second HideAndKill from calling Destroy again on a panel that is already being
         // destroyed.
-        if(isDestoryed)
+        if(isDestroyed)
             return;
 
         if(canvasGroup != null)
