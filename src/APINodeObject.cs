@@ -77,7 +77,7 @@ public abstract class APINodeObject : MonoBehaviour
     }
     protected virtual void OnEnabledCalled(){}
     protected virtual void OnDisableCalled(){}
-    protected virtual void OnDistroyedCalled(){}
+    protected virtual void OnDestroyedCalled(){}
 
     void Awake()
     {
@@ -102,7 +102,7 @@ public abstract class APINodeObject : MonoBehaviour
     void OnDestroy()
     {
         isDestroyed = true;
-        OnDistroyedCalled();
+        OnDestroyedCalled();
         // Removes the entry for this name only when this object registered it.
         if (InstantiatedNodes == null || string.IsNullOrEmpty(apiObjectName))
             return;

@@ -139,9 +139,9 @@ public abstract class GameState : APINodeObject
         ResumeActions();
     }
 
-    protected override void OnDistroyedCalled()
+    protected override void OnDestroyedCalled()
     {
-        base.OnDistroyedCalled();
+        base.OnDestroyedCalled();
 
         UnRegisterDelegates();
     }

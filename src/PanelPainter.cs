@@ -186,9 +186,9 @@ public class PanelPainter : APINodeObject
     private static List<PanelPainter> openedPanels = new List<PanelPainter>();
     private static HashSet<string> singletonPanels = new HashSet<string>();
 
-    protected override void OnDistroyedCalled()
+    protected override void OnDestroyedCalled()
     {
-        base.OnDistroyedCalled();
+        base.OnDestroyedCalled();
 
         lock (lockPanelStack)
         {
