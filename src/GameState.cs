@@ -57,7 +57,7 @@ public abstract class GameState : APINodeObject
     /* overwrite this with 
      * AddQueuedStateAction(do_something);
      * and can also add parallell stuff as well:
-     * AddParellelStateActions(do_something, do_more, even_more, and_do_more); */
+     * AddParallelStateActions(do_something, do_more, even_more, and_do_more); */
 
     ////////////////////////////////////////////
     // game state actions - override this set of actions to be called in a list in state class
@@ -326,7 +326,7 @@ public abstract class GameState : APINodeObject
 	/// Adds parallel actions. Any action in supplied collection can be fired from inside the 'StateAction' with e.g StateAction(FireStuff)
 	/// </summary>
 	/// <param name="actions"></param>
-	protected void AddParellelStateActions(params StateAction[] actions) {
+	protected void AddParallelStateActions(params StateAction[] actions) {
 
 		StateAction groupedActions = null;
 
