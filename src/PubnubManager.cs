@@ -84,7 +84,7 @@ public class PubnubManager : MonoBehaviour
 
         if (!subscribed)
         {
-            SubcribeToPubnub();
+            SubscribeToPubnub();
         }
         else
         {
@@ -105,7 +105,7 @@ public class PubnubManager : MonoBehaviour
         pubnub = new Pubnub("", apiData.PubnubSubcriberKey, "", "", true);
     }
 
-    private void SubcribeToPubnub()
+    private void SubscribeToPubnub()
     {
         pubnub.Subscribe<string>(apiData.PubnubChannel, UserCallback, ConnectionCallback, ErrorCallback);
     }
@@ -200,7 +200,7 @@ public class PubnubManager : MonoBehaviour
         ULogger.Net().Invoke("PUBNUB unsubscribe: " + message);
         this.subscribed = false;
 
-        SubcribeToPubnub();
+        SubscribeToPubnub();
     }
 
     private void ErrorCallback(PubnubClientError error)
@@ -237,7 +237,7 @@ public class PubnubManager : MonoBehaviour
                 }
                 break;
             case 110:
-                SubcribeToPubnub();
+                SubscribeToPubnub();
                 break;
             case 111:
                 {
@@ -275,7 +275,7 @@ public class PubnubManager : MonoBehaviour
                 }
                 break;
             case 118:
-                SubcribeToPubnub();
+                SubscribeToPubnub();
                 break;
             case 119:
                 {
