@@ -290,22 +290,22 @@ public class APIData {
 	/// Gets the pubnub subscriber key.
 	/// </summary>
 	/// <value>The config pubnub sub_key.</value>
-	public string PubnubSubcriberKey{
+	public string PubnubSubscriberKey{
 		get{ 
-			string pubnubSubcriberKey = string.Empty;
+			string pubnubSubscriberKey = string.Empty;
 			// The configuration's subscriber key wins. The session key is used only when the
 			// configuration gives none or an empty one.
 			if(configuration != null && configuration.pubnub != null)
 			{
-				pubnubSubcriberKey = configuration.pubnub.sub_key;
+				pubnubSubscriberKey = configuration.pubnub.sub_key;
 			}
 
-			if(string.IsNullOrEmpty(pubnubSubcriberKey) && session != null)
+			if(string.IsNullOrEmpty(pubnubSubscriberKey) && session != null)
 			{
-				pubnubSubcriberKey = session.pubnub_sub_key;
+				pubnubSubscriberKey = session.pubnub_sub_key;
 			}
 
-			return pubnubSubcriberKey;
+			return pubnubSubscriberKey;
 		}
 	}
 

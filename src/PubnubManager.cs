@@ -102,7 +102,7 @@ public class PubnubManager : MonoBehaviour
             return;
         }
 
-        pubnub = new Pubnub("", apiData.PubnubSubcriberKey, "", "", true);
+        pubnub = new Pubnub("", apiData.PubnubSubscriberKey, "", "", true);
     }
 
     private void SubscribeToPubnub()
