@@ -118,7 +118,7 @@ public class APIData {
 	private Gifts _currentGifts = null;
 	private Ads _ads = null;
 	private PushNotificationStatus _pushStatus = null;
-	private float? _gameSyncInteval = null;
+	private float? _gameSyncInterval = null;
 
 	private bool _isFirstMoveInGame = false;
 	private bool? _isNowAtLobby = null;
@@ -271,8 +271,8 @@ public class APIData {
 	}
 
 	public float? GameSyncInterval {
-		get{ return _gameSyncInteval; }
-		set{ _gameSyncInteval = value; }
+		get{ return _gameSyncInterval; }
+		set{ _gameSyncInterval = value; }
 	}
 	
 	/// <summary>
@@ -815,9 +815,9 @@ public class APIData {
 		_currentBetting = null;
 		
 		if (message.sync_interval != null) {
-			_gameSyncInteval = message.sync_interval.Value;
+			_gameSyncInterval = message.sync_interval.Value;
 		} else {
-			_gameSyncInteval = null;
+			_gameSyncInterval = null;
 		}
 		
 		//*** States ***
