@@ -55,7 +55,7 @@ public static class Responses {
                 break;
 
             case "https://staging.server.example/api/v1/game/forfeit_and_lobby":
-                responseJsonObjectToSerialize = ForfietAndLobby;
+                responseJsonObjectToSerialize = ForfeitAndLobby;
                 break;
             
             case "https://staging.server.example/api/v1/gifts":
@@ -226,7 +226,7 @@ public static class Responses {
     /// <summary>
     /// Returns only the lobby state, wrapped in a Game envelope.
     /// </summary>
-    static Game ForfietAndLobby {
+    static Game ForfeitAndLobby {
         get {
             var game = Game(LobbyState());
 
