@@ -208,7 +208,7 @@ public class NetworkManager : MonoBehaviour
         return json;
     }
 
-    protected object DesrializeJson(string jsonString)
+    protected object DeserializeJson(string jsonString)
     {
         return JsonConvert.DeserializeObject(jsonString); ;
     }
@@ -765,7 +765,7 @@ public class NetworkManager : MonoBehaviour
 
     void AddRequestToCollection(ActiveRequest request)
     {
-        ActiveRequest lastExectued = null;
+        ActiveRequest lastExecuted = null;
 
         lock (requestsLock)
         {
@@ -777,12 +777,12 @@ public class NetworkManager : MonoBehaviour
             }
             // Only one in-flight request per type exists. A new one marks the previous one dead,
             // so its late response is ignored and it is not retried.
-            if (!activeRequestsLookup.TryGetValue(request.type, out lastExectued))
+            if (!activeRequestsLookup.TryGetValue(request.type, out lastExecuted))
             {
                 activeRequestsLookup.Add(request.type, request);
             } else
             {
-                lastExectued.isDead = true;
+                lastExecuted.isDead = true;
                 activeRequestsLookup[request.type] = request;
             }
         }
@@ -1086,8 +1086,8 @@ public class NetworkManager : MonoBehaviour
                         // seen so far is kept, so a slow response that yields a smaller offset
                         // never lowers it. The parse uses the current culture and throws if the
                         // header text is not a date; this runtime reads the zone as "GMT", not "UTC".
-                        TimeSpan timeSpaned = System.DateTime.Parse(timeReturned.Replace("UTC", "GMT")) - System.DateTime.Now;
-                        float timeDif = (float)timeSpaned.TotalSeconds;
+                        TimeSpan timeSpan = System.DateTime.Parse(timeReturned.Replace("UTC", "GMT")) - System.DateTime.Now;
+                        float timeDif = (float)timeSpan.TotalSeconds;
                         // bestTimeOffset starts at -9999999 so that the first parsed X-TIME header
                         // always replaces it.
                         bestTimeOffset = Mathf.Max(timeDif, bestTimeOffset);
@@ -1213,8 +1213,8 @@ public class NetworkManager : MonoBehaviour
 
             // The text after the first space is parsed as a float. A multi-part version such as
             // "1.2.4" fails that parse, and the NeedNewVersion result is returned either way.
-            int poprtionToTest = stringedVersion.IndexOf(" ");
-            stringedVersion = stringedVersion.Substring(poprtionToTest + 1, stringedVersion.Length - poprtionToTest - 1);
+            int portionToTest = stringedVersion.IndexOf(" ");
+            stringedVersion = stringedVersion.Substring(portionToTest + 1, stringedVersion.Length - portionToTest - 1);
             ULogger.Info().Invoke("stringed version found = " + stringedVersion);
 
             if (float.TryParse(stringedVersion, out minimumClientVersionRequested))
