@@ -14,7 +14,7 @@ public class RequestDefinition {
     public IDictionary                   postData;
 
     //----------------------------------------------//
-    public RequestDefinition(string typeUrl, int retiesAllowed, HttpType httpType = HttpType.GET) {
+    public RequestDefinition(string typeUrl, int retriesAllowed, HttpType httpType = HttpType.GET) {
         this.typeURL = typeUrl;
 
         this.httpType = httpType;
@@ -28,7 +28,7 @@ public class RequestDefinition {
             this.postData = null;
         }
 
-        this.RetriesAllowed = retiesAllowed;
+        this.RetriesAllowed = retriesAllowed;
     }
 
     public int RetriesAllowed { get; private set; }
@@ -151,7 +151,7 @@ public class ActiveRequest {
         }
     }
 
-    public enum ActioneOnFail {
+    public enum ActionOnFail {
         None = 0,
         DialogRetry = 1,
         DialogRefresh = 2,
