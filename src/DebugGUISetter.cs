@@ -23,10 +23,10 @@ public class DebugGUISetter : MonoBehaviour
 
 	void OnEnable()
 	{
-		SetTestWith (debugType);
+		SetTextWith (debugType);
 	}
 
-	private void SetTestWith(DebugTextSet textSet)
+	private void SetTextWith(DebugTextSet textSet)
 	{
 		switch (textSet)
 		{
