@@ -156,12 +156,12 @@ public class InfoNodeQueue : APINodeQueue
 	/// The disconnect reason string selects which info items are shown. The method returns 0 when
 	/// the node loaded and -1 when it did not.
 	/// </summary>
-	private int LoadAndInitInstance(string itemsToSwitchTooName)
+	private int LoadAndInitInstance(string itemsToSwitchToName)
 	{
 			if (currentNode != null && currentNode.LoadNewInstance(null))
 			{
 				InfoPainter infoCage = currentNode.LoadedInstance as InfoPainter;
-				infoCage.SwitchToItems(new string[] { itemsToSwitchTooName });
+				infoCage.SwitchToItems(new string[] { itemsToSwitchToName });
 				return 0;
 			}
 		return -1;
