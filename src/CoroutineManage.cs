@@ -7,8 +7,8 @@ public class CoroutineManage
 	{
 		// Each call makes its own host object, so the coroutine does not depend on any scene
 		// component's lifetime.
-		GameObject obj = new GameObject("CoroutineHandler");
-		CoroutineHandler handler = obj.AddComponent<CoroutineHandler>();
+		GameObject host = new GameObject("CoroutineHandler");
+		CoroutineHandler handler = host.AddComponent<CoroutineHandler>();
 		return handler.CreateCoroutine(coroutine);
 	}
 }
