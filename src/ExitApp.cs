@@ -62,27 +62,21 @@ public class ExitApp : MonoBehaviour
 
     private Popup_ExitFromGame GetExitGameDialog()
     {
-        Popup_ExitFromGame exitFromGame = FindObjectOfType<Popup_ExitFromGame>();
-
-        return exitFromGame;
+        return FindObjectOfType<Popup_ExitFromGame>();
     }
 
     private GameUI GetGameUI()
     {
-        GameUI ui = FindObjectOfType<GameUI>();
-        return ui;
+        return FindObjectOfType<GameUI>();
     }
 
     private Popup_FindOpponent GetFindAnOpponent()
     {
-        Popup_FindOpponent popup = FindObjectOfType<Popup_FindOpponent>();
-
-        return popup;
+        return FindObjectOfType<Popup_FindOpponent>();
     }
 
     private Popup_Win GetWinPopup()
     {
-        Popup_Win win = FindObjectOfType<Popup_Win>();
-        return win;
+        return FindObjectOfType<Popup_Win>();
     }
 }

@@ -204,8 +204,7 @@ public class NetworkManager : MonoBehaviour
 
     protected string SerializeJsonData(System.Object data)
     {
-        string json = JsonConvert.SerializeObject(data);
-        return json;
+        return JsonConvert.SerializeObject(data);
     }
 
     protected object DeserializeJson(string jsonString)

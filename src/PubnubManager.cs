@@ -146,9 +146,7 @@ public class PubnubManager : MonoBehaviour
                 }
 
                 byte[] base64Bytes = Convert.FromBase64String(msg);
-                string textMessage = ZlibStream.UncompressString(base64Bytes);
-
-                decompressedMessage = textMessage;
+                decompressedMessage = ZlibStream.UncompressString(base64Bytes);
                 break;
             }
         }

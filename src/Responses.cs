@@ -108,9 +108,7 @@ public static class Responses {
             state_Wait.recouple_at = DateTime.Now.AddSeconds(10);
             state_Wait.state_no = 5076;
 
-            var game = Game(state_Wait);
-
-            return game;
+            return Game(state_Wait);
         }
     }
     
@@ -228,9 +226,7 @@ public static class Responses {
     /// </summary>
     static Game ForfeitAndLobby {
         get {
-            var game = Game(LobbyState());
-
-            return game;
+            return Game(LobbyState());
         }
     }
 

@@ -57,15 +57,12 @@ namespace PubNubMessaging.Core
         public List<object> DeserializeToListOfObject(string jsonString)
         {
             object[] objectArray = JsonReader.Deserialize<object[]>(jsonString);
-            List<object> objList = objectArray.Cast<object>().ToList<object>();
-
-            return objList;
+            return objectArray.Cast<object>().ToList<object>();
         }
 
         public object DeserializeToObject(string jsonString)
         {
-            object o = JsonReader.Deserialize<object>(jsonString);
-            return o;
+            return JsonReader.Deserialize<object>(jsonString);
         }
 
 		public Dictionary<string, object> DeserializeToDictionaryOfObject(string jsonString)
