@@ -314,7 +314,7 @@ public abstract class InGameState : GameState
         GameObject prefabAsset = AssetsLoader.GetPrefabAsset(prefabName);
 
         if (prefabAsset != null)
-            return GameObject.Instantiate(prefabAsset) as GameObject;
+            return GameObject.Instantiate(prefabAsset);
         else
             ULogger.Error("CRITICAL ERROR! The prefab '" + prefabName + "' was not found by GetPrefabAsset. You have a serious bug in the flow. This should not happen at any situation.");
         ULogger.Error("You possibly need to added a reference to the prefab and name it in your AssetsLoader component.");
