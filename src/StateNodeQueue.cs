@@ -71,8 +71,8 @@ public class PopupNodeQueue : APINodeQueue
 			var popupMessage = clientMessage as PopupMessage;
 			if (popupMessage != null)
 			{
-				PopupPainter popupCage = currentNode.LoadedInstance as PopupPainter;
-				popupCage.SetPopupItemsFromMessage(popupMessage);
+				PopupPainter popupPainter = currentNode.LoadedInstance as PopupPainter;
+				popupPainter.SetPopupItemsFromMessage(popupMessage);
 				// A return of 0 means the popup was shown. The result is -1 when the node failed
 				// to load or the message is not a popup.
 				return 0;
@@ -160,8 +160,8 @@ public class InfoNodeQueue : APINodeQueue
 	{
 			if (currentNode != null && currentNode.LoadNewInstance(null))
 			{
-				InfoPainter infoCage = currentNode.LoadedInstance as InfoPainter;
-				infoCage.SwitchToItems(new string[] { itemsToSwitchToName });
+				InfoPainter infoPainter = currentNode.LoadedInstance as InfoPainter;
+				infoPainter.SwitchToItems(new string[] { itemsToSwitchToName });
 				return 0;
 			}
 		return -1;
