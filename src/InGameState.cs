@@ -263,17 +263,17 @@ public abstract class InGameState : GameState
         {
             message = ((int)(progress * 100)).ToString() + "%";
         }
-        else if (progress == -1)
+        else if (progress == AssetBundleManager.FAILED_DOWNLOAD)
         {
             message = "Failed";
             isGameFailure = true;
         }
-        else if (progress == -2)
+        else if (progress == AssetBundleManager.CANCELED_DOWNLOAD)
         {
             message = "Canceled";
             isGameFailure = true;
         }
-        else if (progress == 1)
+        else if (progress == AssetBundleManager.COMPLETED_DOWNLOAD)
         {
             message = "Downloading Done.";
         }
