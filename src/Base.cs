@@ -87,10 +87,10 @@ public class ApiAction
     {
         get
         {
-            var tempDataClone = data;
+            var handedOverData = data;
             data = null;
 
-            return tempDataClone;
+            return handedOverData;
         }
     }
     static APIData apiData = null;
