@@ -394,179 +394,179 @@ public static class Responses {
     static TableNG ng1 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablewildwest";
-            t.enabled = true;
-            t.locked = false;
-            t.minimum_chips = 100;
-            t.minimum_level_no = 1;
-            t.name = "ng01";
-            t.stake = 1000;
-            t.table_no = 101;
+            TableNG table = new TableNG();
+            table.asset_id = "tablewildwest";
+            table.enabled = true;
+            table.locked = false;
+            table.minimum_chips = 100;
+            table.minimum_level_no = 1;
+            table.name = "ng01";
+            table.stake = 1000;
+            table.table_no = 101;
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng2 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablepirates";
-            t.enabled = true;
-            t.locked = false;
-            t.minimum_chips = 2000;
-            t.minimum_level_no = 1;
-            t.name = "ng02";
-            t.stake = 2000;
-            t.table_no = 102;
-            t.betting = true;
+            TableNG table = new TableNG();
+            table.asset_id = "tablepirates";
+            table.enabled = true;
+            table.locked = false;
+            table.minimum_chips = 2000;
+            table.minimum_level_no = 1;
+            table.name = "ng02";
+            table.stake = 2000;
+            table.table_no = 102;
+            table.betting = true;
 				
-            return t;
+            return table;
         }
     }
 
     static TableNG ng3 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tableprison";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 3000;
-            t.minimum_level_no = 1;
-            t.name = "ng03";
-            t.stake = 3000;
-            t.table_no = 103;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tableprison";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 3000;
+            table.minimum_level_no = 1;
+            table.name = "ng03";
+            table.stake = 3000;
+            table.table_no = 103;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng4 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tabledisco";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 4500;
-            t.minimum_level_no = 1;
-            t.name = "ng04";
-            t.stake = 4500;
-            t.table_no = 104;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tabledisco";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 4500;
+            table.minimum_level_no = 1;
+            table.name = "ng04";
+            table.stake = 4500;
+            table.table_no = 104;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng5 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablemafia";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 5500;
-            t.minimum_level_no = 1;
-            t.name = "ng05";
-            t.stake = 5500;
-            t.table_no = 105;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tablemafia";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 5500;
+            table.minimum_level_no = 1;
+            table.name = "ng05";
+            table.stake = 5500;
+            table.table_no = 105;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng6 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablebeach";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 6500;
-            t.minimum_level_no = 1;
-            t.name = "ng06";
-            t.stake = 6500;
-            t.table_no = 106;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tablebeach";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 6500;
+            table.minimum_level_no = 1;
+            table.name = "ng06";
+            table.stake = 6500;
+            table.table_no = 106;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng7 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tabledictators";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 7500;
-            t.minimum_level_no = 1;
-            t.name = "ng07";
-            t.stake = 7500;
-            t.table_no = 107;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tabledictators";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 7500;
+            table.minimum_level_no = 1;
+            table.name = "ng07";
+            table.stake = 7500;
+            table.table_no = 107;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng8 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablevegas";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 8500;
-            t.minimum_level_no = 1;
-            t.name = "ng08";
-            t.stake = 8500;
-            t.table_no = 108;
-            t.not_enabled_because = "level";
+            TableNG table = new TableNG();
+            table.asset_id = "tablevegas";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 8500;
+            table.minimum_level_no = 1;
+            table.name = "ng08";
+            table.stake = 8500;
+            table.table_no = 108;
+            table.not_enabled_because = "level";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng9 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "tablepokerlegends";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 9500;
-            t.minimum_level_no = 1;
-            t.name = "ng09";
-            t.stake = 9500;
-            t.table_no = 109;
-            t.not_enabled_because = "coming_soon";
+            TableNG table = new TableNG();
+            table.asset_id = "tablepokerlegends";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 9500;
+            table.minimum_level_no = 1;
+            table.name = "ng09";
+            table.stake = 9500;
+            table.table_no = 109;
+            table.not_enabled_because = "coming_soon";
 				
-            return t;
+            return table;
         }
     }
 	
     static TableNG ng10 {
         
         get {
-            TableNG t = new TableNG();
-            t.asset_id = "default";
-            t.enabled = false;
-            t.locked = true;
-            t.minimum_chips = 10500;
-            t.minimum_level_no = 1;
-            t.name = "ng10";
-            t.stake = 10500;
-            t.table_no = 110;
-            t.not_enabled_because = "coming_soon";
+            TableNG table = new TableNG();
+            table.asset_id = "default";
+            table.enabled = false;
+            table.locked = true;
+            table.minimum_chips = 10500;
+            table.minimum_level_no = 1;
+            table.name = "ng10";
+            table.stake = 10500;
+            table.table_no = 110;
+            table.not_enabled_because = "coming_soon";
 				
-            return t;
+            return table;
         }
     }
 
