@@ -118,7 +118,7 @@ public class APIData {
 	private Gifts _currentGifts = null;
 	private Ads _ads = null;
 	private PushNotificationStatus _pushStatus = null;
-	private float? _gameSyncInteval = null;
+	private float? _gameSyncInterval = null;
 
 	private bool _isFirstMoveInGame = false;
 	private bool? _isNowAtLobby = null;
@@ -271,8 +271,8 @@ public class APIData {
 	}
 
 	public float? GameSyncInterval {
-		get{ return _gameSyncInteval; }
-		set{ _gameSyncInteval = value; }
+		get{ return _gameSyncInterval; }
+		set{ _gameSyncInterval = value; }
 	}
 	
 	/// <summary>
@@ -290,22 +290,22 @@ public class APIData {
 	/// Gets the pubnub subscriber key.
 	/// </summary>
 	/// <value>The config pubnub sub_key.</value>
-	public string PubnubSubcriberKey{
+	public string PubnubSubscriberKey{
 		get{ 
-			string pubnubSubcriberKey = string.Empty;
+			string pubnubSubscriberKey = string.Empty;
 			// The configuration's subscriber key wins. The session key is used only when the
 			// configuration gives none or an empty one.
 			if(configuration != null && configuration.pubnub != null)
 			{
-				pubnubSubcriberKey = configuration.pubnub.sub_key;
+				pubnubSubscriberKey = configuration.pubnub.sub_key;
 			}
 
-			if(string.IsNullOrEmpty(pubnubSubcriberKey) && session != null)
+			if(string.IsNullOrEmpty(pubnubSubscriberKey) && session != null)
 			{
-				pubnubSubcriberKey = session.pubnub_sub_key;
+				pubnubSubscriberKey = session.pubnub_sub_key;
 			}
 
-			return pubnubSubcriberKey;
+			return pubnubSubscriberKey;
 		}
 	}
 
@@ -815,9 +815,9 @@ public class APIData {
 		_currentBetting = null;
 		
 		if (message.sync_interval != null) {
-			_gameSyncInteval = message.sync_interval.Value;
+			_gameSyncInterval = message.sync_interval.Value;
 		} else {
-			_gameSyncInteval = null;
+			_gameSyncInterval = null;
 		}
 		
 		//*** States ***

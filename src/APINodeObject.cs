@@ -69,7 +69,7 @@ public abstract class APINodeObject : MonoBehaviour
 
     public object loadingData;
     public string[] analyticsToLogOnStart;
-    protected bool isDestoryed = false;
+    protected bool isDestroyed = false;
 
     protected virtual void OnAwake() { }
     protected virtual void OnStart() {
@@ -77,7 +77,7 @@ public abstract class APINodeObject : MonoBehaviour
     }
     protected virtual void OnEnabledCalled(){}
     protected virtual void OnDisableCalled(){}
-    protected virtual void OnDistroyedCalled(){}
+    protected virtual void OnDestroyedCalled(){}
 
     void Awake()
     {
@@ -101,8 +101,8 @@ public abstract class APINodeObject : MonoBehaviour
 
     void OnDestroy()
     {
-        isDestoryed = true;
-        OnDistroyedCalled();
+        isDestroyed = true;
+        OnDestroyedCalled();
         // Removes the entry for this name only when this object registered it.
         if (InstantiatedNodes == null || string.IsNullOrEmpty(apiObjectName))
             return;

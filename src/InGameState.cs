@@ -263,17 +263,17 @@ public abstract class InGameState : GameState
         {
             message = ((int)(progress * 100)).ToString() + "%";
         }
-        else if (progress == -1)
+        else if (progress == AssetBundleManager.FAILED_DOWNLOAD)
         {
             message = "Failed";
             isGameFailure = true;
         }
-        else if (progress == -2)
+        else if (progress == AssetBundleManager.CANCELED_DOWNLOAD)
         {
             message = "Canceled";
             isGameFailure = true;
         }
-        else if (progress == 1)
+        else if (progress == AssetBundleManager.COMPLETED_DOWNLOAD)
         {
             message = "Downloading Done.";
         }
@@ -314,7 +314,7 @@ public abstract class InGameState : GameState
         GameObject prefabAsset = AssetsLoader.GetPrefabAsset(prefabName);
 
         if (prefabAsset != null)
-            return GameObject.Instantiate(prefabAsset) as GameObject;
+            return GameObject.Instantiate(prefabAsset);
         else
             ULogger.Error("CRITICAL ERROR! The prefab '" + prefabName + "' was not found by GetPrefabAsset. You have a serious bug in the flow. This should not happen at any situation.");
         ULogger.Error("You possibly need to added a reference to the prefab and name it in your AssetsLoader component.");

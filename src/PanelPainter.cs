@@ -186,9 +186,9 @@ public class PanelPainter : APINodeObject
     private static List<PanelPainter> openedPanels = new List<PanelPainter>();
     private static HashSet<string> singletonPanels = new HashSet<string>();
 
-    protected override void OnDistroyedCalled()
+    protected override void OnDestroyedCalled()
     {
-        base.OnDistroyedCalled();
+        base.OnDestroyedCalled();
 
         lock (lockPanelStack)
         {
@@ -511,7 +511,7 @@ public class PanelPainter : APINodeObject
     {
         // Stops a second HideAndKill from calling Destroy again on a panel that is already being
         // destroyed.
-        if(isDestoryed)
+        if(isDestroyed)
             return;
 
         if(canvasGroup != null)

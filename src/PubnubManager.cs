@@ -84,7 +84,7 @@ public class PubnubManager : MonoBehaviour
 
         if (!subscribed)
         {
-            SubcribeToPubnub();
+            SubscribeToPubnub();
         }
         else
         {
@@ -102,10 +102,10 @@ public class PubnubManager : MonoBehaviour
             return;
         }
 
-        pubnub = new Pubnub("", apiData.PubnubSubcriberKey, "", "", true);
+        pubnub = new Pubnub("", apiData.PubnubSubscriberKey, "", "", true);
     }
 
-    private void SubcribeToPubnub()
+    private void SubscribeToPubnub()
     {
         pubnub.Subscribe<string>(apiData.PubnubChannel, UserCallback, ConnectionCallback, ErrorCallback);
     }
@@ -146,9 +146,7 @@ public class PubnubManager : MonoBehaviour
                 }
 
                 byte[] base64Bytes = Convert.FromBase64String(msg);
-                string textMessage = ZlibStream.UncompressString(base64Bytes);
-
-                decompressedMessage = textMessage;
+                decompressedMessage = ZlibStream.UncompressString(base64Bytes);
                 break;
             }
         }
@@ -200,7 +198,7 @@ public class PubnubManager : MonoBehaviour
         ULogger.Net().Invoke("PUBNUB unsubscribe: " + message);
         this.subscribed = false;
 
-        SubcribeToPubnub();
+        SubscribeToPubnub();
     }
 
     private void ErrorCallback(PubnubClientError error)
@@ -237,7 +235,7 @@ public class PubnubManager : MonoBehaviour
                 }
                 break;
             case 110:
-                SubcribeToPubnub();
+                SubscribeToPubnub();
                 break;
             case 111:
                 {
@@ -275,7 +273,7 @@ public class PubnubManager : MonoBehaviour
                 }
                 break;
             case 118:
-                SubcribeToPubnub();
+                SubscribeToPubnub();
                 break;
             case 119:
                 {
