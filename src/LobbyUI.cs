@@ -122,13 +122,13 @@ public class LobbyUI : MonoBehaviour
             AssetBundleManager.UpdateProgress handleProgress = null;
             handleProgress = progress =>
             {
-                if (progress == 2 || progress == -1)
+                if (progress == AssetBundleManager.COMPLETED_LOADING || progress == AssetBundleManager.FAILED_DOWNLOAD)
                 {
                     AssetBundleManager.onProgressUpdated -= handleProgress;
                     room.AssetDownloadingInProgress = false;
                 }
 
-                if (progress != 2)
+                if (progress != AssetBundleManager.COMPLETED_LOADING)
                 {
                     room.UpdateProgress(progress);
                     return;
