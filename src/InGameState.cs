@@ -277,7 +277,7 @@ public abstract class InGameState : GameState
         {
             message = "Downloading Done.";
         }
-        else if (progress == 2) //attempted loading done, or already existing in cache:
+        else if (progress == AssetBundleManager.COMPLETED_LOADING) //attempted loading done, or already existing in cache:
         {
             message = "Loading Assets Done.";
             // Unsubscribed before calling SetupGamePrefabs again. If that call fetches again, it
