@@ -287,7 +287,7 @@ public class NetworkManager : MonoBehaviour
 
         apiData = APIData.GetInstance();
         apiData.onKeepAliveReset = HandleKeepaliveReset;
-        apiData.onGameStateRefreshReset = HandlePeridoicalGameStateReset;
+        apiData.onGameStateRefreshReset = HandlePeriodicalGameStateReset;
     }
 
     void Update()
@@ -407,9 +407,9 @@ public class NetworkManager : MonoBehaviour
         countedTimeUntilKeepAlive = keepAliveTime;
     }
 
-    public void HandlePeridoicalGameStateReset(float countUntilGameStateRequest)
+    public void HandlePeriodicalGameStateReset(float countUntilGameStateRequest)
     {
-        ULogger.Info().Invoke("HandlePeridoicalGameStateReset to: " + countUntilGameStateRequest);
+        ULogger.Info().Invoke("HandlePeriodicalGameStateReset to: " + countUntilGameStateRequest);
         // Zero disables the periodic game-state refresh rather than firing it every frame.
         if (countUntilGameStateRequest == 0)
         {
@@ -772,7 +772,7 @@ public class NetworkManager : MonoBehaviour
             // while other traffic is flowing.
             if (timeUntilNextGameState != null)
             {
-                HandlePeridoicalGameStateReset(timeUntilNextGameState.Value);
+                HandlePeriodicalGameStateReset(timeUntilNextGameState.Value);
             }
             // Only one in-flight request per type exists. A new one marks the previous one dead,
             // so its late response is ignored and it is not retried.
@@ -957,7 +957,7 @@ public class NetworkManager : MonoBehaviour
                     }
                     if (timeUntilNextGameState != null)
                     {
-                        HandlePeridoicalGameStateReset(timeUntilNextGameState.Value);
+                        HandlePeriodicalGameStateReset(timeUntilNextGameState.Value);
                     }
                 }
             }
